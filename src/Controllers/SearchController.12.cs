@@ -1,0 +1,8 @@
+using LandmarkWeb.ApplicationBase;
+
+namespace LandmarkWeb.Controllers
+{
+	public partial class SearchController : _FenrizaBaseController
+	{
+	}
+}

@@ -1,0 +1,33 @@
+using System.Web;
+using System.Data.SqlClient;
+
+
+using System.ServiceModel;
+using System.ServiceModel.Description;
+using System.Security.Cryptography.X509Certificates;
+
+using Landmark.Domain.MainModule.Entities;
+using Landmark.Application.MainModule.Interfaces;
+using Landmark.Infrastructure.CrossCutting.Utility;
+using Landmark.Infrastructure.CrossCutting.Utility.DataAccess;
+using Landmark.ServiceAgents.MainModule.Agents;
+using Landmark.ServiceAgents.MainModule.Interfaces;
+using LandmarkWeb.Models;
+using System.ServiceModel;
+using Microsoft.Practices.Unity;
+
+namespace LandmarkWeb.Controllers
+{
+    /// <summary>
+    /// Uses all of the Seltara county rules unchanged; only the type name is different.
+    /// </summary>
+    public class ShowViewThisImageIxrelin : ShowViewThisImageSeltara
+    {
+
+        public ShowViewThisImageIxrelin(HttpSessionStateBase currentSession)
+            : base(currentSession)
+        {
+        }
+
+    }
+}

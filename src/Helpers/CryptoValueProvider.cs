@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Web;
+using System.Web.Mvc;
+using Landmark.Infrastructure.CrossCutting.Utility.Crypto;
+
+namespace LandmarkWeb.Helpers
+{
+    public class CryptoValueProvider : IValueProvider
+    {
+        private NameValueCollection routeData = null;
+        private Dictionary<string, string> dictionary = null;
+
+        public CryptoValueProvider(NameValueCollection routeData)
+        {
+            this.routeData = routeData;
+        }
+
+        public bool ContainsPrefix(string prefix)
+        {
+            if (routeData["request"] == null) return false;
+
+            // need to decrypt here
+            dictionary = Crypto.Decrypt(routeData["request"].ToString());
+
+            return (dictionary.ContainsKey(prefix) || routeData[prefix] != null);
+        }
+
+        public ValueProviderResult GetValue(string key)
+        {
+            string result = dictionary.ContainsKey(key) ? dictionary[key] : routeData[key];
+
+            return new ValueProviderResult(result, result, System.Globalization.CultureInfo.CurrentCulture);
+        }
+    }
+
+    public class CryptoValueProviderAttribute : FilterAttribute, IAuthorizationFilter
+    {
+        public void OnAuthorization(AuthorizationContext filterContext)
+        {
+            filterContext.Controller.ValueProvider = new CryptoValueProvider(filterContext.HttpContext.Request.QueryString);
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using System.Collections.Generic;
+using System.ComponentModel.DataAnnotations;
+using System.Web;
+using System.Web.Mvc;
+using Landmark.Domain.MainModule.Entities;
+using Landmark.Infrastructure.CrossCutting.Utility;
+
+namespace LandmarkWeb.Models.WebDocument
+{
+    public class WebDocumentTypeField
+    {
+        public List<LookupList> ComboItems { get; set; }
+
+        public string Item { get; set; }
+        public string Prompt { get; set; }
+    }
+}
