@@ -14,9 +14,6 @@ using System.Web.Mvc;
 using System.Web.Routing;
 using System.Web.Configuration;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Domain.MainModule.Entities.Enums;
-using Landmark.Infrastructure.CrossCutting.Utility;
-using Landmark.Infrastructure.CrossCutting.Utility.Serializer.ApplicationSerialization.Interfaces;
 using Landmark.ServiceAgents;
 using ExpressMath;
 using Newtonsoft.Json;
@@ -1054,6 +1051,8 @@ namespace LandmarkWeb
 
 		protected void Application_Start()
 		{
+			Bootstapper.InitializeIoc();
+
 			AreaRegistration.RegisterAllAreas();
 
 			RegisterGlobalFilters(GlobalFilters.Filters);

@@ -3,7 +3,6 @@ using System.Web;
 using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.ServiceAgents;
-using Microsoft.Practices.Unity;
 using FENRIZA.Domain.Core.Entities;
 
 namespace LandmarkWeb

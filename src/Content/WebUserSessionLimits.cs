@@ -1,4 +1,3 @@
-using Landmark.Domain.MainModule.Entities.Models;
 using System;
 using System.Collections.Generic;
 using System.Web.Caching;

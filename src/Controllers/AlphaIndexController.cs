@@ -1,7 +1,4 @@
-using Landmark.Application.MainModule;
-using Landmark.Application.MainModule.Interfaces;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Utility;
 using LandmarkWeb.Models;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using LandmarkWeb.Filters;
 using Landmark.Domain.MainModule.Entities;
 using LandmarkWeb.Models;
 using System.IO;

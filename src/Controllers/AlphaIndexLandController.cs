@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using LandmarkWeb.Filters;
 using LandmarkWeb.Models;
 using Landmark.Domain.MainModule.Entities;
 

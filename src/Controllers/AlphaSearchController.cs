@@ -5,10 +5,7 @@ using System.Web;
 using System.Web.Mvc;
 using System.IO;
 using Landmark.Application.MainModule.SearchManagementService;
-using Landmark.Application.MainModule;
-using Landmark.Domain.MainModule;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Utility;
 
 using LandmarkWeb.Models;
 using System.Drawing;

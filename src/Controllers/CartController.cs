@@ -15,15 +15,11 @@ using System.Security.Principal;
 using Newtonsoft.Json;
 using System.Web.Configuration;
 using System.Text.RegularExpressions;
-using LandmarkWeb.Models.Grantee;
-using Landmark.Domain.MainModule.Entities.TrieData;
 using LandmarkWeb.Models.ExternalCreditCard;
 using System.ServiceModel;
 using System.Web.UI;
 using System.Xml.Serialization;
-using LandmarkWeb.Models.SubmitPayment;
 using System.Collections.Specialized;
-using LandmarkWeb.Models.SubmitOrder;
 
 namespace LandmarkWeb.Controllers
 {

@@ -1,6 +1,5 @@
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Domain.MainModule.Entities.Business.Imaging;
-using Landmark.Infrastructure.CrossCutting.Utility.Content;
 using Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation;
 using Landmark.ServiceAgents;
 using LandmarkWeb.Helpers;

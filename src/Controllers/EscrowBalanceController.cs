@@ -7,13 +7,10 @@ using System.Web;
 using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.ServiceAgents;
-using LandmarkWeb.Content.Account;
-using LandmarkWeb.Content.ModelBinders;
 using LandmarkWeb.Content.Misc;
 using LandmarkWeb.Models;
 using LandmarkWeb.Models.ECommerce;
 using LandmarkWeb.Models.ExternalCreditCard;
-using Landmark.Domain.MainModule.Entities.Business.Aggregates.Shopping;
 using Landmark.Domain.MainModule.Entities.Business.Aggregates.Payment;
 
 namespace LandmarkWeb.Controllers

@@ -1,4 +1,3 @@
-using Landmark.Application.MainModule;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Domain.MainModule.Entities.Business.Aggregates.Payment;
 using LandmarkWeb.Models;
@@ -11,7 +10,6 @@ using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using UserPermissionRoleWebApiClient.Agent;
 using static Landmark.Infrastructure.CrossCutting.Utility.CommonFunctions;
 
 namespace LandmarkWeb.Controllers

@@ -1,5 +1,4 @@
 using ExpressMath;
-using Landmark.Application.MainModule.Helpers;
 using Landmark.Domain.MainModule.Entities;
 using LandmarkWeb.Content.Misc;
 using LandmarkWeb.Helpers;

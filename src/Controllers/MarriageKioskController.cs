@@ -7,7 +7,6 @@ using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
 using LandmarkWeb.Helpers;
 using LandmarkWeb.Models;
-using Unity_DI;
 using DocumentType = Landmark.Domain.MainModule.Entities.DocumentType;
 
 

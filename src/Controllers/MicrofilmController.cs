@@ -4,7 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Application.MainModule.Interfaces;
 using LandmarkWeb.Models;
 using System.Text;
 

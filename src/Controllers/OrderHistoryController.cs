@@ -7,24 +7,8 @@ using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
 using LandmarkWeb.Models;
 using LandmarkWeb.Models.ECommerce;
-using LandmarkWeb.Services;
-using LandmarkWeb.Services.Coordinators;
 using Landmark.ServiceAgents;
-using LandmarkWeb.Services.Services;
-using Model.DataAccessLayer;
-using Landmark.Infrastructure.CrossCutting.Certification.Services;
-using Landmark.Infrastructure.CrossCutting.Domain.Models;
-using Landmark.Domain.MainModule;
-using Landmark.Domain.MainModule.Entities.GoGov;
-using Landmark.Domain.MainModule.Service;
-using Landmark.Infrastructure.CrossCutting.Utility.Services;
 using System.Linq.Expressions;
-using Landmark.Domain.MainModule.Entities.Search;
-using Landmark.Infrastructure.CrossCutting.GoGov.Services;
-using Landmark.Infrastructure.CrossCutting.CreditCardProcessing.Services;
-using LandmarkWeb.Utilities.ECommerce;
-using Landmark.Domain.MainModule.Common;
-using LandmarkWeb.Models.SessionState;
 
 namespace LandmarkWeb.Controllers
 {

@@ -6,13 +6,10 @@ namespace LandmarkWeb.Controllers
     using System.Text;
     using System.Web.Mvc;
     using System.Web.UI.WebControls;
-    using Landmark.Application.MainModule;
     using Landmark.Domain.MainModule.Entities;
     using Landmark.ServiceAgents;
-    using Landmark.ServiceAgents.PaymentProcessor;
     using LandmarkWeb.Content.Misc;
     using LandmarkWeb.Models;
-    using LandmarkWeb.Models.Cart;
     using LandmarkWeb.Models.ECommerce;
     using Microsoft.Reporting.WebForms;
     using static LandmarkWeb.Controllers.OrderItemQueueController;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Web;
 using System.Web.Mvc;
 using LandmarkWeb.Models;
-using Landmark.Domain.MainModule;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Infrastructure.CrossCutting.Utility.Serializer;
 using LandmarkWeb.Content.Misc;

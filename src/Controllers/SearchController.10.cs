@@ -1,32 +1,15 @@
 #region Usings
 
-using AngleSharp.Text;
-using ClerkEcertifyConnector;
-using ExcelLibrary.Office.Excel;
-using Landmark.Application.MainModule.Entities.Supporting;
-using Landmark.Domain.DynamicDocumentsModule.Entities;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Domain.MainModule.Entities.Supporting;
-using Landmark.Infrastructure.CrossCutting.Utility;
-using Landmark.Perpetuity.WebAgent;
 using Landmark.ServiceAgents;
-using LandmarkWeb.Content.CustomCode;
-using LandmarkWeb.Content.CustomCode.Helper;
-using LandmarkWeb.Content.CustomCode.Interface;
-using LandmarkWeb.Content.CustomCode.Search;
 using LandmarkWeb.Content.Misc;
 using LandmarkWeb.Helpers;
 using LandmarkWeb.Models;
-using LandmarkWeb.Models.Common;
-using LandmarkWeb.Models.DynamicDocument.Interface;
-using LandmarkWeb.Models.MiscDisclaimer;
 using LandmarkWeb.Models.MiscSearch;
 using LandmarkWeb.Models.MyList;
 using LandmarkWeb.Models.Search;
-using LandmarkWeb.Models.SelectedDocument;
 using Newtonsoft.Json;
 using Microsoft.Reporting.WebForms;
-using PagedList;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -35,13 +18,8 @@ using System.Net;
 using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
-using Atalasoft.Imaging;
-using LandmarkWeb.Areas.NonWeb.Controllers;
 using System.Collections;
-using Landmark.ACHAgent;
 using PasswordSharp;
-using LandmarkWeb.Content.CustomCode.Search.Library;
-using Landmark.ServiceAgents.ViewModel.VM;
 
 #endregion Usings
 namespace LandmarkWeb.Controllers

@@ -1,19 +1,9 @@
-using Landmark.Application.MainModule;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Services;
-using Landmark.Services.Interfaces;
-using Landmark.Services.Settings;
 using Landmark.Services.SmartSearch;
-using LandmarkWeb.Areas.PagianGateway;
 using LandmarkWeb.Helpers;
 using LandmarkWeb.Models;
-using LandmarkWeb.Models.Analytics;
-using LandmarkWeb.Models.Gis;
-using LandmarkWeb.Models.Lookup;
 using LandmarkWeb.Models.MyList;
-using LandmarkWeb.Models.Reports;
 using LandmarkWeb.Models.Search;
-using LandmarkWeb.Models.ViewModels;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using PasswordSharp;
@@ -25,9 +15,6 @@ using System.Text.RegularExpressions;
 using System.Web;
 using System.Web.Mvc;
 using System.Web.Script.Serialization;
-using Landmark.Domain;
-using LandmarkWeb.Areas.Carnot.Models;
-using Landmark.Services.Ping;
 
 namespace LandmarkWeb.Controllers
 {

@@ -1,4 +1,3 @@
-using LandmarkWeb.ApplicationBase;
 
 namespace LandmarkWeb.Controllers
 {

@@ -9,18 +9,8 @@ namespace LandmarkWeb.Controllers
     using System.ServiceModel;
     using System.Web;
     using System.Web.Mvc;
-    using LandmarkWeb.Content.DataAccess;
-    using Landmark.Domain.MainModule.Entities.Search;
-    using Landmark.Application.MainModule.Models.Confidential;
-    using LandmarkWeb.Util;
-    using Landmark.Domain.Shared;
-    using Landmark.Application.MainModule.Models;
     using Landmark.ServiceAgents;
     using LandmarkWeb.Content.Misc;
-    using Landmark.Entities.Search;
-    using Landmark.Infrastructure.CrossCutting.Utility.Extension;
-    using Landmark.Application.MainModule.Models.Search;
-    using Landmark.Application.Service.Interface;
 
     public partial class SearchController : _FenrizaBaseController
     {

@@ -1,20 +1,12 @@
 using Landmark.ServiceAgents;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Utility;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using Landmark.Data.LandmarkObject;
 using LandmarkWeb.Models;
-using LandmarkWeb.Enums;
 using Newtonsoft.Json;
-using Landmark.Common;
-using Atalasoft.Controllers;
-using LandmarkWeb.Entities;
-using Landmark.Domain.MainModule.Entities.Search;
 using LandmarkWeb.Models.Search;
-using LandmarkWeb.Infrastructure;
 using LandmarkWeb.Helpers;
 
 namespace LandmarkWeb.Controllers

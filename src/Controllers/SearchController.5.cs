@@ -3,9 +3,7 @@ namespace LandmarkWeb.Controllers
     using Landmark.Domain.MainModule.Entities;
     using Landmark.ServiceAgents;
     using LandmarkWeb.Models;
-    using LandmarkWeb.Models.JSON;
     using LandmarkWeb.Models.Search;
-    using LandmarkWeb.Services.Models;
     using System;
     using System.Collections;
     using System.Collections.Generic;

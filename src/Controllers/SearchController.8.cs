@@ -1,8 +1,5 @@
 using ExpressMath;
-using Landmark.Domain.MainModule.DataDictionaries;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Domain.MainModule.Fenriza.Entities;
-using LandmarkWeb.App_Start;
 using LandmarkWeb.Helpers;
 using LandmarkWeb.Models;
 using LandmarkWeb.Models.Search;

@@ -4,24 +4,15 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Domain.WebModule.ViewModels.Search;
 using LandmarkWeb.Content;
 using LandmarkWeb.Models.Search;
-using LandmarkWeb.ViewModels;
 using Newtonsoft.Json;
-using LandmarkService;
-using LandmarkWeb.Areas.Administrator.Models;
-using LandmarkWeb.Content.Cart;
 using PasswordSharp;
-using Landmark.Infrastructure.CrossCutting.Debug;
 using Landmark.ServiceAgents;
 using System.ServiceModel;
-using Atalasoft.Shared;
-using ABCpdf;
 using static Landmark.Domain.MainModule.Entities.FilterSearch;
 using Microsoft.CSharp.RuntimeBinder;
 using Debug = System.Diagnostics.Debug;
-using Landmark.Infrastructure.CrossCutting.Utility;
 
 namespace LandmarkWeb.Controllers
 {

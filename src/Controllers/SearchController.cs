@@ -1,14 +1,5 @@
-using ABCpdf;
-using ClerkEcertify.Models.ClerkEcertify;
 using ExpressMath;
-using Landmark.Application.MainModule;
-using Landmark.Application.MainModule.ExternalCourts;
-using Landmark.Application.MainModule.ExternalCourts.FloridaRenmenia;
-using Landmark.Application.MainModule.ExternalCourts.FloridaSolsavelCounty;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Domain.MainModule.Entities.ExternalCourts.FloridaRenmenia;
-using Landmark.Infrastructure.CrossCutting.Utility;
-using Landmark.ServiceAgents.MainModule.Services.ExternalCourts.FloridaZenlevoCounty;
 using Microsoft.Reporting.WebForms;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,6 @@
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Domain.MainModule.Entities.Business;
 using Landmark.Domain.MainModule.Entities.Business.Aggregates.Payment;
-using Landmark.Domain.MainModule.Entities.Presentation;
 using Landmark.ServiceAgents;
 using LandmarkWeb.Models;
 using LandmarkWeb.Models.ECommerce;

@@ -5,13 +5,8 @@ using System.Web;
 using System.Collections.Specialized;
 using Landmark.Domain.MainModule.Entities;
 using LandmarkWeb.Models;
-using Landmark.Application.MainModule;
-using Landmark.Domain.MainModule.Services.Infrastructure;
 using Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation;
 using LandmarkWeb.Models.ECommerce;
-using Landmark.Domain.MainModule.Entities.OrderManagement;
-using EdoContracts.MainModule.Services.Infrastructure;
-using EdoContracts.MainModule.Infrastructure;
 
 namespace LandmarkWeb.Controllers
 {

@@ -12,15 +12,9 @@ using System.ServiceModel.Description;
 using System.Security.Cryptography.X509Certificates;
 
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Application.MainModule.Interfaces;
-using Landmark.Infrastructure.CrossCutting.Utility;
-using Landmark.Infrastructure.CrossCutting.Utility.DataAccess;
-using Landmark.ServiceAgents.MainModule.Agents;
-using Landmark.ServiceAgents.MainModule.Interfaces;
 using LandmarkWeb.Models;
 using System;
 using System.ServiceModel;
-using Microsoft.Practices.Unity;
 
 namespace LandmarkWeb.Controllers
 {

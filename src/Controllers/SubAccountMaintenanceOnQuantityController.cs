@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Web.Mvc;
-using Landmark.Application.MainModule;
-using Landmark.ServiceAgents.Main.Utility;
 using LandmarkWeb.Content.Misc;
 using LandmarkWeb.Models;
 using LandmarkWeb.Models.ECommerce;

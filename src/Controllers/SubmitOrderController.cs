@@ -1,12 +1,7 @@
-using ABCpdf;
-using Landmark.Application.MainModule;
-using Landmark.Application.MainModule.MailService;
 using Landmark.Application.MainModule.OrderManagementService;
 using Landmark.Application.MainModule.WorkerService.eRecord;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Domain.MainModule.Entities.Business;
-using Landmark.Infrastructure.CrossCutting.Exceptions;
-using Landmark.Infrastructure.CrossCutting.Utility;
 using Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation;
 using LandmarkWeb.Models;
 using LandmarkWeb.Validation;

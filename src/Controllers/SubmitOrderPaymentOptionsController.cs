@@ -4,13 +4,10 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using LandmarkWeb.Models;
-using LandmarkWeb.Models.LienRelease.Create;
 
 using Landmark.Application.MainModule.OrderManagementService;
 using Landmark.Application.MainModule.WorkerService.eRecord;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Utility;
-using Landmark.ServiceAgents.eRecordingChannelService;
 
 using LandmarkWeb.Models.ECommerce;
 

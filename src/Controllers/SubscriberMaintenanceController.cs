@@ -1,7 +1,5 @@
-using Landmark.Domain.MainModule;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Domain.MainModule.Entities.Business.Aggregates.Payment;
-using Landmark.Infrastructure.CrossCutting.Utility;
 using LandmarkWeb.Content.Misc;
 using LandmarkWeb.Models;
 using LandmarkWeb.Models.ECommerce;

@@ -1,7 +1,6 @@
 using LandmarkWeb.Models;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.ServiceAgents;
-using Landmark.Application.MainModule;
 using System;
 
 namespace LandmarkWeb.Controllers

@@ -4,8 +4,6 @@ using System.Linq;
 using System.Web;
 using System.Web.Mvc;
 using LandmarkWeb.Models;
-using Landmark.Infrastructure.CrossCutting.Utility;
-using Landmark.Application.MainModule.ServiceContracts;
 using Landmark.ServiceAgents;
 
 namespace LandmarkWeb.Controllers

@@ -1,4 +1,3 @@
-using Landmark.Application.MainModule.AccountManagementService;
 using System;
 
 namespace LandmarkWeb.Models

@@ -2,7 +2,6 @@ using System;
 using System.Web;
 using Landmark.ServiceAgents;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Application.MainModule;
 
 namespace LandmarkWeb.Models
 {

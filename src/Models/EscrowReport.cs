@@ -1,5 +1,4 @@
 using System;
-using Landmark.Application.MainModule;
 using Landmark.Domain.MainModule.Entities;
 
 namespace LandmarkWeb.Models

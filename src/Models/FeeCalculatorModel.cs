@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Web.UI;
-using Landmark.Application.MainModule;
 using Landmark.Domain.MainModule.Entities;
 
 namespace LandmarkWeb.Models

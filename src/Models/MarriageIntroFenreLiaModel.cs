@@ -1,5 +1,4 @@
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Application.MainModule;
 using System;
 using System.Linq;
 using System.Web;

@@ -13,25 +13,10 @@ using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
 using LandmarkWeb;
 using LandmarkWeb.Controllers;
-using LandmarkWeb.Controllers.Verification;
-using Landmark.Infrastructure.CrossCutting.Utility;
 using LandmarkWeb.Content.Misc;
-using LandmarkWeb.ViewModels.Common;
-using LandmarkWeb.ViewModels.LandmarkService;
 using System.Collections.ObjectModel;
-using Landmark.Infrastructure.CrossCutting.Utility.Extensions;
 using Landmark.ServiceAgents;
-using Landmark.ServiceAgents.GISService;
-using Landmark.Domain.MainModule.Entities.LandmarkService;
-using Landmark.Domain.MainModule.Entities.Enums;
-using Landmark.Domain.MainModule.Entities.RequestResponse;
-using Landmark.Domain.MainModule.Entities.Exceptions;
 using Landmark.Domain.MainModule.Entities.Business;
-using Landmark.Domain.MainModule.Entities.Access_Control;
-using Landmark.Domain.MainModule.Entities.Public;
-using Landmark.Domain.MainModule.Entities.Public_Access_Control;
-using Landmark.Domain.MainModule.Entities.Public_Access_Control.RequestResponse;
-using Landmark.Domain.MainModule.Entities.eLandmarkWeb;
 
 namespace LandmarkWeb.Models
 {

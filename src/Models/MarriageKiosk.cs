@@ -6,7 +6,6 @@ using Landmark.Domain.MainModule.Entities;
 using Newtonsoft.Json;
 using CrystalDecisions.CrystalReports.Engine;
 using System.Data.SqlClient;
-using ClerkecertifyConnector;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using System.Web.Configuration;

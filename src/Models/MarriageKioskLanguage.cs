@@ -1,4 +1,3 @@
-using Landmark.Application.MainModule;
 using Landmark.Domain.MainModule.Entities;
 using Newtonsoft.Json;
 using System;

@@ -6,18 +6,7 @@ using System.Collections.Specialized;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
 using System.Text;
-using Landmark.Application.MainModule.Command;
-using Landmark.Application.MainModule.Query;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Logging;
-using Landmark.Infrastructure.CrossCutting.Logging.Util;
-using Landmark.Infrastructure.CrossCutting.Utility;
-using Landmark.Infrastructure.CrossCutting.Utility.DataObjects;
-using Landmark.Infrastructure.CrossCutting.Utility.ExtensionMethods;
-using Landmark.Infrastructure.CrossCutting.Utility.Kiosk;
-using Landmark.Infrastructure.CrossCutting.Utility.Validation;
-using Landmark.Infrastructure.CrossCutting.Web.KIOSK;
-using Landmark.Infrastructure.Persistence.MainModule;
 
 
 #endregion

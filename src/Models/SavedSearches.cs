@@ -1,4 +1,3 @@
-using Landmark.Application.MainModule.DocumentTypeManagementService;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Infrastructure.CrossCutting.Utility.Serializer;
 using System.Collections.Generic;

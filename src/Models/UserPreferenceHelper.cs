@@ -1,4 +1,3 @@
-using Landmark.Application.MainModule.DocumentTypeManagementService;
 using Landmark.Domain.MainModule.Entities;
 using System.Collections.Generic;
 using System.Web;

@@ -1,5 +1,4 @@
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Domain.MainModule.Entities.Models;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

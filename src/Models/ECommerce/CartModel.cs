@@ -1,8 +1,5 @@
-using Clerkecertify;
 using ExpressMath;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Domain.MainModule.Interface;
-using Landmark.Infrastructure.CrossCutting.Utility;
 using Landmark.ServiceAgents;
 
 using Newtonsoft.Json;

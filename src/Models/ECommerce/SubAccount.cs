@@ -1,6 +1,5 @@
 using Landmark.Domain.MainModule.Entities;
 using LandmarkWeb.Controllers;
-using Microsoft.Practices.Unity;
 using System;
 using System.Linq;
 using System.ComponentModel.DataAnnotations;
@@ -10,7 +9,6 @@ using System.Data;
 using System.Security.Cryptography;
 
 
-using Landmark.Infrastructure.CrossCutting.Utility;
 using System.Web.Mvc;
 
 namespace LandmarkWeb.Models.ECommerce

@@ -7,7 +7,6 @@ using System.Web.Mvc;
 using System.Web.Routing;
 
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Utility;
 
 namespace LandmarkWeb.Models.ECommerce
 {

@@ -1,12 +1,10 @@
 using Landmark.Domain.MainModule.Entities;
-using Microsoft.Practices.Unity;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Security.Cryptography;
 
-using Landmark.Infrastructure.CrossCutting.Utility;
 
 using System.Web.Mvc;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel.DataAnnotations;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Utility;
 
 namespace LandmarkWeb.Models.Search
 {

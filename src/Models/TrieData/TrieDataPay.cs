@@ -7,7 +7,6 @@ using System.Linq.Expressions;
 using System.Data.SqlClient;
 using System.Net.Mail;
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Infrastructure.CrossCutting.Utility;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using System.IO;

@@ -1,5 +1,4 @@
 using Landmark.Domain.MainModule.Entities;
-using Landmark.Application.MainModule.Operations.Accounting;
 
 namespace LandmarkWeb.Models.ExternalCreditCard.PayNowLink
 {

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+using Landmark.Domain.MainModule.Entities;
+
+namespace Landmark.Application.MainModule.BookTypeManagement
+{
+    public interface IBookTypeManagementService
+    {
+        List<BookType> BookTypeList();
+    }
+}

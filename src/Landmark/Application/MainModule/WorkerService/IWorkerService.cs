@@ -1,0 +1,7 @@
+namespace Landmark.Application.MainModule.WorkerService
+{
+    public interface IWorkerService
+    {
+        void FraudAlertUnsubscribe(string email);
+    }
+}

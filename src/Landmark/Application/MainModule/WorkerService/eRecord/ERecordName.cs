@@ -1,0 +1,7 @@
+namespace Landmark.Application.MainModule.WorkerService.eRecord
+{
+    public class ERecordName : IERecordName
+    {
+        public string FullName { get; set; }
+    }
+}

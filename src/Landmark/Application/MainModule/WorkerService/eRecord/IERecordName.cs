@@ -1,0 +1,7 @@
+namespace Landmark.Application.MainModule.WorkerService.eRecord
+{
+    public interface IERecordName
+    {
+        string FullName { get; set; }
+    }
+}

@@ -1,0 +1,151 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Runtime.InteropServices;
+using PdfSharp.Drawing;
+using PdfSharp.Pdf;
+
+namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
+{
+    /// <summary>
+    /// Writes TIFF pages into PDF with PDFsharp, one PDF page per TIFF page.
+    /// </summary>
+    public static class TiffPdfWriter
+    {
+        /// <summary>
+        /// Writes a PDF of every page of tiffData to output; each PDF page has the physical size
+        /// of its image (pixels divided by resolution). The output stream is left open.
+        /// </summary>
+        public static void TiffToPdf(byte[] tiffData, Stream output)
+        {
+            using (var document = new PdfDocument())
+            {
+                foreach (Bitmap page in Tiff.ReadPages(tiffData))
+                {
+                    using (page)
+                    {
+                        PdfPage pdfPage = document.AddPage();
+                        pdfPage.Width = XUnit.FromPoint(page.Width * 72.0 / page.HorizontalResolution);
+                        pdfPage.Height = XUnit.FromPoint(page.Height * 72.0 / page.VerticalResolution);
+                        DrawImage(pdfPage, page, new XRect(0, 0, pdfPage.Width.Point, pdfPage.Height.Point));
+                    }
+                }
+                document.Save(output, false);
+            }
+        }
+
+        /// <summary>
+        /// Draws a bitmap into rect (in points) of a PDF page.
+        /// </summary>
+        internal static void DrawImage(PdfPage page, Bitmap bitmap, XRect rect)
+        {
+            using (var stream = new MemoryStream(ToPdfImageData(bitmap)))
+            using (XImage image = XImage.FromStream(stream))
+            using (XGraphics graphics = XGraphics.FromPdfPage(page))
+            {
+                graphics.DrawImage(image, rect);
+            }
+        }
+
+        /// <summary>
+        /// PNG bytes PDFsharp embeds compactly: 1-bit when the bitmap is only black and white,
+        /// 24-bit RGB otherwise.
+        /// </summary>
+        internal static byte[] ToPdfImageData(Bitmap bitmap)
+        {
+            int width = bitmap.Width;
+            int height = bitmap.Height;
+            var pixels = new int[width * height];
+            using (var argb = new Bitmap(width, height, PixelFormat.Format32bppArgb))
+            {
+                using (Graphics g = Graphics.FromImage(argb))
+                {
+                    g.Clear(Color.White);
+                    g.DrawImage(bitmap, 0, 0, width, height);
+                }
+                BitmapData bits = argb.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                try
+                {
+                    for (int y = 0; y < height; y++)
+                    {
+                        Marshal.Copy(System.IntPtr.Add(bits.Scan0, y * bits.Stride), pixels, y * width, width);
+                    }
+                }
+                finally
+                {
+                    argb.UnlockBits(bits);
+                }
+            }
+
+            bool bilevel = true;
+            foreach (int p in pixels)
+            {
+                int rgb = p & 0xFFFFFF;
+                if (rgb != 0 && rgb != 0xFFFFFF)
+                {
+                    bilevel = false;
+                    break;
+                }
+            }
+
+            if (bilevel)
+            {
+                using (var mono = new Bitmap(width, height, PixelFormat.Format1bppIndexed))
+                {
+                    ColorPalette palette = mono.Palette;
+                    palette.Entries[0] = Color.Black;
+                    palette.Entries[1] = Color.White;
+                    mono.Palette = palette;
+
+                    BitmapData bits = mono.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format1bppIndexed);
+                    try
+                    {
+                        var line = new byte[bits.Stride];
+                        for (int y = 0; y < height; y++)
+                        {
+                            System.Array.Clear(line, 0, line.Length);
+                            for (int x = 0; x < width; x++)
+                            {
+                                if ((pixels[y * width + x] & 0xFFFFFF) != 0)
+                                {
+                                    line[x >> 3] |= (byte)(0x80 >> (x & 7));
+                                }
+                            }
+                            Marshal.Copy(line, 0, System.IntPtr.Add(bits.Scan0, y * bits.Stride), line.Length);
+                        }
+                    }
+                    finally
+                    {
+                        mono.UnlockBits(bits);
+                    }
+                    return Tiff.ToPng(mono);
+                }
+            }
+
+            using (var rgb = new Bitmap(width, height, PixelFormat.Format24bppRgb))
+            {
+                BitmapData bits = rgb.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.WriteOnly, PixelFormat.Format24bppRgb);
+                try
+                {
+                    var line = new byte[bits.Stride];
+                    for (int y = 0; y < height; y++)
+                    {
+                        for (int x = 0; x < width; x++)
+                        {
+                            int p = pixels[y * width + x];
+                            line[x * 3] = (byte)p;
+                            line[x * 3 + 1] = (byte)(p >> 8);
+                            line[x * 3 + 2] = (byte)(p >> 16);
+                        }
+                        Marshal.Copy(line, 0, System.IntPtr.Add(bits.Scan0, y * bits.Stride), line.Length);
+                    }
+                }
+                finally
+                {
+                    rgb.UnlockBits(bits);
+                }
+                return Tiff.ToPng(rgb);
+            }
+        }
+    }
+}

@@ -1,0 +1,637 @@
+// Stands in for the back-end application server that the site reaches through Landmark.ServiceAgents.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Landmark.Application.MainModule.SearchManagementService;
+using Landmark.Domain.MainModule.Entities;
+using Landmark.Domain.MainModule.Entities.Business.Imaging;
+using Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation;
+using Landmark.Services.SmartSearch;
+
+namespace Landmark.ServiceAgents
+{
+    /// <summary>
+    /// The application server's services over the in-memory store. Members whose server
+    /// logic (search, images, reports, alpha index, eRecording, payments) is not in the
+    /// stand-in yet throw NotSupportedException.
+    /// </summary>
+    internal sealed class LandmarkPresentationServices : ILandmarkPresentationServices
+    {
+        /// <summary>
+        /// OrderSource of the one open cart order of a web user.
+        /// </summary>
+        internal const string CartOrderSource = "WEBCART";
+
+        private static DataStore Store
+        {
+            get { return DataStore.Instance; }
+        }
+
+        private static NotSupportedException NotYet()
+        {
+            return new NotSupportedException("not yet in the stand-in");
+        }
+
+        private static bool SameText(string a, string b)
+        {
+            return string.Equals((a ?? string.Empty).Trim(), (b ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase);
+        }
+
+        #region IBookTypeManagementService
+
+        public List<BookType> BookTypeList()
+        {
+            return Store.GetAll<BookType>();
+        }
+
+        #endregion
+
+        #region IDocumentTypeManagementService
+
+        public List<DocumentType> GetOnlyDocumentTypes()
+        {
+            return Store.GetAll<DocumentType>();
+        }
+
+        public DocumentType GetDocumentTypeByCode(string code)
+        {
+            return Store.FirstOrDefault<DocumentType>(x => SameText(x.Code, code));
+        }
+
+        public List<DocumentTypeField> GetDocumentTypeFieldsByDocTypeId(long documentTypeId)
+        {
+            return Store.Find<DocumentTypeField>(x => x.DocumentTypeId == documentTypeId);
+        }
+
+        #endregion
+
+        #region IFeeManagementService
+
+        public List<Fee> GetAllFees()
+        {
+            return Store.GetAll<Fee>();
+        }
+
+        #endregion
+
+        #region IGlobalService
+
+        /// <summary>
+        /// The store has no schema to bring up to date.
+        /// </summary>
+        public void PerformDBUpdate()
+        {
+        }
+
+        public Setting GetSettingByKey(string key)
+        {
+            return Store.FirstOrDefault<Setting>(x => SameText(x.SettingName, key));
+        }
+
+        public DateTime GetCurrentDateTime()
+        {
+            return DateTime.Now;
+        }
+
+        public void LogMessage(string source, string message, string category, string severity)
+        {
+            Store.Add(new LogEntry
+            {
+                LogDate = DateTime.Now,
+                Source = source,
+                Message = message,
+                Category = category,
+                Severity = severity
+            });
+        }
+
+        #endregion
+
+        #region IRightsManagementService
+
+        public bool DoesHavePermission(string rightName, long userId)
+        {
+            return Store.FirstOrDefault<UserRight>(x => x.UserId == userId && SameText(x.RightName, rightName)) != null;
+        }
+
+        public List<Agent> GetAllAgents()
+        {
+            return Store.GetAll<Agent>();
+        }
+
+        public List<User> GetAllUsers()
+        {
+            return Store.GetAll<User>();
+        }
+
+        public List<User> GetAllUserRightsRole()
+        {
+            return Store.GetAll<User>();
+        }
+
+        public WebUser GetByEMail(string email)
+        {
+            return Store.FirstOrDefault<WebUser>(x => SameText(x.Email, email));
+        }
+
+        public List<Right> GetExclusionRightsForBooks()
+        {
+            return Store.Find<Right>(x => (x.RightName ?? string.Empty).Trim().StartsWith("exclusionright_book_", StringComparison.OrdinalIgnoreCase));
+        }
+
+        public List<UserPreference> GetLoggedInUserPreferences()
+        {
+            long userId = GlobalConnectionSingleton.GetInstance().ActiveConnection.UserID;
+            return Store.Find<UserPreference>(x => x.UserId == userId);
+        }
+
+        public void SaveUserPreference(string key, string value)
+        {
+            SaveUserPreference(key, value, null);
+        }
+
+        public void SaveUserPreference(string key, string value, string category)
+        {
+            long userId = GlobalConnectionSingleton.GetInstance().ActiveConnection.UserID;
+            UserPreference preference = Store.FirstOrDefault<UserPreference>(x => x.UserId == userId && SameText(x.PreferenceName, key))
+                ?? new UserPreference { UserId = userId, PreferenceName = key };
+            preference.PreferenceValue = value;
+            if (category != null)
+                preference.Category = category;
+            Store.Save(preference);
+        }
+
+        #endregion
+
+        #region IQueryManagementservice
+
+        public List<Query> GetAllQueries()
+        {
+            return Store.GetAll<Query>();
+        }
+
+        public List<LookupListComboItem> GetComboListItems(string comboListValue)
+        {
+            throw NotYet();
+        }
+
+        public byte[] GetReportDataTable(Query query, List<QueryParameter> parameters = null)
+        {
+            throw NotYet();
+        }
+
+        public byte[] GetReportFile(Query query)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+
+        #region IOrderService: orders
+
+        public Order GetOrder(long orderId, bool bIsOnFile = false, bool a_IncludeSuspenses = true)
+        {
+            Order order = Store.GetById<Order>(orderId);
+            if (order != null && !a_IncludeSuspenses)
+                order.Suspenses = new List<Suspense>();
+            return order;
+        }
+
+        /// <summary>
+        /// Stores the order with its documents and fees (new ones get their Ids) and hands
+        /// back the stored copy.
+        /// </summary>
+        public Order SaveOrder(Order order)
+        {
+            order.ModifyDate = DateTime.Now;
+            Store.Save(order);
+            return Store.GetById<Order>(order.Id);
+        }
+
+        /// <summary>
+        /// The web user's open cart; an empty one is made and stored when there is none.
+        /// </summary>
+        public Order GetWebUserCartOrder(long webUserId)
+        {
+            Order cart = Store.Find<Order>(x => x.WebUserId == webUserId && SameText(x.OrderSource, CartOrderSource) && !x.IsPosted())
+                .OrderBy(x => x.Id)
+                .FirstOrDefault();
+            if (cart != null)
+                return cart;
+
+            cart = new Order
+            {
+                WebUserId = webUserId,
+                OrderSource = CartOrderSource,
+                CreateByUserId = GlobalConnectionSingleton.GetInstance().ActiveConnection.DefaultLoginUserID
+            };
+            WebUser webUser = Store.GetById<WebUser>(webUserId);
+            if (webUser != null)
+            {
+                cart.AgentId = webUser.AgentId;
+                cart.ContactName = (webUser.FirstName + " " + webUser.LastName).Trim();
+                cart.Email = webUser.Email;
+            }
+            Store.Add(cart);
+            return Store.GetById<Order>(cart.Id);
+        }
+
+        public Order GetWebUserOrderById(long orderId)
+        {
+            return Store.GetById<Order>(orderId);
+        }
+
+        public List<Order> GetWebUserOrders(long webUserId, DateTime fromDate, DateTime toDate)
+        {
+            return Store.Find<Order>(x => x.WebUserId == webUserId && x.CreateDate >= fromDate && x.CreateDate <= toDate);
+        }
+
+        public Order GetWebUserMonthlyOrder(long webUserId, int months)
+        {
+            throw NotYet();
+        }
+
+        public Order GetWebSubUserMonthlyOrder(long webUserId, int months)
+        {
+            throw NotYet();
+        }
+
+        public Order GetWebUserEscrowDepositOrder(long webUserId, decimal amount)
+        {
+            throw NotYet();
+        }
+
+        public Order GetOrderById_EscrowEmailUSPS(long orderId)
+        {
+            return Store.GetById<Order>(orderId);
+        }
+
+        public Order GetOrderById_OneTimeDownload(long orderId)
+        {
+            return Store.GetById<Order>(orderId);
+        }
+
+        public Order GetOrderById_ReceiptIndex(long orderId)
+        {
+            return Store.GetById<Order>(orderId);
+        }
+
+        public Order GetOrderForWebImagesById(long orderId)
+        {
+            return Store.GetById<Order>(orderId);
+        }
+
+        public List<Order> GetAgentErecordOrders(long agentId, DateTime fromDate, DateTime toDate)
+        {
+            return Store.Find<Order>(x => x.AgentId == agentId && !SameText(x.OrderSource, CartOrderSource) && x.CreateDate >= fromDate && x.CreateDate <= toDate);
+        }
+
+        public List<long> GetWebAccountUsersIds(long parentWebUserId)
+        {
+            return Store.Find<WebUser>(x => x.MasterAccountId == parentWebUserId).Select(x => x.Id).ToList();
+        }
+
+        /// <summary>
+        /// The recorded documents bought on posted orders of the web user between the two
+        /// dates; a searchDocumentId above 0 keeps only that document.
+        /// </summary>
+        public List<long> GetPurchasedDocumentSearchIdForAccount(long webUserId, DateTime fromDate, DateTime toDate, long searchDocumentId)
+        {
+            return Store.Find<Order>(x => x.WebUserId == webUserId && x.IsPosted() && x.CreateDate.Date >= fromDate.Date && x.CreateDate.Date <= toDate.Date)
+                .SelectMany(x => x.Documents)
+                .Where(x => x.SearchDocumentId.GetValueOrDefault() > 0 && (searchDocumentId <= 0 || x.SearchDocumentId == searchDocumentId))
+                .Select(x => x.SearchDocumentId.Value)
+                .Distinct()
+                .ToList();
+        }
+
+        public Order UpdateWebPostageFee(Order order)
+        {
+            throw NotYet();
+        }
+
+        public bool IsOrderPendingCompletion(Order order, QueueItemType queueItemType)
+        {
+            return Store.Find<Queue>(x => x.OrderId == order.Id && x.QueueItemType == queueItemType && !x.CompleteDate.HasValue).Count > 0;
+        }
+
+        public void PutOrderInQIfNeeded(Order order, QueueItemType queueItemType)
+        {
+            if (IsOrderPendingCompletion(order, queueItemType))
+                return;
+            Queue item = Queue.CreateNew();
+            item.OrderId = order.Id;
+            item.QueueItemType = queueItemType;
+            Store.Add(item);
+        }
+
+        public void PerformPurgeForOrderById(long orderId)
+        {
+            Order order = Store.GetById<Order>(orderId);
+            if (order != null)
+                Store.Delete(order);
+        }
+
+        #endregion
+
+        #region IOrderService: receipts and payments
+
+        public Receipt GetReceiptForOrder(Order order)
+        {
+            return GetReceiptForOrder(order == null ? 0L : order.Id, false);
+        }
+
+        public Receipt GetReceiptForOrder(long orderId, bool getExtras = false)
+        {
+            return Store.FirstOrDefault<Receipt>(x => x.OrderId == orderId);
+        }
+
+        public ReceiptPostParams SaveOrderReceipt(ReceiptPostParams entity)
+        {
+            throw NotYet();
+        }
+
+        public ReceiptPostParams ProcessCreditCardStage(ReceiptPostParams entity)
+        {
+            throw NotYet();
+        }
+
+        /// <summary>
+        /// The stand-in card vendor keeps no card tokens.
+        /// </summary>
+        public bool VendorSupportsTokensForPayments()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// The stand-in card vendor declines: the receipt carries the decline.
+        /// </summary>
+        public void GetTokenFromProvider(ReceiptPayment payment, Receipt receipt, Order order)
+        {
+            receipt.ProcessMessage = "Declined: the card was not accepted.";
+        }
+
+        public decimal GetCreditCardFeeFromVendorAPI(string cardNumber, decimal amount)
+        {
+            throw NotYet();
+        }
+
+        public string GetCreditCardPaymentURL(string returnPath, string cancelPath, decimal amount, string email, long orderId)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+
+        #region IOrderService: documents and images
+
+        public Document GetDocumentById(long documentId)
+        {
+            return Store.GetById<Document>(documentId);
+        }
+
+        public DocumentGA GetDocumentGAById(long documentId)
+        {
+            return Store.GetById<DocumentGA>(documentId);
+        }
+
+        public bool ImageExist(long documentId)
+        {
+            throw NotYet();
+        }
+
+        public bool ShouldShowWatermarkOnImage(long documentId, long userId, long webUserId)
+        {
+            throw NotYet();
+        }
+
+        public byte[] GetDocumentAsPDF(Document document, int imageType, ImageRequestLocation location, long userId, long webUserId, string watermark, List<int> pageNumbers = null)
+        {
+            throw NotYet();
+        }
+
+        public byte[] GetDocumentAsTif(Document document, int imageType, ImageRequestLocation location, long userId, long webUserId, string watermark)
+        {
+            throw NotYet();
+        }
+
+        public byte[] GetPageAsPDF(Document document, int page, int imageType, ImageRequestLocation location, long userId, long webUserId)
+        {
+            throw NotYet();
+        }
+
+        public byte[] GetPageAsPNG(Document document, int page, int imageType, ImageRequestLocation location, long userId, long webUserId, int dpi, string productName, string customerName, bool forDisplay, string watermark, PrintImage printImage = null, List<int> pageNumbers = null)
+        {
+            throw NotYet();
+        }
+
+        public List<byte[]> GetPagesAsPNG(Document document, int imageType, ImageRequestLocation location, long userId, long webUserId, int dpi, string productName, string customerName, bool forDisplay, string watermark, PrintImage printImage, List<int> pageNumbers)
+        {
+            throw NotYet();
+        }
+
+        public TorrenSearchResult GetFullTorren(int torrenId)
+        {
+            throw NotYet();
+        }
+
+        public DataTable GetColumnInfo(string tableNames)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+
+        #region IOrderService: requests and subscriptions
+
+        public void SaveRedactionRequest(Document document, string name, string email, string notes, List<RedactionRequestDocumentItem> items)
+        {
+            throw NotYet();
+        }
+
+        public void SaveServiceRequest(long agentId, string name, string email, List<byte[]> files, List<string> extensions)
+        {
+            throw NotYet();
+        }
+
+        public List<Queue> GetServiceRequests(long agentId, DateTime fromDate, DateTime toDate)
+        {
+            throw NotYet();
+        }
+
+        public List<Queue> GetServiceRequestByOrderId(long agentId, int orderId)
+        {
+            throw NotYet();
+        }
+
+        public void SaveFTPSubscription(long agentId, string name, string email, string subscriptionType, string dataImages, byte[] fileData, string extension)
+        {
+            throw NotYet();
+        }
+
+        public List<Queue> GetFTPSubscriptions(long agentId, DateTime fromDate, DateTime toDate)
+        {
+            throw NotYet();
+        }
+
+        public Queue GetFTPSubscriptionByOrderId(long agentId, int orderId)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+
+        #region IDocumentInfoService
+
+        public FraudAlert GetMatchingFraudAlert(FraudAlert fraudAlert)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+
+        #region IWorkerService
+
+        public void FraudAlertUnsubscribe(string email)
+        {
+            foreach (FraudAlert alert in Store.Find<FraudAlert>(x => SameText(x.EMail, email)))
+                Store.Delete(alert);
+        }
+
+        #endregion
+
+        #region IERecordService
+
+        public ReceiptPostParams AddAndSaveOrderReceipt(IERecordOrder eRecordOrder, bool saveReceipt)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+
+        #region ISearchService
+
+        public List<SearchResult> GetSearchResults(SearchFilter filter)
+        {
+            throw NotYet();
+        }
+
+        public List<DocumentName> GetMatchingNames(SearchFilter filter)
+        {
+            throw NotYet();
+        }
+
+        public List<TorrenSearchResult> GetTorrenResults(TorrenSearchFilter filter)
+        {
+            throw NotYet();
+        }
+
+        public void SetExcludedDocTypesOnFilter(SearchFilter filter)
+        {
+            throw NotYet();
+        }
+
+        public void LoadDocumentDetail(SearchResult searchResult)
+        {
+            throw NotYet();
+        }
+
+        public void LoadDocumentDetailForOrderHistory(SearchResult searchResult)
+        {
+            throw NotYet();
+        }
+
+        public List<Document> LoadDocLinks(SearchResult searchResult)
+        {
+            throw NotYet();
+        }
+
+        public List<Document> GetSearchDocumentsForOrderHistory(List<long> documentIds)
+        {
+            return Store.Find<Document>(x => documentIds.Contains(x.Id));
+        }
+
+        public long GetDocumentIdFromClerkFileNumber(string clerkFileNumber)
+        {
+            throw NotYet();
+        }
+
+        public long GetDocumentIdFromParcelId(string parcelId)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+
+        #region IAlphaIndexService
+
+        public IEnumerable<AlphaIndex> GetIndexes()
+        {
+            throw NotYet();
+        }
+
+        public void LoadIndex(AlphaIndex alphaIndex)
+        {
+            throw NotYet();
+        }
+
+        public AlphaPage GetBySequenceNumber(AlphaIndex alphaIndex, int sequenceNumber)
+        {
+            throw NotYet();
+        }
+
+        public AlphaPage GetByIndex(AlphaIndex alphaIndex, string criteria)
+        {
+            throw NotYet();
+        }
+
+        public byte[] GetImageAsPNG(AlphaPage alphaPage)
+        {
+            throw NotYet();
+        }
+
+        public IEnumerable<AlphaPage> GetViaFreeFormSqlStatment(string sqlStatement)
+        {
+            throw NotYet();
+        }
+
+        public IEnumerable<AlphaPage> GetAlphaIndexByBook(string searchType, string indexType, string book)
+        {
+            throw NotYet();
+        }
+
+        public IEnumerable<AlphaPage> GetAlphaPageAdditions(string searchType, string indexType, string additionName)
+        {
+            throw NotYet();
+        }
+
+        public IEnumerable<AlphaPage> GetAlphaPageLands(string searchType, string indexType, string section, string township, string range)
+        {
+            throw NotYet();
+        }
+
+        public List<string> GetAlphaIndexAdditionNames(string searchType, string indexType, string additionName)
+        {
+            throw NotYet();
+        }
+
+        public List<string> GetAlphaIndexAdditionNamesFromAlphaPageDirectory(string searchType, string indexType, string additionName)
+        {
+            throw NotYet();
+        }
+
+        public IEnumerable<AlphaPageDirectory> GetAlphaPageAdditionsFromAlphaPageDirectory(string searchType, string indexType, string additionName)
+        {
+            throw NotYet();
+        }
+
+        public IEnumerable<AlphaPageDirectory> GetAlphaPageLandsFromAlphaPageDirectory(string searchType, string indexType, string section, string township, string range)
+        {
+            throw NotYet();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,60 @@
+// Stand-in for Atalasoft.Imaging.WebControls.WebDocumentRequestHandler (Atalasoft DotImage web
+// document viewer, which cannot be had): the HTTP handler base class behind WebDocViewer.ashx.
+// It serves the documents of the capture upload folder (App_Data/atala-capture-upload):
+// "document=name" answers the page count as JSON, "document=name&page=n" the 0-based page n as
+// PNG, read with the project's TIFF helpers.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Web;
+using Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation;
+using Newtonsoft.Json;
+
+namespace Atalasoft.Imaging.WebControls
+{
+    public class WebDocumentRequestHandler : IHttpHandler
+    {
+        public bool IsReusable
+        {
+            get { return false; }
+        }
+
+        public void ProcessRequest(HttpContext context)
+        {
+            string folder = context.Server.MapPath("~/App_Data/atala-capture-upload");
+            string name = Path.GetFileName(context.Request["document"] ?? string.Empty);
+            string path = Path.Combine(folder, name);
+            if (name.Length == 0 || !File.Exists(path))
+            {
+                throw new HttpException(404, "Document not found.");
+            }
+
+            List<Bitmap> pages = Tiff.ReadPages(File.ReadAllBytes(path));
+            try
+            {
+                int page;
+                if (!int.TryParse(context.Request["page"], out page))
+                {
+                    context.Response.ContentType = "application/json";
+                    context.Response.Write(JsonConvert.SerializeObject(new Dictionary<string, int> { { "pageCount", pages.Count } }));
+                    return;
+                }
+                if (page < 0 || page >= pages.Count)
+                {
+                    throw new HttpException(404, "Page not found.");
+                }
+                context.Response.ContentType = "image/png";
+                byte[] png = Tiff.ToPng(pages[page]);
+                context.Response.OutputStream.Write(png, 0, png.Length);
+            }
+            finally
+            {
+                foreach (Bitmap bitmap in pages)
+                {
+                    bitmap.Dispose();
+                }
+            }
+        }
+    }
+}
