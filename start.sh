@@ -6,7 +6,7 @@
 set -euo pipefail
 
 ROOT="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
-SITE="$ROOT/src"
+SITE="${SITE:-$ROOT/src}"
 PORT="${PORT:-8080}"
 FCGI_PORT="${FCGI_PORT:-$((PORT + 1000))}"
 SCRATCH="$ROOT/.scratch/site-$PORT"

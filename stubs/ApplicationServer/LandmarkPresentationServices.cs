@@ -16,7 +16,7 @@ namespace Landmark.ServiceAgents
     /// logic (search, images, reports, alpha index, eRecording, payments) is not in the
     /// stand-in yet throw NotSupportedException.
     /// </summary>
-    internal sealed class LandmarkPresentationServices : ILandmarkPresentationServices
+    internal sealed partial class LandmarkPresentationServices : ILandmarkPresentationServices
     {
         /// <summary>
         /// OrderSource of the one open cart order of a web user.
