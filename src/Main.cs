@@ -8,6 +8,7 @@ using Landmark.Application.MainModule.QueryManagementService;
 using Landmark.Application.MainModule.RightsManagementService;
 using Landmark.Application.MainModule.RoleManagementService;
 using Landmark.Application.MainModule.SearchManagementService;
+using Landmark.Application.MainModule.WebUserManagementService;
 using Landmark.Application.MainModule.WorkerService;
 using Landmark.Application.MainModule.WorkerService.DocumentInfo;
 using Landmark.Application.MainModule.WorkerService.eRecord;
@@ -30,6 +31,7 @@ using System.Threading.Tasks;
 using System.Web;
 using Document = Landmark.Domain.MainModule.Entities.Document;
 using DocumentDTO = Landmark.Domain.MainModule.Entities.DocumentDTO;
+using DocumentType = Landmark.Domain.MainModule.Entities.DocumentType;
 using FileInfo = Landmark.Domain.MainModule.Entities.Images.FileInfo;
 using ImageConstants = Landmark.Domain.MainModule.Entities.Images.ImageConstants;
 using Order = Landmark.Domain.MainModule.Entities.Order;
@@ -1595,6 +1597,14 @@ namespace LandmarkWeb
         }
 
         public IAlphaIndexService AlphaIndexService
+        {
+            get
+            {
+                return Service;
+            }
+        }
+
+        public IWebUserManagementService WebUserService
         {
             get
             {

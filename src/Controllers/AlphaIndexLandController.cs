@@ -60,6 +60,18 @@ namespace LandmarkWeb.Controllers
             return PartialView();
         }
 
+        [HttpGet]
+        public ActionResult AlphaIndexLand()
+        {
+            Initialize(".blue");
+            SetViewBag();
+
+            AlphaIndexLandModel alphaIndexLandModel = new AlphaIndexLandModel();
+            alphaIndexLandModel.LoadBookIndexes();
+
+            return View("~/Views/Search/AlphaLandIndex.cshtml", alphaIndexLandModel);
+        }
+
 
 
 
@@ -193,7 +205,7 @@ namespace LandmarkWeb.Controllers
 
                             // The name and status go into the query unescaped; '&', '#' or ';' in
                             // them would split or cut off the URL.
-                            alphaIndexLandModel.imageUrl = String.Format("AlphaIndex/GetImage/?name={0}&pagecount={1}&status={2}&pagedesired={3}",
+                            alphaIndexLandModel.imageUrl = String.Format("AlphaIndexLand/GetImage/?name={0}&pagecount={1}&status={2}&pagedesired={3}",
                                 name, alphaIndex.PageCount, alphaIndex.Status, alphaIndexLandModel.pageDesired);
 
                             // This replaces spaces in the whole URL, not just the name. A real '_'

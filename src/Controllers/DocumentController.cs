@@ -285,7 +285,7 @@ namespace LandmarkWeb.Controllers
                 filter.SearchType = SearchTypeEnum.ClerkFileNumber;
                 filter.InstrumentNumber = cfnNumber;
                 filter.InstrumentNumberCurrent = cfnNumber;
-                var results = new CommonSearch().GetSearchResults(filter, 1, false);
+                var results = new CommonSearch().GetSearchResults(filter, 1, false, 1);
 
                 if (results != null && results.Count > 0)
                 {
@@ -325,7 +325,7 @@ namespace LandmarkWeb.Controllers
                 filter.MaxResults = 1;
                 SearchResult tSearchResult = null;
 
-                var results = new CommonSearch().GetSearchResults(filter, 1, false);
+                var results = new CommonSearch().GetSearchResults(filter, 1, false, 1);
                 if (results != null && results.Count > 0)
                 {
                     tSearchResult = results[0];

@@ -1,7 +1,6 @@
 using Landmark.Domain.MainModule.Entities;
 using Landmark.Domain.MainModule.Entities.Business.Aggregates.Payment;
 using LandmarkWeb.Models;
-using LandmarkWeb.Models.DocumentModel;
 using LandmarkWeb.Models.ECommerce;
 using LandmarkWeb.Models.ExternalCreditCard;
 using System;

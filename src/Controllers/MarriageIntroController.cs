@@ -268,7 +268,7 @@ namespace LandmarkWeb.Controllers
             }
 
             Session["MarriageIntroVisited"] = true;
-            return RedirectToAction("Index", "MarriageKiosk", new { goToUrlTitle = marriageIntroModel.MarriageIntroRedirectToUrlTitle });
+            return RedirectToAction("Index", "MarriageKiosk", new { title = marriageIntroModel.MarriageIntroRedirectToUrlTitle });
         }
 
         [HttpPost]
@@ -297,7 +297,7 @@ namespace LandmarkWeb.Controllers
                 }
 
                 Session["MarriageIntroVisited"] = true;
-                return RedirectToAction("Index", "MarriageKiosk", new { goToUrlTitle = marriageIntroFenreLiaModel.MarriageIntroRedirectToUrlTitle });
+                return RedirectToAction("Index", "MarriageKiosk", new { title = marriageIntroFenreLiaModel.MarriageIntroRedirectToUrlTitle });
             }
         }
 
@@ -327,7 +327,7 @@ namespace LandmarkWeb.Controllers
             }
 
             Session["MarriageIntroVisited"] = true;
-            return RedirectToAction("Index", "MarriageKiosk", new { goToUrlTitle = introModel.MarriageIntroRedirectToUrlTitle });
+            return RedirectToAction("Index", "MarriageKiosk", new { title = introModel.MarriageIntroRedirectToUrlTitle });
         }
     }
 }

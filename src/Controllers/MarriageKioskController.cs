@@ -567,7 +567,7 @@ namespace LandmarkWeb.Controllers
         public string GetNameOfButtonClicked()
         {
             var btnToProcess = string.Empty;
-            var q = from p in Request.Params.Cast<string>()
+            var q = from p in Request.Params.AllKeys
                     where p.StartsWith("buttonSubmit")
                     select p.Substring("buttonSubmit".Length);
 

@@ -157,9 +157,9 @@ namespace LandmarkWeb.Controllers
                 tMicrofilmModel.VerifyAdd();
                 if (tMicrofilmModel.nvRangeErrors.Count == 0)
                 {
-                    // With two rows already stored, the new row gets line number 3 and id "2";
-                    // AlwaysHaveOneRow below removes the placeholder and renumbers.
-                    MicrofilmProperties microfilmProperties = new MicrofilmProperties(tMicrofilmModel.tMicrofilmProperties.Count + 1, tMicrofilmModel.tMicrofilmProperties.Count.ToString(), tMicrofilmModel.docType, tMicrofilmModel.book, tMicrofilmModel.page, tMicrofilmModel.comments);
+                    // With two rows already stored, the new row gets line number 3 and an id of
+                    // its own; AlwaysHaveOneRow below removes the placeholder and renumbers.
+                    MicrofilmProperties microfilmProperties = new MicrofilmProperties(tMicrofilmModel.tMicrofilmProperties.Count + 1, Guid.NewGuid().ToString("N"), tMicrofilmModel.docType, tMicrofilmModel.book, tMicrofilmModel.page, tMicrofilmModel.comments);
                     tMicrofilmModel.tMicrofilmProperties.Add(microfilmProperties);
                     tMicrofilmModel.Reset();
                     AlwaysHaveOneRow(tMicrofilmModel);

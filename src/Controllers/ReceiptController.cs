@@ -12,7 +12,6 @@ namespace LandmarkWeb.Controllers
     using LandmarkWeb.Models;
     using LandmarkWeb.Models.ECommerce;
     using Microsoft.Reporting.WebForms;
-    using static LandmarkWeb.Controllers.OrderItemQueueController;
     using Order = Landmark.Domain.MainModule.Entities.Order;
     using WebUser = Landmark.Domain.MainModule.Entities.WebUser;
 

@@ -5,7 +5,6 @@ using Landmark.ServiceAgents;
 using LandmarkWeb.Content.Misc;
 using LandmarkWeb.Helpers;
 using LandmarkWeb.Models;
-using LandmarkWeb.Models.MiscSearch;
 using LandmarkWeb.Models.MyList;
 using LandmarkWeb.Models.Search;
 using Newtonsoft.Json;

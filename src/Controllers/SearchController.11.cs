@@ -98,7 +98,7 @@ namespace LandmarkWeb.Controllers
                     break;
 
                 case SearchTypeEnum.Name:
-                    var name = Document.RemoveCommasFromName(commaReplace, x.SearchName);
+                    var name = Landmark.Domain.MainModule.Entities.Document.RemoveCommasFromName(commaReplace, x.SearchName);
                     result.Add((counter++).ToString(), HttpUtility.HtmlEncode(name), name);
                     break;
 
@@ -117,9 +117,9 @@ namespace LandmarkWeb.Controllers
             var numMax = Main.Instance().GetSettingValue.MaxNumberDirectOrIndirectNames() - 1;
             if (numMax < 1)
                 numMax = 1;
-            var dName = Document.RemoveCommasFromName(commaReplace, x.DirectName).TruncateToMaxNumberOfNewLines(numMax, "...");
+            var dName = Landmark.Domain.MainModule.Entities.Document.RemoveCommasFromName(commaReplace, x.DirectName).TruncateToMaxNumberOfNewLines(numMax, "...");
             result.Add((counter++).ToString(), HttpUtility.HtmlEncode(dName).Replace(Environment.NewLine, "<div class='nameSeperator'></div>"), dName);
-            var iName = Document.RemoveCommasFromName(commaReplace, x.ReverseName).TruncateToMaxNumberOfNewLines(numMax, "...");
+            var iName = Landmark.Domain.MainModule.Entities.Document.RemoveCommasFromName(commaReplace, x.ReverseName).TruncateToMaxNumberOfNewLines(numMax, "...");
             result.Add((counter++).ToString(), HttpUtility.HtmlEncode(iName).Replace(Environment.NewLine, "<div class='nameSeperator'></div>"), iName);
 
             result.Add((counter++).ToString(), "nobreak_" + ((x.DisplayDate == null)

@@ -3,6 +3,7 @@ namespace LandmarkWeb.Controllers
     using LandmarkWeb.Models;
     using LandmarkWeb.Models.Search;
     using Landmark.Domain.MainModule.Entities;
+    using DocumentType = Landmark.Domain.MainModule.Entities.DocumentType;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -18,7 +19,7 @@ namespace LandmarkWeb.Controllers
         {
             // An empty list stands in when the session holds none, so the view never receives
             // null.
-            return PartialView("DocumentListSection", this.Session["UserDocumentList"] == null ? new List<MyList.MyListItem>() : (List<MyList.MyListItem>)(this.Session["UserDocumentList"]));
+            return PartialView("DocumentListSection", this.Session["UserDocumentList"] == null ? new List<Models.MyList.MyListItem>() : (List<Models.MyList.MyListItem>)(this.Session["UserDocumentList"]));
         }
 
         private List<BookType> GetAllowedBookTypes()
@@ -27,7 +28,7 @@ namespace LandmarkWeb.Controllers
             // positive.
             var userId = this.GetWebUserId > 0 ? this.GetWebUserId : base.GetUserId;
 
-            List<Landmark.Domain.MainModule.Entities.Right> list = Landmark.Domain.MainModule.Main.Instance().RightService.GetExclusionRightsForBooks();
+            List<Landmark.Domain.MainModule.Entities.Right> list = LandmarkWeb.Main.Instance().RightService.GetExclusionRightsForBooks();
             List<string> rightsList = list.Select(x => x.RightName.ToLower().Trim()).ToList();
 
             List<BookType> bookTypesFiltered = new List<BookType>();
@@ -38,12 +39,12 @@ namespace LandmarkWeb.Controllers
                 // code; the comparison is lower-cased and trimmed on both sides.
                 if (rightsList.Contains(("exclusionright_book_" + bt.Code).ToLower().Trim()))
                 {
-                    if (Landmark.Domain.MainModule.Main.Instance().RightService.DoesHavePermission("exclusionright_book_" + bt.Code, userId))
+                    if (LandmarkWeb.Main.Instance().RightService.DoesHavePermission("exclusionright_book_" + bt.Code, userId))
                     {
                         // If given the exclusion right specifically for this book type, we must stop looking at these exclusion 
                         // rights. E.g. Public has exclusion right against BookR, but Clerk has access to BookR, so we must make 
                         // BookR accessible
-                        if (!Landmark.Domain.MainModule.Main.Instance().RightService.DoesHavePermission("AccessBook_" + bt.Code, userId))
+                        if (!LandmarkWeb.Main.Instance().RightService.DoesHavePermission("AccessBook_" + bt.Code, userId))
                         {
                             continue;
                         }
@@ -52,7 +53,7 @@ namespace LandmarkWeb.Controllers
 
                 // Hidden books still need an explicit AccessBook right, even when no exclusion
                 // right applies.
-                if (bt.HideBook && !Landmark.Domain.MainModule.Main.Instance().RightService.DoesHavePermission("AccessBook_" + bt.Code, userId))
+                if (bt.HideBook && !LandmarkWeb.Main.Instance().RightService.DoesHavePermission("AccessBook_" + bt.Code, userId))
                 {
                     continue;
                 }
@@ -90,7 +91,7 @@ namespace LandmarkWeb.Controllers
             {
                 var userId = this.GetWebUserId > 0 ? this.GetWebUserId : base.GetUserId;
 
-                if (!Landmark.Domain.MainModule.Main.Instance().RightService.DoesHavePermission("AccessBook_" + bt.Code, userId))
+                if (!LandmarkWeb.Main.Instance().RightService.DoesHavePermission("AccessBook_" + bt.Code, userId))
                     return false;
             }
 

@@ -130,7 +130,7 @@ namespace LandmarkWeb.Controllers
                 else
                     rowclass = "result torrenresult";
 
-                var webResult = new WebSearchResults();
+                var webResult = new WebSearchResults(null, null, false);
 
                 // Column keys are sequential strings starting at "0". Reordering these Add calls
                 // shifts every column index the grid expects.

@@ -23,7 +23,7 @@ namespace LandmarkWeb.Controllers
             // Resets the split view so this partial renders in the plain results layout.
             Session["SplitView"] = false;
 
-            if (!CheckCaptcha())
+            if (!CheckCaptcha(false))
                 return PartialView("InvalidCaptcha");
 
             int resultsCount;

@@ -26,7 +26,7 @@ namespace LandmarkWeb.Controllers
         /// </summary>
         private void SetSearchFilterForInitialSearchRequest(WebSearchFilter webfilter)
         {
-            long? lnSearchType = webfilter.searchType;
+            long? lnSearchType = (long)webfilter.searchType;
 
             SearchFilter filter = new SearchFilter { WebPerformingSearch = true, SearchType = lnSearchType, MaxResults = webfilter.recordCount, IncludeDefaultSearchExcludedDocTypes = webfilter.exclude, MobileHomesOnly = webfilter.mobileHomesOnly, ReturnIndexGroups = webfilter.ReturnIndexGroups, SearchWithAndOrAmpersand = Main.Instance().GetSettingValue.SearchWithAndOrAmpersand };
             // SearchGeorgiaTables is assigned through the type name, so it is static and shared by

@@ -453,7 +453,7 @@ namespace LandmarkWeb.Controllers
                 masterAccount.PaidToDate == null              
              )
             { 
-                returnShowViewThisImageProperties.Set(false, false, false, true, false, LandmarkWeb.Models.Main.Instance().GetSettingValue.SubsriptionsAreBasedOnQuantitiesBankButtonText, ShowViewThisImageProperties.NotApplicable);
+                returnShowViewThisImageProperties.Set(false, false, false, true, false, LandmarkWeb.Main.Instance().GetSettingValue.SubsriptionsAreBasedOnQuantitiesBankButtonText, ShowViewThisImageProperties.NotApplicable);
             }
 
             // Bank is empty  

@@ -321,7 +321,7 @@ namespace LandmarkWeb.Controllers
             string retval = string.Empty;
             // Takes the first request parameter named buttonSubmitX and returns X in lower case;
             // for example "buttonSubmitSearch" gives "search". Returns empty when there is none.
-            var enu = from p in Request.Params.Cast<string>()
+            var enu = from p in Request.Params.AllKeys
                       where p.StartsWith("buttonSubmit")
                       select p.Substring("buttonSubmit".Length);
 

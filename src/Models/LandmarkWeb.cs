@@ -692,7 +692,7 @@ namespace LandmarkWeb.Models
             MarriageDictionary.Add("bthBloodyRelated", bothBloodRelated);
             return MarriageDictionary;
         }
-        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(DocumentType docType, List<String> ErrorGroomFromController)
+        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(Landmark.Domain.MainModule.Entities.DocumentType docType, List<String> ErrorGroomFromController)
         {
             base.CopyDocumentDataFieldsToDefaultKioskDataModel(docType, ErrorGroomFromController);
 

@@ -102,7 +102,7 @@ namespace LandmarkWeb.Models
             var sortedList = MvcApplication.DocumentTypes.OrderBy(x => x.Description).ToList();
             // The kiosk needs a document type coded "marriagekiosk" and a "web_cashier" user; both
             // names are compared trimmed and without regard to case.
-            DocumentType kioskDocType = sortedList.Find(t => string.Equals(t.Code.NullSafeTrim(),
+            Landmark.Domain.MainModule.Entities.DocumentType kioskDocType = sortedList.Find(t => string.Equals(t.Code.NullSafeTrim(),
                 "marriagekiosk", StringComparison.CurrentCultureIgnoreCase));
 
             if (kioskDocType == null)

@@ -198,11 +198,11 @@ namespace LandmarkWeb.Models
             // The list is cleared before anything is added, so messages a caller put in it before
             // this call are dropped.
             errorGroomFromController.Clear();
-            List<DocumentType> LandmarkDocTypes = MvcApplication.DocumentTypes.OrderBy(x => x.Description).ToList();
+            List<Landmark.Domain.MainModule.Entities.DocumentType> LandmarkDocTypes = MvcApplication.DocumentTypes.OrderBy(x => x.Description).ToList();
             // The document type is found by its code "marriagekiosk", trimmed and compared
             // case-insensitively. If it is missing, the name checks are skipped, but date, e-mail
             // and role are still checked below with a null document type.
-            DocumentType webDocType = LandmarkDocTypes.Where(t => t.Code.NullSafeTrim().ToLower() == "marriagekiosk").FirstOrDefault();
+            Landmark.Domain.MainModule.Entities.DocumentType webDocType = LandmarkDocTypes.Where(t => t.Code.NullSafeTrim().ToLower() == "marriagekiosk").FirstOrDefault();
             if (webDocType == null)
             {
                 errorGroomFromController.Add("Document Type 'MarriageKiosk' does not exist.");
@@ -404,8 +404,8 @@ namespace LandmarkWeb.Models
             // Same sequence as ValidateGroom, run on the bride's fields and messages. The list is
             // cleared first, so earlier contents are dropped.
             errorBrideFromController.Clear();
-            List<DocumentType> LandmarkDocTypes = MvcApplication.DocumentTypes.OrderBy(x => x.Description).ToList();
-            DocumentType webDocType = LandmarkDocTypes.Where(t => t.Code.NullSafeTrim().ToLower() == "marriagekiosk").FirstOrDefault();
+            List<Landmark.Domain.MainModule.Entities.DocumentType> LandmarkDocTypes = MvcApplication.DocumentTypes.OrderBy(x => x.Description).ToList();
+            Landmark.Domain.MainModule.Entities.DocumentType webDocType = LandmarkDocTypes.Where(t => t.Code.NullSafeTrim().ToLower() == "marriagekiosk").FirstOrDefault();
             if (webDocType == null)
             {
                 errorBrideFromController.Add("Document Type 'MarriageKiosk' does not exist.");
@@ -817,7 +817,7 @@ namespace LandmarkWeb.Models
         /// and settings follow the county setup. Runs after the base binding, so matches here
         /// overwrite the base's for the same property.
         /// </summary>
-        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(DocumentType docType, List<string> ErrorGroomFromController)
+        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(Landmark.Domain.MainModule.Entities.DocumentType docType, List<string> ErrorGroomFromController)
         {
             base.CopyDocumentDataFieldsToDefaultKioskDataModel(docType, ErrorGroomFromController);
             foreach (DocumentTypeField t in docType.DocumentTypeFields)

@@ -89,7 +89,7 @@ namespace LandmarkWeb.Models
         /// </summary>
         static bool LoadMarriageKioskLanguageTableEntrys()
         {
-            DocumentType _DocumentType = Main.Instance().DocTypeService.GetDocumentTypeByCode(cMarriageKioskLanguage); //"MarriageKioskLanguage"
+            Landmark.Domain.MainModule.Entities.DocumentType _DocumentType = Main.Instance().DocTypeService.GetDocumentTypeByCode(cMarriageKioskLanguage); //"MarriageKioskLanguage"
             if (_DocumentType != null && _DocumentType.Id > 0)
             {
                 string keyname;

@@ -210,7 +210,7 @@ namespace LandmarkWeb.Models
         /// Binds each document type field to its model slot by name, after the base has bound the
         /// shared fields.
         /// </summary>
-        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(DocumentType docType, List<string> ErrorGroomFromController)
+        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(Landmark.Domain.MainModule.Entities.DocumentType docType, List<string> ErrorGroomFromController)
         {
             // The base runs first, so any slot it filled and that is matched again below ends up
             // with the field from this loop.

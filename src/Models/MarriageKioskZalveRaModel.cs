@@ -290,7 +290,7 @@ namespace LandmarkWeb.Models
         /// Binds this county's extra fields to their model slots after the base has bound the
         /// shared ones.
         /// </summary>
-        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(DocumentType docType, List<string> ErrorGroomFromController)
+        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(Landmark.Domain.MainModule.Entities.DocumentType docType, List<string> ErrorGroomFromController)
         {
             base.CopyDocumentDataFieldsToDefaultKioskDataModel(docType, ErrorGroomFromController);
             foreach (DocumentTypeField field in docType.DocumentTypeFields)

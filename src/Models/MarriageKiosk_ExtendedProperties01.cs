@@ -164,7 +164,7 @@ namespace LandmarkWeb.Models
 
         }
 
-        public override StringBuilder VerifyDocumentTypeFieldHasBeenSetup(DocumentType docType)
+        public override StringBuilder VerifyDocumentTypeFieldHasBeenSetup(Landmark.Domain.MainModule.Entities.DocumentType docType)
         {
             StringCollection sc = new StringCollection();
 
@@ -250,7 +250,7 @@ namespace LandmarkWeb.Models
             return sb;
         }
 
-        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(DocumentType docType, List<string> ErrorGroomFromController)
+        public override void CopyDocumentDataFieldsToDefaultKioskDataModel(Landmark.Domain.MainModule.Entities.DocumentType docType, List<string> ErrorGroomFromController)
         {
             // The base fields are mapped first, and then this class adds its own mappings on top.
             base.CopyDocumentDataFieldsToDefaultKioskDataModel(docType, ErrorGroomFromController);

@@ -77,7 +77,7 @@ namespace Landmark.ServiceAgents
 
         /// <summary>
         /// Checks the connection's user name and password: a name with "@" is the e-mail of
-        /// an active web user, any other name the user name of a user. The answer is a copy
+        /// an active, validated web user, any other name the user name of a user. The answer is a copy
         /// of the connection with UserID/WebUserID and LoginAttempResult/LoginFailureReason
         /// set. With keepActiveConnection false a successful logon also becomes the active
         /// connection.
@@ -97,6 +97,10 @@ namespace Landmark.ServiceAgents
                 if (webUser != null && !webUser.Active)
                 {
                     result.LoginFailureReason = "This account is not active.";
+                }
+                else if (webUser != null && !webUser.Authenticated)
+                {
+                    result.LoginFailureReason = "This account has not been validated yet: open the validation link that was e-mailed to it.";
                 }
                 else if (webUser != null && PasswordMatches(webUser, password))
                 {

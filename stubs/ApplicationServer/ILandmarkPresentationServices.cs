@@ -8,6 +8,7 @@ using Landmark.Application.MainModule.QueryManagementService;
 using Landmark.Application.MainModule.RightsManagementService;
 using Landmark.Application.MainModule.RoleManagementService;
 using Landmark.Application.MainModule.SearchManagementService;
+using Landmark.Application.MainModule.WebUserManagementService;
 using Landmark.Application.MainModule.WorkerService;
 using Landmark.Application.MainModule.WorkerService.DocumentInfo;
 using Landmark.Application.MainModule.WorkerService.eRecord;
@@ -31,7 +32,8 @@ namespace Landmark.ServiceAgents
         IGlobalService,
         IWorkerService,
         IERecordService,
-        IAlphaIndexService
+        IAlphaIndexService,
+        IWebUserManagementService
     {
     }
 }

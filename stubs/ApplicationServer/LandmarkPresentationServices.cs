@@ -176,16 +176,6 @@ namespace Landmark.ServiceAgents
             throw NotYet();
         }
 
-        public byte[] GetReportDataTable(Query query, List<QueryParameter> parameters = null)
-        {
-            throw NotYet();
-        }
-
-        public byte[] GetReportFile(Query query)
-        {
-            throw NotYet();
-        }
-
         #endregion
 
         #region IOrderService: orders
@@ -347,11 +337,6 @@ namespace Landmark.ServiceAgents
             return Store.FirstOrDefault<Receipt>(x => x.OrderId == orderId);
         }
 
-        public ReceiptPostParams SaveOrderReceipt(ReceiptPostParams entity)
-        {
-            throw NotYet();
-        }
-
         public ReceiptPostParams ProcessCreditCardStage(ReceiptPostParams entity)
         {
             throw NotYet();
@@ -397,45 +382,12 @@ namespace Landmark.ServiceAgents
             return Store.GetById<DocumentGA>(documentId);
         }
 
-        public bool ImageExist(long documentId)
-        {
-            throw NotYet();
-        }
 
-        public bool ShouldShowWatermarkOnImage(long documentId, long userId, long webUserId)
-        {
-            throw NotYet();
-        }
 
-        public byte[] GetDocumentAsPDF(Document document, int imageType, ImageRequestLocation location, long userId, long webUserId, string watermark, List<int> pageNumbers = null)
-        {
-            throw NotYet();
-        }
 
-        public byte[] GetDocumentAsTif(Document document, int imageType, ImageRequestLocation location, long userId, long webUserId, string watermark)
-        {
-            throw NotYet();
-        }
 
-        public byte[] GetPageAsPDF(Document document, int page, int imageType, ImageRequestLocation location, long userId, long webUserId)
-        {
-            throw NotYet();
-        }
 
-        public byte[] GetPageAsPNG(Document document, int page, int imageType, ImageRequestLocation location, long userId, long webUserId, int dpi, string productName, string customerName, bool forDisplay, string watermark, PrintImage printImage = null, List<int> pageNumbers = null)
-        {
-            throw NotYet();
-        }
 
-        public List<byte[]> GetPagesAsPNG(Document document, int imageType, ImageRequestLocation location, long userId, long webUserId, int dpi, string productName, string customerName, bool forDisplay, string watermark, PrintImage printImage, List<int> pageNumbers)
-        {
-            throw NotYet();
-        }
-
-        public TorrenSearchResult GetFullTorren(int torrenId)
-        {
-            throw NotYet();
-        }
 
         public DataTable GetColumnInfo(string tableNames)
         {
@@ -446,10 +398,6 @@ namespace Landmark.ServiceAgents
 
         #region IOrderService: requests and subscriptions
 
-        public void SaveRedactionRequest(Document document, string name, string email, string notes, List<RedactionRequestDocumentItem> items)
-        {
-            throw NotYet();
-        }
 
         public void SaveServiceRequest(long agentId, string name, string email, List<byte[]> files, List<string> extensions)
         {
@@ -483,15 +431,6 @@ namespace Landmark.ServiceAgents
 
         #endregion
 
-        #region IDocumentInfoService
-
-        public FraudAlert GetMatchingFraudAlert(FraudAlert fraudAlert)
-        {
-            throw NotYet();
-        }
-
-        #endregion
-
         #region IWorkerService
 
         public void FraudAlertUnsubscribe(string email)
@@ -513,125 +452,13 @@ namespace Landmark.ServiceAgents
 
         #region ISearchService
 
-        public List<SearchResult> GetSearchResults(SearchFilter filter)
-        {
-            throw NotYet();
-        }
-
-        public List<DocumentName> GetMatchingNames(SearchFilter filter)
-        {
-            throw NotYet();
-        }
-
-        public List<TorrenSearchResult> GetTorrenResults(TorrenSearchFilter filter)
-        {
-            throw NotYet();
-        }
-
-        public void SetExcludedDocTypesOnFilter(SearchFilter filter)
-        {
-            throw NotYet();
-        }
-
-        public void LoadDocumentDetail(SearchResult searchResult)
-        {
-            throw NotYet();
-        }
-
-        public void LoadDocumentDetailForOrderHistory(SearchResult searchResult)
-        {
-            throw NotYet();
-        }
-
-        public List<Document> LoadDocLinks(SearchResult searchResult)
-        {
-            throw NotYet();
-        }
 
         public List<Document> GetSearchDocumentsForOrderHistory(List<long> documentIds)
         {
             return Store.Find<Document>(x => documentIds.Contains(x.Id));
         }
 
-        public long GetDocumentIdFromClerkFileNumber(string clerkFileNumber)
-        {
-            throw NotYet();
-        }
-
-        public long GetDocumentIdFromParcelId(string parcelId)
-        {
-            throw NotYet();
-        }
-
         #endregion
 
-        #region IAlphaIndexService
-
-        public IEnumerable<AlphaIndex> GetIndexes()
-        {
-            throw NotYet();
-        }
-
-        public void LoadIndex(AlphaIndex alphaIndex)
-        {
-            throw NotYet();
-        }
-
-        public AlphaPage GetBySequenceNumber(AlphaIndex alphaIndex, int sequenceNumber)
-        {
-            throw NotYet();
-        }
-
-        public AlphaPage GetByIndex(AlphaIndex alphaIndex, string criteria)
-        {
-            throw NotYet();
-        }
-
-        public byte[] GetImageAsPNG(AlphaPage alphaPage)
-        {
-            throw NotYet();
-        }
-
-        public IEnumerable<AlphaPage> GetViaFreeFormSqlStatment(string sqlStatement)
-        {
-            throw NotYet();
-        }
-
-        public IEnumerable<AlphaPage> GetAlphaIndexByBook(string searchType, string indexType, string book)
-        {
-            throw NotYet();
-        }
-
-        public IEnumerable<AlphaPage> GetAlphaPageAdditions(string searchType, string indexType, string additionName)
-        {
-            throw NotYet();
-        }
-
-        public IEnumerable<AlphaPage> GetAlphaPageLands(string searchType, string indexType, string section, string township, string range)
-        {
-            throw NotYet();
-        }
-
-        public List<string> GetAlphaIndexAdditionNames(string searchType, string indexType, string additionName)
-        {
-            throw NotYet();
-        }
-
-        public List<string> GetAlphaIndexAdditionNamesFromAlphaPageDirectory(string searchType, string indexType, string additionName)
-        {
-            throw NotYet();
-        }
-
-        public IEnumerable<AlphaPageDirectory> GetAlphaPageAdditionsFromAlphaPageDirectory(string searchType, string indexType, string additionName)
-        {
-            throw NotYet();
-        }
-
-        public IEnumerable<AlphaPageDirectory> GetAlphaPageLandsFromAlphaPageDirectory(string searchType, string indexType, string section, string township, string range)
-        {
-            throw NotYet();
-        }
-
-        #endregion
     }
 }

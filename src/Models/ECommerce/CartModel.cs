@@ -336,7 +336,7 @@ namespace LandmarkWeb.Models.ECommerce
         public static bool HasRestrictedDocTypes(Document doc)
         {
             String docType = "";
-            DocumentType dt = MvcApplication.DocumentTypes.FirstOrDefault(x => x.Id == doc.DocumentTypeId);
+            Landmark.Domain.MainModule.Entities.DocumentType dt = MvcApplication.DocumentTypes.FirstOrDefault(x => x.Id == doc.DocumentTypeId);
             if (dt != null && dt.Id > 0)
                 docType = dt.Code.NullSafeTrimToLower();
 
@@ -362,7 +362,7 @@ namespace LandmarkWeb.Models.ECommerce
                 return false;
 
             // Is our web configuration set up to look at this document type?
-            DocumentType docType = MvcApplication.DocumentTypes.FirstOrDefault(x => x.Id == doc.DocumentTypeId);
+            Landmark.Domain.MainModule.Entities.DocumentType docType = MvcApplication.DocumentTypes.FirstOrDefault(x => x.Id == doc.DocumentTypeId);
             if (docType != null && docType.Id > 0)
             {
                 if (docType.Redaction.GetValueOrDefault())

@@ -114,6 +114,8 @@ namespace Landmark.Application.MainModule.OrderManagementService
 
         Queue GetFTPSubscriptionByOrderId(long agentId, int orderId);
 
+        List<DocumentLegalLookup> GetLegalLookups(DocumentLegalSearchFilter filter);
+
         #endregion
     }
 }

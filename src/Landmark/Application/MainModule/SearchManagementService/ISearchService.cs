@@ -3,7 +3,7 @@ using Landmark.Domain.MainModule.Entities;
 
 namespace Landmark.Application.MainModule.SearchManagementService
 {
-    public interface ISearchService
+    public interface ISearchService : SearchService
     {
         List<SearchResult> GetSearchResults(SearchFilter filter);
 

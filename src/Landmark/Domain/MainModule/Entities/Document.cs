@@ -42,6 +42,7 @@ namespace Landmark.Domain.MainModule.Entities
         public string BookNumber { get; set; }
         public string PageNumber { get; set; }
         public string ClerkFileNumber { get; set; }
+        public string CaseNumber { get; set; }
         public DateTime? RecordDate { get; set; }
         public DateTime? FilingDate { get; set; }
         public DateTime? AcknowledgementDate { get; set; }

@@ -17,6 +17,7 @@ namespace Landmark.Domain.MainModule.Entities
         public string ChinesePrompt { get; set; }
         public string EnglishPromptHelper { get; set; }
         public string SpanishPromptHelper { get; set; }
+        public string ChinesePromptHelper { get; set; }
         public string ComboList { get; set; }
         public string DefaultValue { get; set; }
         public int? DisplayOrder { get; set; }

@@ -27,6 +27,7 @@ namespace Landmark.Domain.MainModule.Entities
         /// The kind of search. The web forms hand it over as a number (byte or long?), the code
         /// compares it with SearchTypeEnum; SearchTypeValue converts both ways.
         /// </summary>
+        [System.Xml.Serialization.XmlIgnore]
         public new SearchTypeValue SearchType
         {
             get { return base.SearchType; }

@@ -18,5 +18,9 @@ namespace Landmark.Domain.MainModule.Entities
         public string Section { get; set; }
         public string Township { get; set; }
         public string Range { get; set; }
+        public string AFN { get; set; }
+        public string Legal { get; set; }
+        public string Lots { get; set; }
+        public string Block { get; set; }
     }
 }

@@ -1,6 +1,11 @@
+using System;
+using System.Configuration;
+using System.IO;
 using System.Net;
+using System.Net.Configuration;
 using System.Net.Mail;
 using System.Text;
+using System.Web.Hosting;
 
 namespace Landmark.Infrastructure.CrossCutting.Utility.EMail
 {
@@ -8,7 +13,8 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.EMail
     /// Sends one message with System.Net.Mail.SmtpClient. The client is made with its default
     /// constructor, so the &lt;system.net&gt;&lt;mailSettings&gt; of Web.config (delivery method,
     /// pickup directory, host, port, from) applies; the host, port, account and sender of the
-    /// SMTPSettings override it where they are given.
+    /// SMTPSettings override it where they are given. A pickup folder of Web.config is set on the
+    /// client itself (Mono's client reads neither it nor a relative path), taken relative to the site.
     /// </summary>
     public static class EmailClient
     {
@@ -57,8 +63,22 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.EMail
                     }
                 }
 
+                var section = ConfigurationManager.GetSection("system.net/mailSettings/smtp") as SmtpSection;
+                if (message.From == null && section != null && !string.IsNullOrWhiteSpace(section.From))
+                {
+                    message.From = new MailAddress(section.From);
+                }
+
                 using (var client = new SmtpClient())
                 {
+                    if (section != null && section.DeliveryMethod == SmtpDeliveryMethod.SpecifiedPickupDirectory)
+                    {
+                        string folder = section.SpecifiedPickupDirectory.PickupDirectoryLocation;
+                        folder = Path.Combine(HostingEnvironment.ApplicationPhysicalPath ?? AppDomain.CurrentDomain.BaseDirectory, folder);
+                        Directory.CreateDirectory(folder);
+                        client.DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory;
+                        client.PickupDirectoryLocation = Path.GetFullPath(folder);
+                    }
                     if (settings != null)
                     {
                         if (!string.IsNullOrWhiteSpace(settings.Host))

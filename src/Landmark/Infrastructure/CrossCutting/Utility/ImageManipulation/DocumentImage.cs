@@ -28,5 +28,10 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
         /// The page carries the legal description.
         /// </summary>
         public bool? LegalPage { get; set; }
+
+        /// <summary>
+        /// A page kept from the web (not sold with the document).
+        /// </summary>
+        public bool? HideFromWeb { get; set; }
     }
 }

@@ -190,10 +190,31 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
         }
 
         /// <summary>
-        /// Writes a bitmap as a one-page TIFF at the bitmap's resolution: CCITT G4 bilevel when
-        /// every pixel is black or white, otherwise 8-bit RGB with LZW.
+        /// Writes the bitmaps as the pages of one TIFF, each at its own resolution: CCITT G4
+        /// bilevel when every pixel is black or white, otherwise 8-bit RGB with LZW.
         /// </summary>
-        internal static byte[] WriteTiff(Bitmap bitmap)
+        internal static byte[] WriteTiff(params Bitmap[] bitmaps)
+        {
+            var output = new MemoryStream();
+            using (LibTiff tif = LibTiff.ClientOpen("image.tif", "w", output, new TiffStream()))
+            {
+                for (int page = 0; page < bitmaps.Length; page++)
+                {
+                    if (bitmaps.Length > 1)
+                    {
+                        tif.SetField(TiffTag.SUBFILETYPE, FileType.PAGE);
+                        tif.SetField(TiffTag.PAGENUMBER, page, bitmaps.Length);
+                    }
+                    WritePage(tif, bitmaps[page]);
+                }
+            }
+            return output.ToArray();
+        }
+
+        /// <summary>
+        /// Writes one bitmap as the current page of an open TIFF and ends the page.
+        /// </summary>
+        private static void WritePage(LibTiff tif, Bitmap bitmap)
         {
             int width = bitmap.Width;
             int height = bitmap.Height;
@@ -225,8 +246,6 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
                 }
             }
 
-            var output = new MemoryStream();
-            using (LibTiff tif = LibTiff.ClientOpen("image.tif", "w", output, new TiffStream()))
             {
                 tif.SetField(TiffTag.IMAGEWIDTH, width);
                 tif.SetField(TiffTag.IMAGELENGTH, height);
@@ -281,7 +300,6 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
                 }
                 tif.WriteDirectory();
             }
-            return output.ToArray();
         }
 
         internal static byte[] ToPng(Bitmap bitmap)
