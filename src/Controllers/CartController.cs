@@ -464,7 +464,7 @@ namespace LandmarkWeb.Controllers
             CartCheckOutModel cartCheckoutModel = new CartCheckOutModel(webUser, Main.Instance().GetSettingValue.GetUsingDeliveryQueues());
             CartModelPriorPurchasesDictonary.Remove(System.Convert.ToInt32(webUser.Id));
             Order order = CartCheckOutModel.RemoveUnwantedDocumentsFromCart(Main.Instance().ActiveWebUserId, GetDocumentsToRemoveFromBasket(form));
-            string buttonPressed = (from p in Request.Params.Cast<string>() where p.StartsWith("button") select p.Substring("button".Length)).First();
+            string buttonPressed = (from p in Request.Params.AllKeys where p.StartsWith("button") select p.Substring("button".Length)).First();
 
             bool updateCartButtonWasPressed = false;
             string action = "noAction";

@@ -141,7 +141,7 @@ namespace LandmarkWeb.Controllers
             StringCollection sbReceiptMessages = new StringCollection();
             LoadViewBag(sbReceiptMessages);
 
-            return View("~/views/cart/EscrowIndex.cshtml", creditCardInformationModel);
+            return View("~/Views/Cart/EscrowIndex.cshtml", creditCardInformationModel);
         }
 
         public ActionResult ReturnToAccountInfo()

@@ -70,7 +70,7 @@ namespace LandmarkWeb.Controllers
             if (websiteAgentId > 0)
                 ftpSubscriptionModel.AgentId = websiteAgentId;
 
-            var button = Request.Params.Cast<string>().Where(p => p.StartsWith("button")).Select(p => p.Substring("button".Length)).First();
+            var button = Request.Params.AllKeys.Where(p => p.StartsWith("button")).Select(p => p.Substring("button".Length)).First();
 
             var daysSearch = 0;
             if (string.Equals(button, "SubmitLast2Days", StringComparison.CurrentCultureIgnoreCase))

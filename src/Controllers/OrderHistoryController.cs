@@ -73,7 +73,7 @@ namespace LandmarkWeb.Controllers
 
 			// The pressed submit button is identified by a request key starting with "button"; the
 			// rest of the key is the command. First throws if no such key was posted.
-			string command = Request.Params.Cast<string>().Where( p => p.StartsWith( "button" ) ).Select( p => p.Substring( "button".Length ) ).First();
+			string command = Request.Params.AllKeys.Where( p => p.StartsWith( "button" ) ).Select( p => p.Substring( "button".Length ) ).First();
 
 			int daysSearch = 0;
 

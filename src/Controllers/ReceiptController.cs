@@ -210,7 +210,7 @@ namespace LandmarkWeb.Controllers
                 string sentMessage;
                 string body;
 
-                subject = string.Format("Purchase order receipt from {0} County.", Landmark.Domain.MainModule.Entities.Main.Instance().GetSettingValue.GetCountyName());
+                subject = string.Format("Purchase order receipt from {0} County.", LandmarkWeb.Main.Instance().GetSettingValue.GetCountyName());
 
 
                 sentMessage = string.Format("An email for receipt {0} has been mailed.", receipt.ReceiptNumber);

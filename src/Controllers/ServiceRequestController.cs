@@ -22,6 +22,7 @@ namespace LandmarkWeb.Controllers
     {
         const string cCreditCardInformationModel = "CreditCardInformationModelServiceRequest";
         const string cOrderModel = "OrderModelServiceRequest";
+        const string FENRIZAWebOrderController = "ServiceRequest";
 
         private long GetAgentId()
         {
@@ -89,7 +90,7 @@ namespace LandmarkWeb.Controllers
             model.AgentId = GetAgentId();
 
             //process pressed button
-            var sButtonNameClicked = Request.Params.Cast<string>().Where(p => p.StartsWith("button")).Select(p => p.Substring("button".Length)).First();
+            var sButtonNameClicked = Request.Params.AllKeys.Where(p => p.StartsWith("button")).Select(p => p.Substring("button".Length)).First();
             var DaysSearch = 0;
 
             if (String.Equals(sButtonNameClicked, "SubmitLast2Days", StringComparison.CurrentCultureIgnoreCase))
@@ -318,7 +319,7 @@ namespace LandmarkWeb.Controllers
             {
                 if ((string.Equals(creditCardInformationModel.PaymentType?.ProgramControl.ToUpper(), "CREDITONLINE", StringComparison.CurrentCultureIgnoreCase) || string.Equals(creditCardInformationModel.PaymentType?.ProgramControl.ToUpper(), "CREDITONLINEEXTERNAL", StringComparison.CurrentCultureIgnoreCase)) && Main.Instance().GetSettingValue.WebUseExternalCreditCardProvider)
                 {
-                    var result = CartController.HandleExternalCreditCardPayment(Session, Request, Url, order, controller: "ServiceRequest", bIsForAgent: CheckForValidActiveAgent(), paymentType: "CREDIT");
+                    var result = CartController.HandleExternalCreditCardPayment(Session, Request, Url, order, "ServiceRequest", CheckForValidActiveAgent(), "CREDIT");
                     if (result != null)
                     {
                         if (!result.Success)
@@ -434,7 +435,7 @@ namespace LandmarkWeb.Controllers
 
             try
             {
-                return CreditCardInformationModel.ProcessGeneralPayment(model, order, bIsForAgent: false);
+                return CreditCardInformationModel.ProcessGeneralPayment(model, order, false);
             }
             catch (Exception ex)
             {
@@ -458,7 +459,7 @@ namespace LandmarkWeb.Controllers
             try
             {                
                 CreditCardInformation ccInfo = CreditCardInformationModel.PopulateCardFields(creditCardInformationModel);
-                return CreditCardInformationModel.ProcessCreditCardPayment(creditCardInformationModel, cart, ccInfo, bIsForAgent: false);
+                return CreditCardInformationModel.ProcessCreditCardPayment(creditCardInformationModel, cart, ccInfo, false);
             }
             catch (Exception ex)
             {
@@ -489,7 +490,7 @@ namespace LandmarkWeb.Controllers
             {
                 if ((string.Equals(model.PaymentType?.ProgramControl, "CREDITONLINE", StringComparison.CurrentCultureIgnoreCase) || string.Equals(model.PaymentType?.ProgramControl, "CREDITONLINEEXTERNAL", StringComparison.CurrentCultureIgnoreCase)) && Main.Instance().GetSettingValue.WebUseExternalCreditCardProvider)
                 {
-                    var result = CartController.HandleExternalCreditCardPayment(Session, Request, Url, (Order)Session[cOrderModel], controller: "ServiceRequest", bIsForAgent: CheckForValidActiveAgent(), paymentType: model.PaymentType?.ProgramControl);
+                    var result = CartController.HandleExternalCreditCardPayment(Session, Request, Url, (Order)Session[cOrderModel], "ServiceRequest", CheckForValidActiveAgent(), model.PaymentType?.ProgramControl);
                     if (result != null)
                     {
                         if (!result.Success)
@@ -584,7 +585,7 @@ namespace LandmarkWeb.Controllers
             if (Session[cOrderModel] != null) try { order = (Order)Session[cOrderModel]; } catch { }
             if (order == null) order = Main.Instance().OrderService.GetOrder(Convert.ToInt64(ptgorderid), bIsOnFile: false);
 
-            CreditCardInformationModel.ProcessCreditCardPaymentExternal(order, referenceNumber, bIsForAgent: false, fee: fee, paymentType: payprogcontrol);
+            CreditCardInformationModel.ProcessCreditCardPaymentExternal(order, referenceNumber, false, fee, payprogcontrol);
 
             ViewBag.ViewMessage = Main.Instance().GetSettingValue.WebServiceRequestReceiptMessage.Replace("[orderid]", order.Id.ToString());
 

@@ -38,7 +38,7 @@ namespace LandmarkWeb.Controllers
             {
                 string path = System.IO.Path.Combine(systemBasePath, @"atala-capture-upload");
                 Directory.CreateDirectory(path);
-                return "~/atala-capture-upload/";
+                return path;
             }
         }
 

@@ -261,7 +261,7 @@ namespace LandmarkWeb.Controllers
 
         public void PayByPoeta(SubmitOrderPaymentOptionsModel tSubmitOrderPaymentOptionsModel, Order order)
         {
-            int projAccountId = tSubmitOrderPaymentOptionsModel.ProjectAccountId.GetValueOrDefault();
+            long projAccountId = tSubmitOrderPaymentOptionsModel.ProjectAccountId.GetValueOrDefault();
 
             try
             {

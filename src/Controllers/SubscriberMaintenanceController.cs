@@ -326,7 +326,7 @@ namespace LandmarkWeb.Controllers
         [PreventDuplicateRequest]
         public ActionResult SubscriberIndex(CreditCardInformationModel creditCardInformationModel, FormCollection form)
         {
-            string buttonName = Request.Params.Cast<string>()
+            string buttonName = Request.Params.AllKeys
                 .Where(p => p.StartsWith("button"))
                 .Select(p => p.Substring("button".Length)).First();
             StringCollection sbReceiptMessages = new StringCollection();

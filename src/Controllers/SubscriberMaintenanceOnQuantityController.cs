@@ -247,7 +247,7 @@ namespace LandmarkWeb.Controllers
                 return GoLogon();
             }
 
-            string strPaymentType = Request.Params.Cast<string>().Where(p => p.StartsWith(@"button")).Select(p => p.Substring(@"button".Length)).First();
+            string strPaymentType = Request.Params.AllKeys.Where(p => p.StartsWith(@"button")).Select(p => p.Substring(@"button".Length)).First();
 
             if (!ModelState.IsValid & creditCardInformationModel.nvRangeErrors.Count == 0)
             {
@@ -486,7 +486,7 @@ namespace LandmarkWeb.Controllers
 
             MvcApplication.LogCreditCard(@"Processing", reference, guid, method, certified, username, token, ptgorderid, payprogcontrol, ptgprovider, waitcontinue, ptgtranid, ptgfee);
 
-            var attemptLogOn = username != Convert.ToString(HttpContext.Current.Session["userName"]);
+            var attemptLogOn = username != Convert.ToString(System.Web.HttpContext.Current.Session["userName"]);
             if (attemptLogOn)
             {
                 var attempt = new LogOnModel { UserName = username };

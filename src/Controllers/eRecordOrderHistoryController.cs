@@ -100,7 +100,7 @@ namespace LandmarkWeb.Controllers
             // The pressed button is identified by a request parameter whose name starts with
             // "button"; First throws if no such parameter was sent.
             string ButtonPressed =
-                 Request.Params.Cast<string>()
+                 Request.Params.AllKeys
                  .Where(p => p.StartsWith("button"))
                  .Select(p => p.Substring("button".Length))
                  .First();

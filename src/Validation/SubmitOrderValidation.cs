@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
+using DocumentType = Landmark.Domain.MainModule.Entities.DocumentType;
 
 namespace LandmarkWeb.Validation
 {

@@ -34,6 +34,8 @@ namespace Landmark.ServiceAgents
                 entity.Receipt = Receipt.CreateNew(entity.Order);
             if (entity.Order != null)
                 entity.Receipt.OrderId = entity.Order.Id;
+            // The message tells of this post only (a card declined before is not declined again).
+            entity.Receipt.ProcessMessage = null;
             foreach (ReceiptPayment payment in entity.Receipt.ReceiptPayments.Where(x => x.CreditInfo != null && !SameText(x.Status, ReceiptPayment.SuccessStatus)))
             {
                 payment.Status = "DECLINED";
@@ -48,10 +50,27 @@ namespace Landmark.ServiceAgents
                 {
                     order.Status = Order.PostedStatus;
                     Store.Save(order);
+                    PostSubscriptionOrder(order);
                 }
+                DebitEscrow(entity);
             }
             Store.Save(entity.Receipt);
             return entity;
+        }
+
+        /// <summary>
+        /// Escrow payments of a post are taken from the escrow account of the paying order's agent.
+        /// </summary>
+        private static void DebitEscrow(ReceiptPostParams entity)
+        {
+            decimal escrow = entity.Receipt.ReceiptPayments
+                .Where(x => SameText(Store.GetById<PaymentType>(x.PaymentTypeId)?.ProgramControl, "ESCROW"))
+                .Sum(x => x.PaymentAmount.GetValueOrDefault());
+            Agent agent = escrow == 0m || entity.Order == null ? null : Store.GetById<Agent>(entity.Order.AgentId.GetValueOrDefault());
+            if (agent == null)
+                return;
+            agent.EscrowBalance = agent.EscrowBalance.GetValueOrDefault() - escrow;
+            Store.Save(agent);
         }
     }
 }

@@ -244,7 +244,8 @@ namespace Landmark.ServiceAgents
             HashSet<long> excluded = new HashSet<long>((filter.DocTypesToExclude ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => long.Parse(x.Trim())));
             if (filter.WebPerformingSearch)
                 excluded.UnionWith(types.Values.Where(x => x.HideFromWeb == true).Select(x => x.Id));
-            List<Document> docs = Store.Find<Document>(d => !excluded.Contains(d.DocumentTypeId));
+            // The search index holds recorded documents only, not the copies that orders keep.
+            List<Document> docs = Store.Find<Document>(d => d.OrderId == 0 && !excluded.Contains(d.DocumentTypeId));
             foreach (Document d in docs)
             {
                 DocumentType type;

@@ -89,7 +89,7 @@ namespace Landmark.ServiceAgents
             return Store.FirstOrDefault<Setting>(x => SameText(x.SettingName, key));
         }
 
-        public DateTime GetCurrentDateTime()
+        public DateTime? GetCurrentDateTime()
         {
             return DateTime.Now;
         }
@@ -237,21 +237,6 @@ namespace Landmark.ServiceAgents
             return Store.Find<Order>(x => x.WebUserId == webUserId && x.CreateDate >= fromDate && x.CreateDate <= toDate);
         }
 
-        public Order GetWebUserMonthlyOrder(long webUserId, int months)
-        {
-            throw NotYet();
-        }
-
-        public Order GetWebSubUserMonthlyOrder(long webUserId, int months)
-        {
-            throw NotYet();
-        }
-
-        public Order GetWebUserEscrowDepositOrder(long webUserId, decimal amount)
-        {
-            throw NotYet();
-        }
-
         public Order GetOrderById_EscrowEmailUSPS(long orderId)
         {
             return Store.GetById<Order>(orderId);
@@ -272,14 +257,10 @@ namespace Landmark.ServiceAgents
             return Store.GetById<Order>(orderId);
         }
 
-        public List<Order> GetAgentErecordOrders(long agentId, DateTime fromDate, DateTime toDate)
-        {
-            return Store.Find<Order>(x => x.AgentId == agentId && !SameText(x.OrderSource, CartOrderSource) && x.CreateDate >= fromDate && x.CreateDate <= toDate);
-        }
-
         public List<long> GetWebAccountUsersIds(long parentWebUserId)
         {
-            return Store.Find<WebUser>(x => x.MasterAccountId == parentWebUserId).Select(x => x.Id).ToList();
+            // The account's users: the account itself and its sub-accounts.
+            return Store.Find<WebUser>(x => x.Id == parentWebUserId || x.MasterAccountId == parentWebUserId).Select(x => x.Id).ToList();
         }
 
         /// <summary>
@@ -294,11 +275,6 @@ namespace Landmark.ServiceAgents
                 .Select(x => x.SearchDocumentId.Value)
                 .Distinct()
                 .ToList();
-        }
-
-        public Order UpdateWebPostageFee(Order order)
-        {
-            throw NotYet();
         }
 
         public bool IsOrderPendingCompletion(Order order, QueueItemType queueItemType)
@@ -337,11 +313,6 @@ namespace Landmark.ServiceAgents
             return Store.FirstOrDefault<Receipt>(x => x.OrderId == orderId);
         }
 
-        public ReceiptPostParams ProcessCreditCardStage(ReceiptPostParams entity)
-        {
-            throw NotYet();
-        }
-
         /// <summary>
         /// The stand-in card vendor keeps no card tokens.
         /// </summary>
@@ -356,16 +327,6 @@ namespace Landmark.ServiceAgents
         public void GetTokenFromProvider(ReceiptPayment payment, Receipt receipt, Order order)
         {
             receipt.ProcessMessage = "Declined: the card was not accepted.";
-        }
-
-        public decimal GetCreditCardFeeFromVendorAPI(string cardNumber, decimal amount)
-        {
-            throw NotYet();
-        }
-
-        public string GetCreditCardPaymentURL(string returnPath, string cancelPath, decimal amount, string email, long orderId)
-        {
-            throw NotYet();
         }
 
         #endregion
@@ -389,45 +350,11 @@ namespace Landmark.ServiceAgents
 
 
 
-        public DataTable GetColumnInfo(string tableNames)
-        {
-            throw NotYet();
-        }
 
         #endregion
 
         #region IOrderService: requests and subscriptions
 
-
-        public void SaveServiceRequest(long agentId, string name, string email, List<byte[]> files, List<string> extensions)
-        {
-            throw NotYet();
-        }
-
-        public List<Queue> GetServiceRequests(long agentId, DateTime fromDate, DateTime toDate)
-        {
-            throw NotYet();
-        }
-
-        public List<Queue> GetServiceRequestByOrderId(long agentId, int orderId)
-        {
-            throw NotYet();
-        }
-
-        public void SaveFTPSubscription(long agentId, string name, string email, string subscriptionType, string dataImages, byte[] fileData, string extension)
-        {
-            throw NotYet();
-        }
-
-        public List<Queue> GetFTPSubscriptions(long agentId, DateTime fromDate, DateTime toDate)
-        {
-            throw NotYet();
-        }
-
-        public Queue GetFTPSubscriptionByOrderId(long agentId, int orderId)
-        {
-            throw NotYet();
-        }
 
         #endregion
 
@@ -441,21 +368,12 @@ namespace Landmark.ServiceAgents
 
         #endregion
 
-        #region IERecordService
-
-        public ReceiptPostParams AddAndSaveOrderReceipt(IERecordOrder eRecordOrder, bool saveReceipt)
-        {
-            throw NotYet();
-        }
-
-        #endregion
-
         #region ISearchService
 
 
         public List<Document> GetSearchDocumentsForOrderHistory(List<long> documentIds)
         {
-            return Store.Find<Document>(x => documentIds.Contains(x.Id));
+            return documentIds.Distinct().Select(FullDocument).Where(x => x != null).ToList();
         }
 
         #endregion

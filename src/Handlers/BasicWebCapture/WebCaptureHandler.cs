@@ -84,7 +84,7 @@ namespace LandmarkWeb.Handlers.BasicWebCapture
 
             // Specify the document store directory where you want to save the
             // uploaded images.
-            string documentRoot = @"C:\DocumentStore";
+            string documentRoot = Path.Combine(HttpRuntime.AppDomainAppPath, System.Web.Configuration.WebConfigurationManager.AppSettings["atala_documentstore"]);
             string documentStore = Path.Combine(documentRoot, contentType);
             documentStore = Path.Combine(documentStore, contentTypeDocumentClass);
 

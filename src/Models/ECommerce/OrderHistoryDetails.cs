@@ -395,7 +395,7 @@ namespace LandmarkWeb.Models.ECommerce
 		/// A null quantity is passed on as null, not as zero. Nothing happens when the fee code is
 		/// unknown or the fee is inactive.
 		/// </summary>
-		public static void AddDocumentFee(Document doc, string feeName, int? iQuantity)
+		public static void AddDocumentFee(Document doc, string feeName, int? iQuantity = null)
 		{
 			Fee myFee = GetFee(feeName);
 			if (myFee != null)

@@ -237,7 +237,7 @@ namespace LandmarkWeb.Models.ECommerce
         /// message is shown and the method returns whatever list was built so far, which can be
         /// null.
         /// </summary>
-        public List<Order> LoadOrders(bool completedOrders, int specificOrderToGet, int daysToSearch)
+        public List<Order> LoadOrders(bool completedOrders, int specificOrderToGet = 0, int daysToSearch = 0)
         {
             CallFromAllPublicMethods();
 

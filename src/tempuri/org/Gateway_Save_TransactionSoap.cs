@@ -1,4 +1,5 @@
 #pragma warning disable 1591
+using Landmark.Web.EFilingSVC;
 
 namespace tempuri.org {
     using System.Diagnostics;

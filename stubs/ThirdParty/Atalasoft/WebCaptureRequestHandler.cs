@@ -13,8 +13,9 @@ namespace Atalasoft.Imaging.WebControls.Capture
     public class WebCaptureRequestHandler : IHttpHandler
     {
         /// <summary>
-        /// Folder that uploaded files are stored in; by default App_Data/atala-capture-upload of
-        /// the site.
+        /// Folder that uploaded files are stored in; by default the folder of the appSetting
+        /// atala_uploadpath, or atala-capture-upload of the site when that is empty (the folder the
+        /// site's eRecording submission reads scans from).
         /// </summary>
         public string UploadPath { get; set; }
 
@@ -33,7 +34,7 @@ namespace Atalasoft.Imaging.WebControls.Capture
         {
             if (string.IsNullOrEmpty(UploadPath))
             {
-                UploadPath = context.Server.MapPath("~/App_Data/atala-capture-upload");
+                UploadPath = DefaultUploadPath(context);
             }
 
             HttpRequest request = context.Request;
@@ -70,6 +71,12 @@ namespace Atalasoft.Imaging.WebControls.Capture
 
             context.Response.ContentType = "application/json";
             context.Response.Write(JsonConvert.SerializeObject(result));
+        }
+
+        internal static string DefaultUploadPath(HttpContext context)
+        {
+            string path = System.Web.Configuration.WebConfigurationManager.AppSettings["atala_uploadpath"];
+            return string.IsNullOrEmpty(path) ? context.Server.MapPath("~/atala-capture-upload") : path;
         }
 
         /// <summary>

@@ -1,6 +1,6 @@
 // Stand-in for Atalasoft.Imaging.WebControls.WebDocumentRequestHandler (Atalasoft DotImage web
 // document viewer, which cannot be had): the HTTP handler base class behind WebDocViewer.ashx.
-// It serves the documents of the capture upload folder (App_Data/atala-capture-upload):
+// It serves the documents of the capture upload folder (see WebCaptureRequestHandler.UploadPath):
 // "document=name" answers the page count as JSON, "document=name&page=n" the 0-based page n as
 // PNG, read with the project's TIFF helpers.
 using System;
@@ -22,7 +22,7 @@ namespace Atalasoft.Imaging.WebControls
 
         public void ProcessRequest(HttpContext context)
         {
-            string folder = context.Server.MapPath("~/App_Data/atala-capture-upload");
+            string folder = Capture.WebCaptureRequestHandler.DefaultUploadPath(context);
             string name = Path.GetFileName(context.Request["document"] ?? string.Empty);
             string path = Path.Combine(folder, name);
             if (name.Length == 0 || !File.Exists(path))

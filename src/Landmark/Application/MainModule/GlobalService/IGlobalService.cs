@@ -9,7 +9,7 @@ namespace Landmark.Application.MainModule.GlobalService
 
         Setting GetSettingByKey(string key);
 
-        DateTime GetCurrentDateTime();
+        DateTime? GetCurrentDateTime();
 
         void LogMessage(string source, string message, string category, string severity);
     }

@@ -25,6 +25,15 @@ namespace Landmark.Domain.MainModule.Entities
         public decimal TotalAmount { get; set; }
 
         /// <summary>
+        /// The amount of this fee that is paid out (charged to the buyer): the computed amount.
+        /// </summary>
+        [JsonIgnore]
+        public decimal DisburseAmount
+        {
+            get { return TotalAmount; }
+        }
+
+        /// <summary>
         /// Values set for the fee's formula variables; they win over the document's own values.
         /// </summary>
         public Dictionary<string, decimal> FeeVariables { get; set; }

@@ -1,0 +1,61 @@
+// Stands in for the back-end application server that the site reaches through Landmark.ServiceAgents:
+// the cart's postage, and the card vendor's fee and hosted-payment services (billing services: the
+// stand-in charges no fee and takes no payment).
+using System.Linq;
+using Landmark.Domain.MainModule.Entities;
+
+namespace Landmark.ServiceAgents
+{
+    internal sealed partial class LandmarkPresentationServices
+    {
+        /// <summary>
+        /// The order's postage (fee with program control "webpostagefee") is charged once per order,
+        /// on its first document, for the pages of all its documents.
+        /// </summary>
+        public Order UpdateWebPostageFee(Order order)
+        {
+            Fee postage = FeeCalculation.GetFeeByProgramControl("webpostagefee");
+            if (postage == null || order == null)
+                return order;
+            foreach (Document document in order.Documents)
+                document.DocumentFees.RemoveAll(x => x.FeeId == postage.Id);
+            Document first = order.Documents.FirstOrDefault();
+            if (first != null)
+            {
+                DocumentFee fee = DocumentFee.CreateNew();
+                fee.FeeId = postage.Id;
+                fee.Quantity = order.Documents.Sum(x => x.PageCount.GetValueOrDefault());
+                first.DocumentFees.Add(fee);
+                first.UpdateFees();
+            }
+            return order;
+        }
+
+        /// <summary>
+        /// The stand-in card processor charges nothing: every card payment of the post is declined.
+        /// </summary>
+        public ReceiptPostParams ProcessCreditCardStage(ReceiptPostParams entity)
+        {
+            foreach (ReceiptPayment payment in entity.Receipt.ReceiptPayments.Where(x => x.CreditInfo != null))
+                payment.Status = "DECLINED";
+            entity.Receipt.ProcessMessage = "Declined: the card was not accepted.";
+            return entity;
+        }
+
+        /// <summary>
+        /// The stand-in card vendor quotes no convenience fee.
+        /// </summary>
+        public decimal GetCreditCardFeeFromVendorAPI(string cardNumber, decimal amount)
+        {
+            return 0m;
+        }
+
+        /// <summary>
+        /// The stand-in hosted payment page takes no payment: the buyer is sent to the cancel address.
+        /// </summary>
+        public string GetCreditCardPaymentURL(string returnPath, string cancelPath, decimal amount, string email, long orderId)
+        {
+            return cancelPath;
+        }
+    }
+}

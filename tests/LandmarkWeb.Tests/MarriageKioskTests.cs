@@ -1,0 +1,176 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using Landmark.ServiceAgents;
+using LandmarkWeb.Models;
+using Xunit;
+
+namespace LandmarkWeb.Tests
+{
+    /// <summary>
+    /// The marriage licence kiosk (jobs M1 and M2) with the seeded Generic county model and the prompts of the
+    /// MarriageKioskLanguage document type; the county models' own rules are called directly.
+    /// </summary>
+    [Collection("Site")]
+    public class MarriageKioskTests
+    {
+        private const string Filled = "kioskTitle=Marriage License&grmFirstName=Kiosk&grmLastName=Tester&grmRace=4&grmState=46&grmDOB=01/02/1990"
+            + "&grmBirthState=45&grmEverMarried=false&brdFName=Ana&brdLName=Tester&brdRace=2&brdState=45&brdDOB=03/04/1992&brdBirthState=33&brdEverMarried=false";
+
+        private readonly SiteFixture site;
+
+        public MarriageKioskTests(SiteFixture site)
+        {
+            this.site = site;
+        }
+
+        [Fact]
+        public void Intro_UnderTheKioskLayout_TakesTheLanguageIntoTheApplicationForm()
+        {
+            HttpClient client = site.NewClient();
+            string html = Send(client, "MarriageIntro/Index", null);
+            Assert.Contains("<h1>Marriage License Kiosk</h1>", html);
+            Assert.DoesNotContain("<nav>", html);
+            Assert.Contains("value=\"eSpanish\"", html);
+            Assert.Contains("Antes de solicitar", Send(client, "MarriageIntro/SubmitMarriageIntroLanguageSelect", "idSelectedLanguage=eSpanish"));
+            html = Send(client, "MarriageIntro/SubmitMarriageIntro", "BrideAnswer=yes&GroomAnswer=yes&buttonSubmitMarriage=");
+            Assert.Contains("Fecha de nacimiento", html);
+            Assert.DoesNotContain("Groom date of birth", html);
+        }
+
+        [Theory]
+        [InlineData("select", "yes", "Party 1 must make a selection.")]
+        [InlineData("yes", "no", "You must answer yes to proceed.")]
+        public void Intro_WithoutTwoYesAnswers_StaysOnTheQuestions(string party1, string party2, string message)
+        {
+            HttpClient client = site.NewClient();
+            Send(client, "MarriageIntro/Index", null);
+            Send(client, "MarriageIntro/SubmitMarriageIntroLanguageSelect", "idSelectedLanguage=eEnglish");
+            string html = Send(client, "MarriageIntro/SubmitMarriageIntro", "BrideAnswer=" + party1 + "&GroomAnswer=" + party2 + "&buttonSubmitMarriage=");
+            Assert.Contains(message, html);
+            Assert.DoesNotContain("name=\"grmDOB\"", html);
+        }
+
+        [Fact]
+        public void Application_Saves_ShowsItsOrderNumber_AndPrintsItsLabel()
+        {
+            HttpClient client = site.NewClient();
+            string html = Save(client, Filled);
+            Match number = Regex.Match(html, @"Order/Transaction #(\d+)");
+            Assert.True(number.Success, html);
+            Assert.Contains("Order " + number.Groups[1].Value, Send(client, "MarriageKiosk/PrintLabel?PrintTextBody=Order%20" + number.Groups[1].Value, null));
+        }
+
+        [Theory]
+        [InlineData("grmDOB=", "DOB is Invalid. mm/dd/yyyy")]
+        [InlineData("brdDOB=01/01/2015", "Age of")]
+        public void Application_WithABadBirthDate_IsRefusedWithTheModelsMessage(string change, string message)
+        {
+            HttpClient client = site.NewClient();
+            string name = change.Split('=')[0];
+            string html = Save(client, Regex.Replace(Filled, name + "=[^&]*", change));
+            Assert.Contains(message, html);
+            Assert.DoesNotContain("Order/Transaction", html);
+            Assert.Contains("name=\"grmDOB\"", html);
+        }
+
+        [Fact]
+        public void SavedApplication_IsADocumentOfTheKioskType_InAPostedOrderWithItsReceipt()
+        {
+            var services = ProxyLocator.Service();
+            var model = new MarriageKiosk { kioskTitle = "Marriage License", grmFirstName = "Read", grmLastName = "Back", grmState = "46", grmDOB = "01/02/1990", brdFName = "Ann", brdLName = "Back", brdDOB = "03/04/1992" };
+            var controller = new LandmarkWeb.Controllers.MarriageKioskController();
+            controller.ControllerContext = new System.Web.Mvc.ControllerContext(new FakeContext(), new System.Web.Routing.RouteData(), controller);
+            var posted = controller.PostMarriageKiosk(model);
+
+            var order = services.GetWebUserOrderById(posted.Order.Id);
+            var document = services.GetDocumentById(order.Documents[0].Id);
+            Assert.Equal("BACK, READ", order.ContactName);
+            Assert.Equal("MarriageKiosk", order.OrderSource);
+            Assert.True(order.IsPosted());
+            Assert.Equal(101, document.DocumentTypeId);
+            Assert.Equal(order.Id, document.OrderId);
+            Assert.Equal("READ", document.TextField1);
+            Assert.Equal("TX", document.TextField16);
+            Assert.NotNull(services.GetReceiptForOrder(order.Id, false).CashierDate);
+        }
+
+        [Theory]
+        [InlineData(typeof(MarriageKioskColoradoModel), "Gender is Required.", "Present Marital Status is Required.")]
+        [InlineData(typeof(MarriageKioskMelvoTroModel), "State is Required.", "Birth State is Required.")]
+        [InlineData(typeof(MarriageKioskGaldaRoModel), "Gender is Required.", "State is Required.")]
+        [InlineData(typeof(MarriageKioskZalveRaModel), "Gender is Required.", "Birth State is Required.")]
+        [InlineData(typeof(MarriageKioskFenreLiaModel), "Role is required.", null)]
+        public void CountyModel_RefusesAGroomWithoutItsRequiredFields(Type county, string first, string second)
+        {
+            var model = (MarriageKiosk)Activator.CreateInstance(county);
+            model.grmDOB = "01/02/1990";
+            model.PreferredLanguage = MarriageKioskLanguage.ePreferredLanguage.eEnglish;
+            var errors = new List<string>();
+            model.ValidateGroom(errors);
+            Assert.Contains(first, errors);
+            if (second != null)
+                Assert.Contains(second, errors);
+        }
+
+        [Theory]
+        [InlineData(17, "Age of 17 is Invalid")]
+        [InlineData(30, null)]
+        public void Model_RefusesAnAgeBelowTheSettingsMinimum(int years, string message)
+        {
+            var model = new MarriageKiosk { grmDOB = DateTime.Today.AddYears(-years).AddDays(-1).ToString("MM/dd/yyyy") };
+            var errors = new List<string>();
+            model.ValidateGroom(errors);
+            Assert.Equal(message == null ? 0 : 1, errors.FindAll(e => e.StartsWith("Age of")).Count);
+            if (message != null)
+                Assert.Contains(message, errors);
+        }
+
+        private string Save(HttpClient client, string form)
+        {
+            Send(client, "MarriageIntro/Index", null);
+            Send(client, "MarriageIntro/SubmitMarriageIntroLanguageSelect", "idSelectedLanguage=eEnglish");
+            string html = Send(client, "MarriageIntro/SubmitMarriageIntro", "BrideAnswer=yes&GroomAnswer=yes&buttonSubmitMarriage=");
+            string token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+            return Send(client, "MarriageKiosk/Save", "__RequestVerificationToken=" + Uri.EscapeDataString(token) + "&" + form + "&buttonSubmitSave=",
+                "MarriageKiosk?title=Marriage%20License");
+        }
+
+        private string Send(HttpClient client, string path, string form, string referer = null)
+        {
+            var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, new Uri(site.BaseAddress, path));
+            if (form != null)
+                request.Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+            if (referer != null)
+                request.Headers.Referrer = new Uri(site.BaseAddress, referer);
+            using (HttpResponseMessage response = client.SendAsync(request).Result)
+            {
+                string html = response.Content.ReadAsStringAsync().Result;
+                Assert.True(response.IsSuccessStatusCode, path + " gave " + (int)response.StatusCode + ":\n" + html);
+                return html;
+            }
+        }
+
+        private sealed class FakeSession : System.Web.HttpSessionStateBase
+        {
+            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
+
+            public override object this[string name]
+            {
+                get { object value; return values.TryGetValue(name, out value) ? value : null; }
+                set { values[name] = value; }
+            }
+        }
+
+        private sealed class FakeContext : System.Web.HttpContextBase
+        {
+            private readonly FakeSession session = new FakeSession();
+
+            public override System.Web.HttpSessionStateBase Session
+            {
+                get { return session; }
+            }
+        }
+    }
+}
