@@ -27,9 +27,9 @@ namespace LandmarkWeb.Controllers
                 token = GetSession("CC_Wait_token"),
                 ptgorderid = GetSession("CC_Wait_ptgorderid"),
                 payprogcontrol = GetSession("CC_Wait_payprogcontrol"),
-                operation = "proceed",
-                tranid = GetSession("CC_Wait_tranid"),
-                fee = GetSession("CC_Wait_fee"),
+                waitcontinue = "proceed",
+                ptgtranid = GetSession("CC_Wait_tranid"),
+                ptgfee = GetSession("CC_Wait_fee"),
                 ptgprovider = GetSession("CC_Wait_ptgprovider")
             };
             // RedirectToAction takes the action name first and the controller name second, so

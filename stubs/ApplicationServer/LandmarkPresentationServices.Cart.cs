@@ -1,6 +1,6 @@
 // Stands in for the back-end application server that the site reaches through Landmark.ServiceAgents:
 // the cart's postage, and the card vendor's fee and hosted-payment services (billing services: the
-// stand-in charges no fee and takes no payment).
+// stand-in charges no fee and takes no payment unless a test sets CardProcessorStandIn.ApproveCharges).
 using System.Linq;
 using Landmark.Domain.MainModule.Entities;
 
@@ -32,13 +32,16 @@ namespace Landmark.ServiceAgents
         }
 
         /// <summary>
-        /// The stand-in card processor charges nothing: every card payment of the post is declined.
+        /// Charges the card payments of the post with the card processor stand-in (declined unless
+        /// a test approves charges).
         /// </summary>
         public ReceiptPostParams ProcessCreditCardStage(ReceiptPostParams entity)
         {
             foreach (ReceiptPayment payment in entity.Receipt.ReceiptPayments.Where(x => x.CreditInfo != null))
-                payment.Status = "DECLINED";
-            entity.Receipt.ProcessMessage = "Declined: the card was not accepted.";
+            {
+                if (!CardProcessorStandIn.Charge(payment))
+                    entity.Receipt.ProcessMessage = "Declined: the card was not accepted.";
+            }
             return entity;
         }
 
@@ -51,11 +54,12 @@ namespace Landmark.ServiceAgents
         }
 
         /// <summary>
-        /// The stand-in hosted payment page takes no payment: the buyer is sent to the cancel address.
+        /// The stand-in hosted payment page takes no payment: the buyer is sent to the cancel address
+        /// (to the return address only when a test approves charges).
         /// </summary>
         public string GetCreditCardPaymentURL(string returnPath, string cancelPath, decimal amount, string email, long orderId)
         {
-            return cancelPath;
+            return CardProcessorStandIn.ApproveCharges ? returnPath : cancelPath;
         }
     }
 }

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Data;
 using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.IO;
@@ -157,6 +158,62 @@ namespace Landmark.ServiceAgents
                 RequestDate = DateTime.Now,
                 Files = items ?? new List<RedactionRequestDocumentItem>()
             });
+        }
+
+        /// <summary>
+        /// The bounds and neighbours of the current document (the filter's BookTypeCodeCurrent,
+        /// BookCurrent, PageCurrent and InstrumentNumberCurrent) among the documents a web search
+        /// sees, in the twelve rows that document navigation reads by position: 0-1 the first and
+        /// last book of the book type, 2-3 the first and last page of the current book, 4-5 the
+        /// lowest and highest clerk file number, 6-7 the previous and next book, 8-9 the documents
+        /// before and after by book and page, 10-11 the documents before and after by clerk file
+        /// number. Where there is none (at an end) the row is empty, with document id 0.
+        /// </summary>
+        private List<SearchResult> CommonValues(SearchFilter filter)
+        {
+            List<Document> docs = SearchDocuments(filter);
+            Func<Document, long> pageKey = d => Number(d.BookNumber, 0) * 1000000L + Number(d.PageNumber, 0);
+            long current = Number(filter.BookCurrent, 0) * 1000000L + Number(filter.PageCurrent, 0);
+            List<Document> pages = docs.Where(d => SameText(d.BookType, filter.BookTypeCodeCurrent)).OrderBy(pageKey).ThenBy(d => d.Id).ToList();
+            List<Document> book = pages.Where(d => SameText(d.BookNumber, filter.BookCurrent)).ToList();
+            Func<Document, string> cfnKey = d => (d.ClerkFileNumber ?? string.Empty).Trim().PadLeft(30, '0');
+            string cfn = (filter.InstrumentNumberCurrent ?? string.Empty).Trim().PadLeft(30, '0');
+            List<Document> cfns = docs.Where(d => !string.IsNullOrWhiteSpace(d.ClerkFileNumber)).OrderBy(cfnKey, StringComparer.Ordinal).ToList();
+            int bookNumber = Number(filter.BookCurrent, 0);
+            return new[]
+            {
+                pages.FirstOrDefault(), pages.LastOrDefault(), book.FirstOrDefault(), book.LastOrDefault(), cfns.FirstOrDefault(), cfns.LastOrDefault(),
+                pages.LastOrDefault(d => Number(d.BookNumber, 0) < bookNumber), pages.FirstOrDefault(d => Number(d.BookNumber, 0) > bookNumber),
+                pages.LastOrDefault(d => pageKey(d) < current), pages.FirstOrDefault(d => pageKey(d) > current),
+                cfns.LastOrDefault(d => string.CompareOrdinal(cfnKey(d), cfn) < 0), cfns.FirstOrDefault(d => string.CompareOrdinal(cfnKey(d), cfn) > 0)
+            }.Select(d => d == null ? new SearchResult() : ToResult(d, null, filter)).ToList();
+        }
+
+        /// <summary>
+        /// The receipt of the stored order as report rows: one for each document of the order with
+        /// its fees, one for each payment of its receipt. No rows for an unknown order.
+        /// </summary>
+        private static byte[] ReceiptDataTable(Query query, string orderId)
+        {
+            long id;
+            long.TryParse(orderId, out id);
+            Order order = Store.GetById<Order>(id);
+            Receipt receipt = Store.FirstOrDefault<Receipt>(x => x.OrderId == id);
+            var table = new DataTable(query.Description ?? "Receipt");
+            table.Columns.Add("orderid", typeof(long));
+            table.Columns.Add("Receipt Number", typeof(long));
+            table.Columns.Add("Cashier Date", typeof(DateTime));
+            table.Columns.Add("Item", typeof(string));
+            table.Columns.Add("Amount", typeof(decimal));
+            Action<string, decimal> add = (item, amount) => table.Rows.Add(id, (object)receipt?.ReceiptNumber ?? DBNull.Value, (object)receipt?.CashierDate ?? DBNull.Value, item, amount);
+            foreach (Document doc in order == null ? new List<Document>() : order.Documents)
+            {
+                Document recorded = StoredDocument(doc.SearchDocumentId.GetValueOrDefault()) ?? StoredDocument(doc.Id) ?? doc;
+                add(string.Format("{0} {1}", recorded.TheDocTypeDescription, recorded.ClerkFileNumber).Trim(), doc.TotalFees());
+            }
+            foreach (ReceiptPayment payment in receipt == null ? new List<ReceiptPayment>() : receipt.ReceiptPayments)
+                add(string.Format("Payment {0} {1}", Store.GetById<PaymentType>(payment.PaymentTypeId)?.Description, payment.Status), payment.PaymentAmount.GetValueOrDefault());
+            return System.Text.Encoding.UTF8.GetBytes(Newtonsoft.Json.JsonConvert.SerializeObject(table));
         }
 
         /// <summary>

@@ -11,9 +11,10 @@ namespace Landmark.ServiceAgents
         /// <summary>
         /// Stores the orders of the post with their documents (each document also on its own, so
         /// that it can be read by its id) and the receipt with its payments; a post without a
-        /// receipt gets a new one for its first order. Card charges belong to the card gateway,
-        /// which the stand-in does not reach: a payment carrying card data that was not charged
-        /// is declined and counts for nothing. A post that then owes nothing is posted: the receipt
+        /// receipt gets a new one for its first order. A payment carrying card data that was not
+        /// charged yet is charged, and a hosted-page payment of an unposted receipt is confirmed,
+        /// by the card processor stand-in (declined unless a test approves charges): a declined
+        /// one counts for nothing. A post that then owes nothing is posted: the receipt
         /// gets its number and cashier date, the orders the posted status.
         /// </summary>
         public ReceiptPostParams SaveOrderReceipt(ReceiptPostParams entity)
@@ -36,10 +37,11 @@ namespace Landmark.ServiceAgents
                 entity.Receipt.OrderId = entity.Order.Id;
             // The message tells of this post only (a card declined before is not declined again).
             entity.Receipt.ProcessMessage = null;
-            foreach (ReceiptPayment payment in entity.Receipt.ReceiptPayments.Where(x => x.CreditInfo != null && !SameText(x.Status, ReceiptPayment.SuccessStatus)))
+            foreach (ReceiptPayment payment in entity.Receipt.ReceiptPayments.Where(x => (x.CreditInfo != null && !SameText(x.Status, ReceiptPayment.SuccessStatus))
+                || (x.ExternalPayment && !entity.Receipt.CashierDate.HasValue)))
             {
-                payment.Status = "DECLINED";
-                entity.Receipt.ProcessMessage = "Declined: the card was not accepted.";
+                if (!CardProcessorStandIn.Charge(payment))
+                    entity.Receipt.ProcessMessage = "Declined: the card was not accepted.";
             }
 
             if (!entity.Receipt.CashierDate.HasValue && entity.Balance() <= 0m)

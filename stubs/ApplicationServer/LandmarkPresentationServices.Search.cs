@@ -21,10 +21,13 @@ namespace Landmark.ServiceAgents
         /// <summary>
         /// The documents the filter finds, in the order of its OrderByClause. MaxResults above 0
         /// gives one page of that size (page FetchPage, counted from 1). The filter reports back
-        /// TotalCount, TotalRecordsReturnedForPaging and ExistsMoreResults.
+        /// TotalCount, TotalRecordsReturnedForPaging and ExistsMoreResults. A CommonValues search
+        /// answers the bounds and neighbours of the current document (see CommonValues).
         /// </summary>
         public List<SearchResult> GetSearchResults(SearchFilter filter)
         {
+            if (filter.SearchType == SearchTypeEnum.CommonValues)
+                return CommonValues(filter);
             List<SearchResult> all = Matches(filter).Select(x => ToResult(x.Key, x.Value, filter)).ToList();
             all = Sorted(all, filter.OrderByClause);
             int skip = filter.MaxResults > 0 ? Math.Max(filter.FetchPage - 1, 0) * filter.MaxResults : 0;
@@ -163,7 +166,8 @@ namespace Landmark.ServiceAgents
         /// The rows of a query as the JSON of a DataTable. The search-result reports
         /// (webresultsummary, webresultdetailed) list the documents of their "documentid"
         /// parameter (comma-separated ids); "partybyyear" lists the documents with a party whose
-        /// name holds "name", recorded in "year" when given.
+        /// name holds "name", recorded in "year" when given; "receipt" lists the receipt of the
+        /// order "orderid".
         /// </summary>
         public byte[] GetReportDataTable(Query query, List<QueryParameter> parameters = null)
         {
@@ -185,6 +189,8 @@ namespace Landmark.ServiceAgents
                 docs = SearchDocuments(new SearchFilter()).Where(d => (d.DocumentNames ?? new List<DocumentName>()).Any(n => Like(n.FullName, name, SearchLikeTypeEnum.Contains))
                     && (!byYear || (d.RecordDate.HasValue && d.RecordDate.Value.Year == year))).OrderBy(d => d.RecordDate).ToList();
             }
+            else if (control == "receipt")
+                return ReceiptDataTable(query, param("orderid"));
             else
                 throw NotYet();
 

@@ -123,12 +123,100 @@ namespace LandmarkWeb.Tests
             Assert.Equal(answer, c.PostAsync("Document/RequestRedaction", form).Result.Content.ReadAsStringAsync().Result);
         }
 
-        [Fact]
-        public void D7_WebReport_ReturnsItsRowsAsPdf()
+        /// <summary>The lines of text of a PDF the report stand-in writes.</summary>
+        private static string PdfText(byte[] pdf)
         {
-            byte[] pdf = Bytes(site.NewClient(), "Document/RunReport?queryId=101&parameters=" + Uri.EscapeDataString("[\"1,2\"]"));
-            Assert.True(PdfPages(pdf) >= 1);
-            Assert.Equal("No access to query", Get(site.NewClient(), "Document/RunReport?queryId=999&parameters="));
+            var text = new System.Text.StringBuilder();
+            string raw = System.Text.Encoding.GetEncoding(28591).GetString(pdf);
+            foreach (Match m in Regex.Matches(raw, "(?<!end)stream\r?\n"))
+            {
+                int start = m.Index + m.Length + 2, end = raw.IndexOf("endstream", start);
+                var inflated = new MemoryStream();
+                try
+                {
+                    using (var inflate = new System.IO.Compression.DeflateStream(new MemoryStream(pdf, start, end - start), System.IO.Compression.CompressionMode.Decompress))
+                        inflate.CopyTo(inflated);
+                }
+                catch (Exception e) when (e is IOException || e is InvalidDataException) { } // the zlib checksum, or a stream not deflated
+                text.Append(System.Text.Encoding.GetEncoding(28591).GetString(inflated.ToArray()));
+            }
+            return string.Join("\n", Regex.Matches(text.ToString(), @"\((.*?)\) Tj").Cast<Match>().Select(x => x.Groups[1].Value));
+        }
+
+        [Fact]
+        public void D7_WebReportListedForItsRight_RunsWithItsRows_AndTheReceiptOfAnOrder()
+        {
+            HttpClient c = site.NewClient();
+            Assert.Equal("", Post(c, "Report/GetQueries", ""));
+            Post(c, "Account/LogOn", "UserName=CLERK1&Password=Clerk%232024");
+            Assert.Contains("\"Description\":\"Documents of a Party\",\"Id\":105", Post(c, "Report/GetQueries", ""));
+            string rows = PdfText(Bytes(c, "Document/RunReport?queryId=105&parameters=" + Uri.EscapeDataString("[\"DOE JANE\",\"2021\"]")));
+            Assert.Contains("2 | 2021000102 |", rows);
+            Assert.Contains("2 row\\(s\\)", rows);
+            string receipt = PdfText(Bytes(c, "Document/ShowReceipt?request=" + Crypto.Encrypt(new Dictionary<string, string> { { "orderid", "900" } })));
+            Assert.Contains("900 | 5001 | 06/03/2024 09:35:00 | MORTGAGE 2021000102 | 5", receipt);
+            Assert.Contains("Payment Cash SUCCESS | 6", receipt);
+            Assert.Equal("No access to query", Get(c, "Document/RunReport?queryId=999&parameters="));
+        }
+
+        [Theory]
+        [InlineData("Page", "1001/10", 1, 0, 2)]
+        [InlineData("Page", "1500/12", 14, 13, 0)]
+        [InlineData("Cfn", "2020000900", 11, 0, 1)]
+        [InlineData("Cfn", "2024000480", 14, 13, 0)]
+        public void D1_NavigationByBookPageAndByCfn_MovesToTheNeighbour_AndStopsAtTheEnds(string kind, string typed, int id, int prev, int next)
+        {
+            HttpClient c = Searched();
+            Assert.Equal(id.ToString(), Get(c, kind == "Page" ? "Document/DirectNavByBookPage?bookType=1&bookPageNumber=" + typed : "Document/DirectNavByCFN?cfnNumber=" + typed));
+            string html = Get(c, "Document/Index?id=" + id + "&row=1");
+            Func<string, string> linked = side => Regex.Match(html, "href=\"/Document/Index/(\\d+)[^\"]*\" id=\"" + side + kind + "Document\"").Groups[1].Value;
+            Assert.Equal(prev == 0 ? "" : prev.ToString(), linked("prev"));
+            Assert.Equal(next == 0 ? "" : next.ToString(), linked("next"));
+        }
+
+        [Theory]
+        [InlineData("Document/GetDocumentImage?documentId=999&pageNum=1")]
+        [InlineData("Search/Document?id=1999999999")]
+        public void UnknownDocument_AnswersTheNoImagePicture(string url)
+        {
+            Assert.Equal(File.ReadAllBytes(Path.Combine(site.RepoRoot, "src", "images", "samples", "noImage.png")), Bytes(Searched(), url));
+        }
+
+        /// <summary>The quantity subscriber viewer@example.com, in this process with quantity subscriptions on.</summary>
+        [Theory]
+        [InlineData("false", 3, 2099, "Show Image (Bank=3)", "true")]
+        [InlineData("false", 0, 2099, "Subscription Bank Empty", "false")]
+        [InlineData("false", 3, 2020, "Subscription Expired on", "false")]
+        [InlineData("true", 3, 2099, null, null)]   // anonymous carts on the internal web: no bank in play
+        public void D5_ViewThisImageButtonFace_ByBankAndDate_AndAViewShowsTheImage(string anonymousCart, int bank, int paidToYear, string face, string enabled)
+        {
+            var connection = GlobalConnectionSingleton.GetInstance().ActiveConnection;
+            string was = connection.AllowAnonymousShoppingCart;
+            connection.AllowAnonymousShoppingCart = anonymousCart;
+            try
+            {
+                using (var run = new SubscriptionTests.InProcess("viewer@example.com", true))
+                {
+                    run.User.SubscriptionBank = bank;
+                    run.User.PaidToDate = new DateTime(paidToYear, 12, 31);
+                    Main<WebUser>.Change(run.User);
+                    Func<LandmarkWeb.Controllers.ShowViewThisImageProperties> faceOf = () => (LandmarkWeb.Controllers.ShowViewThisImageProperties)run.Controller<LandmarkWeb.Controllers.DocumentController>().ViewThisImageButtonFace("2").Data;
+                    var before = faceOf();
+                    Assert.StartsWith(face ?? "", before.showViewThisImageText);
+                    Assert.Equal(face == null ? "false" : "true", before.showViewThisImageButton);
+                    Assert.Equal(enabled ?? "na", before.enableViewThisImageButton);
+                    if (enabled == "true")
+                    {
+                        run.Controller<LandmarkWeb.Controllers.DocumentController>().ViewThisImageUpdate("2");
+                        Assert.Equal(bank - 1, Main<WebUser>.GetById(run.User.Id).SubscriptionBank);
+                        Assert.Equal("true", faceOf().showDocumentImage);
+                    }
+                }
+            }
+            finally
+            {
+                connection.AllowAnonymousShoppingCart = was;
+            }
         }
 
         [Fact]

@@ -5,6 +5,14 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text.RegularExpressions;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.SessionState;
+using Landmark.Domain.MainModule.Entities;
+using Landmark.Domain.MainModule.Entities.Business.Aggregates.Payment;
+using Landmark.ServiceAgents;
+using LandmarkWeb.Controllers;
+using LandmarkWeb.Models.ECommerce;
 using Xunit;
 
 namespace LandmarkWeb.Tests
@@ -100,6 +108,17 @@ namespace LandmarkWeb.Tests
         }
 
         [Fact]
+        public void U4_BankPage_WithTheSeedsMonthlySettings_TellsOfTheSettingAndTheCardIsDeclined()
+        {
+            HttpClient client = LogOn("bank@example.com", "Bank#123");
+            string page = "SubscriberMaintenanceOnQuantity/SubscriberOnQuantityIndex";
+            string html = Get(client, page);
+            Assert.Contains("Error in setting ECommerce or SubsriptionsAreBasedOnQuantities.", html);
+            Assert.Contains("50 for $100.00", html);
+            Assert.Contains("the card was not accepted.", Submit(client, page, page, "FeeListID=100.00&AmountDisplay=100.00&" + Card + "&buttonPayCreditCart=Pay"));
+        }
+
+        [Fact]
         public void U5_SubAccount_AddedWithMonthsPaidFromEscrow_FollowsMastersRules()
         {
             HttpClient client = LogOn("master@example.com", "Master#123");
@@ -160,6 +179,279 @@ namespace LandmarkWeb.Tests
             string done = Submit(client, "ServiceRequest/PaymentIndex?orderId=" + orderId, "ServiceRequest/PaymentIndex", "PaymentTypeId=3&AmountDisplay=25.00");
             Assert.Contains("Service request order " + orderId + " is paid.", done);
             Assert.Matches("<td>" + orderId + "</td><td>Service Buyer</td>.*?<td>Yes</td>", Regex.Replace(Get(client, "ServiceRequest/Index"), "\\s+", " "));
+        }
+
+        // In-process: the site's own controllers and models run in this process, where the test
+        // approves the card processor stand-in's charges (the site over HTTP always declines).
+
+        [Fact]
+        public void U3_PaidCard_MovesPaidToDateByTheMonthsBought()
+        {
+            using (var run = new InProcess("subscriber@example.com"))
+            {
+                var result = (ViewResult)run.Controller<SubscriberMaintenanceController>("buttonPayCreditCart=Pay").SubscriberIndex(run.Model(Card + "&CreditCardSelectedMonthsToPay=03&AmountDisplay=30"), run.Form("TotalAmountHiddenControl=$30.00"));
+                Assert.Equal("~/Views/SubscriberMaintenance/SubscriberIndexReceipt.cshtml", result.ViewName);
+                Assert.Equal(DateTime.Today.AddMonths(3), Main<WebUser>.GetById(run.User.Id).PaidToDate.Value.Date);
+            }
+        }
+
+        [Fact]
+        public void U6_PaidCard_DepositRaisesTheEscrowBalanceByTheAmount()
+        {
+            using (var run = new InProcess("escrow@example.com"))
+            {
+                var result = (ViewResult)run.Controller<EscrowBalanceController>().EscrowIndex(run.Model(Card + "&AmountDisplay=50.00"), run.Form(""), "Deposit", null);
+                Assert.Equal("~/Views/Cart/EscrowIndexReceipt.cshtml", result.ViewName);
+                Assert.Equal(50m, Main<Agent>.GetById(Main<WebUser>.GetById(run.User.Id).AgentId.Value).EscrowBalance);
+            }
+        }
+
+        [Fact]
+        public void U4_PaidBankPurchase_SetsTheBankAndPaidToDate_SubAccountFollows_ViewingTakesOneFromTheMaster()
+        {
+            using (var run = new InProcess("master@example.com", true))
+            {
+                run.User.SubscriptionBank = 7;
+                Main<WebUser>.Change(run.User);
+                run.Controller<SubscriberMaintenanceOnQuantityController>().SubscriberOnQuantityIndex();
+                var result = (ViewResult)run.Controller<SubscriberMaintenanceOnQuantityController>("buttonPayCreditCart=Pay").SubscriberOnQuantityIndex(run.Model(Card + "&AmountDisplay=100.00"), run.Form("FeeListID=100.00"));
+                Assert.Equal("~/Views/SubscriberMaintenanceOnQuantity/SubscriberIndexOnQuantityReceipt.cshtml", result.ViewName);
+                WebUser master = Main<WebUser>.GetById(run.User.Id);
+                Assert.Equal(50, master.SubscriptionBank);
+                Assert.Equal(DateTime.Today.AddMonths(1).AddDays(1).AddMinutes(-1), master.PaidToDate.Value, TimeSpan.FromSeconds(1)); // 23:59 a month ahead
+                Assert.Equal(master.PaidToDate, Main.Instance().GetWebUserByEmail("sub1@example.com").PaidToDate);
+                Assert.Equal(7, Main<SubscriptionHistory>.GetAll().Last(x => x.WebUserId == master.Id).UnusedBank); // the bank the purchase ended
+
+                run.LogOn("sub1@example.com");
+                run.Controller<DocumentController>().ViewThisImageUpdate("1");
+                Assert.Equal(49, Main<WebUser>.GetById(master.Id).SubscriptionBank);
+            }
+        }
+
+        [Theory]
+        [InlineData(false, 3, 0, 30.00)]   // monthly: the subscriber fee of 10.00 a month
+        [InlineData(true, 10, 0, 25.00)]   // quantity: bank fee for 10 documents, one month
+        [InlineData(true, 50, 3, 300.00)]  // quantity: bank fee for 50 documents, three months
+        public void SetMonthsToSubscribe_PricesTheTierForTheMonths(bool quantity, int tier, int months, decimal total)
+        {
+            using (var run = new InProcess("bank@example.com", quantity))
+            {
+                Order order = Main.Instance().OrderService.GetWebUserMonthlyOrder(run.User.Id, 1);
+                if (months == 0)
+                    Main.Instance().SetMonthsToSubscribe(order, tier);
+                else
+                    Main.Instance().SetMonthsToSubscribeWithMultiple(order, tier, months);
+                Assert.Equal(total, order.TotalFees());
+                Assert.Equal(months == 0 ? 1 : months, order.Documents[0].SubscriptionMonths);
+            }
+        }
+
+        [Theory]
+        [InlineData(5, 4)]
+        [InlineData(999999, 999999)]  // unlimited
+        [InlineData(888888, 888888)]  // unlimited corporate
+        public void DecrementBank_TakesOneUnlessTheBankIsUnlimited(int bank, int left)
+        {
+            using (var run = new InProcess("bank@example.com"))
+            {
+                run.User.SubscriptionBank = bank;
+                Main<WebUser>.Change(run.User);
+                SubscriberMaintenanceOnQuantityController.DecrementBank(run.User.Id);
+                Assert.Equal(left, Main<WebUser>.GetById(run.User.Id).SubscriptionBank);
+            }
+        }
+
+        [Theory]
+        [InlineData(true, true, true)]
+        [InlineData(true, false, false)]   // an inactive sub-account keeps its date
+        [InlineData(false, true, false)]   // monthly subscriptions: only while sub-account months are free
+        public void SubAccounts_FollowTheMastersPaidToDate(bool quantity, bool active, bool follows)
+        {
+            using (var run = new InProcess("master@example.com", quantity))
+            {
+                WebUser sub = Main.Instance().GetWebUserByEmail("sub1@example.com");
+                sub.Active = active;
+                sub.PaidToDate = new DateTime(2001, 1, 1);
+                Main<WebUser>.Change(sub);
+                SubscriberMaintenanceOnQuantityController.UpdatedPaidToDateOfSubAccounts(run.User.Id);
+                Assert.Equal(follows ? run.User.PaidToDate : sub.PaidToDate, Main<WebUser>.GetById(sub.Id).PaidToDate);
+                sub.Active = true;
+                Main<WebUser>.Change(sub);
+            }
+        }
+
+        /// <summary>
+        /// A request of the site in this process: HttpContext.Current with a session logged on as
+        /// the user (by the site's own SetUserSessionInfo) and the card processor stand-in approving
+        /// charges until disposed; with quantity, this process's settings switch to subscriptions
+        /// based on quantities paid with the bank fee until disposed.
+        /// </summary>
+        internal sealed class InProcess : IDisposable
+        {
+            private readonly bool quantity;
+
+            public InProcess(string email, bool quantity = false)
+            {
+                this.quantity = quantity;
+                if (quantity)
+                    Settings("true", "SUBBANK");
+                // Outside a web host Mono reads the web configuration only while HttpContext.Current
+                // is null: the cache, the model metadata and the XML serializer of the connection
+                // read theirs once, here, before it is set.
+                HttpRuntime.Cache["Current.Settings"] = MvcApplication.Settings;
+                ModelMetadataProviders.Current.GetMetadataForType(null, typeof(CreditCardInformationModel));
+                GlobalConnectionSingleton.GetInstance();
+                HttpContext.Current = new HttpContext(new HttpRequest("", "http://127.0.0.1/", ""), new HttpResponse(TextWriter.Null));
+                SessionStateUtility.AddHttpSessionStateToContext(HttpContext.Current, new HttpSessionStateContainer("test", new SessionStateItemCollection(),
+                    new HttpStaticObjectsCollection(), 20, true, HttpCookieMode.UseCookies, SessionStateMode.InProc, false));
+                CardProcessorStandIn.ApproveCharges = true;
+                try
+                {
+                    LogOn(email);
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
+            }
+
+            public WebUser User { get; private set; }
+
+            public void LogOn(string email)
+            {
+                User = Main.Instance().GetWebUserByEmail(email);
+                AccountController.SetUserSessionInfo(true, email, 1, User.Id, User.AgentId.GetValueOrDefault().ToString());
+                HttpContext.Current.Session["InitialSubscriberLevel"] = User.SubscriberLevel;
+            }
+
+            public T Controller<T>(string buttons = "") where T : Controller, new()
+            {
+                var controller = new T();
+                controller.ControllerContext = new ControllerContext(new Context(HttpUtility.ParseQueryString(buttons)), new System.Web.Routing.RouteData(), controller);
+                controller.Url = new UrlHelper(controller.ControllerContext.RequestContext);
+                return controller;
+            }
+
+            public FormCollection Form(string form)
+            {
+                return new FormCollection(HttpUtility.ParseQueryString(form));
+            }
+
+            /// <summary>The model bound from the form fields as the site binds a post.</summary>
+            public CreditCardInformationModel Model(string form)
+            {
+                var context = new ModelBindingContext
+                {
+                    ModelMetadata = ModelMetadataProviders.Current.GetMetadataForType(null, typeof(CreditCardInformationModel)),
+                    ValueProvider = new NameValueCollectionValueProvider(HttpUtility.ParseQueryString(form), System.Globalization.CultureInfo.InvariantCulture)
+                };
+                return (CreditCardInformationModel)new DefaultModelBinder().BindModel(Controller<HomeController>().ControllerContext, context);
+            }
+
+            public void Dispose()
+            {
+                CardProcessorStandIn.ApproveCharges = false;
+                HttpContext.Current = null;
+                if (quantity)
+                    Settings("false", "SUBMONTH");
+            }
+
+            private static void Settings(string quantity, string fee)
+            {
+                foreach (var pair in new[] { Tuple.Create("GetSubsriptionsAreBasedOnQuantities", quantity), Tuple.Create("GetSubscriberPaymentFeeCode", fee) })
+                {
+                    Setting setting = Main<Setting>.GetAll().FirstOrDefault(x => x.SettingName == pair.Item1) ?? new Setting { SettingName = pair.Item1 };
+                    setting.SettingValue = pair.Item2;
+                    Main<Setting>.Change(setting);
+                }
+                MvcApplication.Settings = null;
+                Main.Instance().GetSettingValue = null;
+            }
+        }
+
+        /// <summary>The request context of a controller: the session of HttpContext.Current, the
+        /// posted buttons as the request's parameters, and the site's application state.</summary>
+        private sealed class Context : HttpContextWrapper
+        {
+            private readonly Request request;
+
+            public Context(System.Collections.Specialized.NameValueCollection buttons) : base(HttpContext.Current)
+            {
+                request = new Request { Values = buttons };
+            }
+
+            public override HttpRequestBase Request
+            {
+                get { return request; }
+            }
+
+            public override HttpApplicationStateBase Application
+            {
+                get { return new ApplicationState(); }
+            }
+
+            public override HttpResponseBase Response
+            {
+                get { return new Response(); }
+            }
+        }
+
+        private sealed class Request : HttpRequestBase
+        {
+            private readonly System.Collections.Specialized.NameValueCollection empty = new System.Collections.Specialized.NameValueCollection();
+            public System.Collections.Specialized.NameValueCollection Values;
+
+            public override System.Collections.Specialized.NameValueCollection Params
+            {
+                get { return Values; }
+            }
+
+            public override System.Collections.Specialized.NameValueCollection QueryString
+            {
+                get { return empty; }
+            }
+
+            public override System.Collections.Specialized.NameValueCollection ServerVariables
+            {
+                get { return empty; }
+            }
+
+            public override Uri Url
+            {
+                get { return new Uri("http://127.0.0.1/"); }
+            }
+
+            public override string ApplicationPath
+            {
+                get { return "/"; }
+            }
+
+            public override HttpBrowserCapabilitiesBase Browser
+            {
+                get { return new HttpBrowserCapabilitiesWrapper(new HttpBrowserCapabilities { Capabilities = new System.Collections.Hashtable { { "browser", "Test" } } }); }
+            }
+        }
+
+        private sealed class Response : HttpResponseWrapper
+        {
+            public Response() : base(HttpContext.Current.Response)
+            {
+            }
+
+            public override string ApplyAppPathModifier(string virtualPath)
+            {
+                return virtualPath;
+            }
+        }
+
+        private sealed class ApplicationState : HttpApplicationStateBase
+        {
+            public override object this[string name]
+            {
+                get { return "false"; }
+                set { }
+            }
         }
     }
 }

@@ -43,7 +43,7 @@ namespace Landmark.Domain.MainModule.Entities
         public long? AgentId { get; set; }
         public long? MasterAccountId { get; set; }
         public int SubscriberLevel { get; set; }
-        public int SubscriptionBank { get; set; }
+        public int? SubscriptionBank { get; set; }
         public string SubscriptionType { get; set; }
         public DateTime? PaidToDate { get; set; }
         public int LoginCount { get; set; }

@@ -24,7 +24,7 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.Serializer.OSInfo
         public string LogType { get; set; }
 
         /// <summary>
-        /// Where the entry comes from; the site sets "Landmark Web: " and the computer name.
+        /// Where the entry comes from; the site sets its own name and the computer name.
         /// </summary>
         public string LogSource { get; set; }
 
