@@ -1,5 +1,4 @@
 using System;
-using System.Web;
 using System.Web.Mvc;
 using Landmark.Domain.MainModule.Entities;
 using Landmark.ServiceAgents;

@@ -343,19 +343,6 @@ namespace Landmark.ServiceAgents
             return Store.GetById<DocumentGA>(documentId);
         }
 
-
-
-
-
-
-
-
-
-        #endregion
-
-        #region IOrderService: requests and subscriptions
-
-
         #endregion
 
         #region IWorkerService
@@ -369,7 +356,6 @@ namespace Landmark.ServiceAgents
         #endregion
 
         #region ISearchService
-
 
         public List<Document> GetSearchDocumentsForOrderHistory(List<long> documentIds)
         {

@@ -1,7 +1,7 @@
-using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
 using Xunit;
+using static LandmarkWeb.Tests.Web;
 
 namespace LandmarkWeb.Tests
 {
@@ -17,21 +17,6 @@ namespace LandmarkWeb.Tests
         public AlphaIndexTests(SiteFixture site)
         {
             this.site = site;
-        }
-
-        private static HttpResponseMessage Post(HttpClient client, string url, params string[] fields)
-        {
-            var pairs = new List<KeyValuePair<string, string>>();
-            for (int i = 0; i < fields.Length; i += 2)
-                pairs.Add(new KeyValuePair<string, string>(fields[i], fields[i + 1]));
-            return client.PostAsync(url, new FormUrlEncodedContent(pairs)).Result;
-        }
-
-        private static string Html(HttpResponseMessage response)
-        {
-            string html = response.Content.ReadAsStringAsync().Result;
-            Assert.True(response.StatusCode == HttpStatusCode.OK, (int)response.StatusCode + ":\n" + html);
-            return html;
         }
 
         private static string ImageUrl(string html)
@@ -56,16 +41,16 @@ namespace LandmarkWeb.Tests
         public void X1_AlphaIndex_OpensBook_PagesShowsImageAndDownloads()
         {
             HttpClient client = site.NewClient();
-            Assert.Contains("Deed Additions 1", Html(client.GetAsync("AlphaIndex").Result));
+            Assert.Contains("Deed Additions 1", GetHtml(client, "AlphaIndex"));
 
-            string html = Html(Post(client, "AlphaIndex", "SelectedAlpahIndex", "Deed Additions 1", "selectedCriteria", "", "selectedPageNavigateBy", "1", "pageCurrent", "0"));
+            string html = Html(PostForm(client, "AlphaIndex", "SelectedAlpahIndex", "Deed Additions 1", "selectedCriteria", "", "selectedPageNavigateBy", "1", "pageCurrent", "0"));
             Assert.Contains("1 of 12", html);
             AssertPng(client.GetAsync(ImageUrl(html)).Result);
 
-            html = Html(Post(client, "AlphaIndex", Page("Deed Additions 1", "Forward", 1, 1, "ASPEN GROVE")));
+            html = Html(PostForm(client, "AlphaIndex", Page("Deed Additions 1", "Forward", 1, 1, "ASPEN GROVE")));
             Assert.Contains("2 of 12", html);
 
-            using (HttpResponseMessage download = Post(client, "AlphaIndex", Page("Deed Additions 1", "Download", 1, 2, "ASPEN GROVE")))
+            using (HttpResponseMessage download = PostForm(client, "AlphaIndex", Page("Deed Additions 1", "Download", 1, 2, "ASPEN GROVE")))
             {
                 Assert.Equal(HttpStatusCode.OK, download.StatusCode);
                 Assert.EndsWith(".tif", download.Content.Headers.ContentDisposition.FileName.Trim('"'));
@@ -82,7 +67,7 @@ namespace LandmarkWeb.Tests
         [InlineData("Search", 1, 1, "BIRCH", "2 of 12", "Criteria BIRCH was not found.")]
         public void X1_AlphaIndex_PagingStopsAtTheEnds_AndSearchFindsThePage(string button, int navigateBy, int current, string criteria, string expected, string message)
         {
-            string html = Html(Post(site.NewClient(), "AlphaIndex", Page("Deed Additions 1", button, navigateBy, current, criteria)));
+            string html = Html(PostForm(site.NewClient(), "AlphaIndex", Page("Deed Additions 1", button, navigateBy, current, criteria)));
             Assert.Contains(">" + expected + "<", html);
             if (message != null)
                 Assert.Contains(message, html);
@@ -94,8 +79,8 @@ namespace LandmarkWeb.Tests
         public void X1_AlphaIndexLand_ShowsLandPageImage()
         {
             HttpClient client = site.NewClient();
-            Assert.Contains("Deed Lands 1", Html(client.GetAsync("AlphaIndexLand/AlphaIndexLand").Result));
-            string html = Html(Post(client, "AlphaIndexLand", "SelectedAlpahIndex", "Deed Lands 1", "selectedCriteria", "", "selectedPageNavigateBy", "1", "pageCurrent", "0"));
+            Assert.Contains("Deed Lands 1", GetHtml(client, "AlphaIndexLand/AlphaIndexLand"));
+            string html = Html(PostForm(client, "AlphaIndexLand", "SelectedAlpahIndex", "Deed Lands 1", "selectedCriteria", "", "selectedPageNavigateBy", "1", "pageCurrent", "0"));
             Assert.Contains("1 of 4", html);
             AssertPng(client.GetAsync(ImageUrl(html)).Result);
         }
@@ -107,17 +92,17 @@ namespace LandmarkWeb.Tests
         {
             HttpClient client = site.NewClient();
             string controller = searchUrl.Split('/')[0], post = searchUrl.Replace("IndexPost", "ImageIndexPost");
-            Assert.Contains("MAPLE RIDGE", client.GetAsync(controller + "/GetAdditions?AlphaSearchType=Addition&AlphaIndexType=Deed&AdditionName=ma").Result.Content.ReadAsStringAsync().Result);
+            Assert.Contains("MAPLE RIDGE", Get(client, controller + "/GetAdditions?AlphaSearchType=Addition&AlphaIndexType=Deed&AdditionName=ma"));
 
-            string html = Html(Post(client, searchUrl, "AlphaSearchType", "Addition", "AlphaIndexType", "Deed", "ReqAddition", "maple ridge"));
+            string html = Html(PostForm(client, searchUrl, "AlphaSearchType", "Addition", "AlphaIndexType", "Deed", "ReqAddition", "maple ridge"));
             Assert.Contains("<td>DA1</td><td>9</td>", html);
 
-            html = Html(client.GetAsync(controller + "/ViewImage?documentId=9").Result);
+            html = GetHtml(client, controller + "/ViewImage?documentId=9");
             Assert.Contains("Page 9 of 12.", html);
             Assert.Contains("data:image/png;base64,iVBOR", html);
 
-            Assert.Contains("Page: 10 of 12.", Html(Post(client, post, "GoToBook", "", "GoToPage", "", "Forward", "Forward")));
-            using (HttpResponseMessage download = Post(client, post, "GoToBook", "", "GoToPage", "", "Download", "Download"))
+            Assert.Contains("Page: 10 of 12.", Html(PostForm(client, post, "GoToBook", "", "GoToPage", "", "Forward", "Forward")));
+            using (HttpResponseMessage download = PostForm(client, post, "GoToBook", "", "GoToPage", "", "Download", "Download"))
             {
                 Assert.Contains("_Book_DA1_Page_10.tif", download.Content.Headers.ContentDisposition.FileName);
             }
@@ -131,7 +116,7 @@ namespace LandmarkWeb.Tests
         [InlineData("AlphaSearchM2/AlphaSearchIndexPostM2", "Addition", "NO SUCH PLACE", "", null)]
         public void X2_AlphaSearch_FindsOrMisses(string searchUrl, string type, string addition, string section, string expected)
         {
-            string html = Html(Post(site.NewClient(), searchUrl, "AlphaSearchType", type, "AlphaIndexType", "Deed", "ReqAddition", addition,
+            string html = Html(PostForm(site.NewClient(), searchUrl, "AlphaSearchType", type, "AlphaIndexType", "Deed", "ReqAddition", addition,
                 "ReqSection", section, "ReqTownship", section == "" ? "" : "11", "ReqRange", section == "" ? "" : "6"));
             if (expected == null)
                 Assert.Contains("No results found.", html);
@@ -151,10 +136,10 @@ namespace LandmarkWeb.Tests
         public void X2_AlphaSearch_PagingStopsAtTheEnds(string addition, int documentId, string button, string expected)
         {
             HttpClient client = site.NewClient();
-            Html(Post(client, "AlphaSearch/AlphaSearchIndexPost", "AlphaSearchType", "Addition", "AlphaIndexType", "Deed", "ReqAddition", addition));
-            Html(client.GetAsync("AlphaSearch/ViewImage?documentId=" + documentId).Result);
+            Html(PostForm(client, "AlphaSearch/AlphaSearchIndexPost", "AlphaSearchType", "Addition", "AlphaIndexType", "Deed", "ReqAddition", addition));
+            GetHtml(client, "AlphaSearch/ViewImage?documentId=" + documentId);
             string[] form = button.StartsWith("GoToBook=") ? new[] { "GoToBook", button.Substring(9), "GoToPage", "" } : new[] { "GoToBook", "", "GoToPage", "", button, button };
-            string html = Html(Post(client, "AlphaSearch/AlphaSearchImageIndexPost", form));
+            string html = Html(PostForm(client, "AlphaSearch/AlphaSearchImageIndexPost", form));
             Assert.Contains(expected, html);
         }
     }

@@ -10,6 +10,7 @@ using Landmark.Domain.MainModule.Entities.Business.Imaging;
 using Landmark.ServiceAgents;
 using LandmarkWeb.Helpers;
 using Xunit;
+using static LandmarkWeb.Tests.Web;
 using Crypto = Landmark.Infrastructure.CrossCutting.Utility.Crypto.Crypto;
 
 namespace LandmarkWeb.Tests
@@ -41,7 +42,7 @@ namespace LandmarkWeb.Tests
         private static byte[] Bytes(HttpClient c, string url) => c.GetByteArrayAsync(url).Result;
 
         private static string Post(HttpClient c, string url, string form) =>
-            c.PostAsync(url, new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result.Content.ReadAsStringAsync().Result;
+            c.PostAsync(url, Encoded(form)).Result.Content.ReadAsStringAsync().Result;
 
         private static int PdfPages(byte[] pdf)
         {

@@ -6,6 +6,7 @@ using System.Net.Http.Headers;
 using System.Text.RegularExpressions;
 using Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation;
 using Xunit;
+using static LandmarkWeb.Tests.Web;
 
 namespace LandmarkWeb.Tests
 {
@@ -23,20 +24,6 @@ namespace LandmarkWeb.Tests
         public ERecordingTests(SiteFixture site)
         {
             this.site = site;
-        }
-
-        private static HttpResponseMessage Post(HttpClient client, string url, IEnumerable<string> fields)
-        {
-            string[] f = fields.ToArray();
-            var pairs = Enumerable.Range(0, f.Length / 2).Select(i => new KeyValuePair<string, string>(f[2 * i], f[2 * i + 1]));
-            return client.PostAsync(url, new FormUrlEncodedContent(pairs)).Result;
-        }
-
-        private static string Html(HttpResponseMessage response)
-        {
-            string html = response.Content.ReadAsStringAsync().Result;
-            Assert.True(response.StatusCode == HttpStatusCode.OK, (int)response.StatusCode + ":\n" + html);
-            return html;
         }
 
         private static string Upload(HttpClient client, string url, string name = "scan.tif", params string[] fields)
@@ -59,10 +46,9 @@ namespace LandmarkWeb.Tests
             if (agent == null)
             {
                 agent = site.NewClient();
-                Html(agent.GetAsync("Account/LogOn").Result);
-                Html(Post(agent, "Account/LogOn", new[] { "UserName", "records@sample-title.example", "Password", "Record#2024" }));
+                LogOn(agent, "records@sample-title.example", "Record#2024");
             }
-            Html(agent.GetAsync("SubmitOrder/Index?bNew=true").Result);
+            GetHtml(agent, "SubmitOrder/Index?bNew=true");
             return agent;
         }
 
@@ -90,16 +76,16 @@ namespace LandmarkWeb.Tests
         private static string SubmitTwoDocuments(HttpClient client)
         {
             string first = Upload(client, "SubmitOrder/UploadImportImage");
-            Assert.Contains("Document 2", Html(Post(client, "SubmitOrder/LoadDocumentByIndex", Doc(0, 1, first).Concat(new[] { "NextDocIndex", "1" }))));
+            Assert.Contains("Document 2", Html(PostForm(client, "SubmitOrder/LoadDocumentByIndex", Doc(0, 1, first).Concat(new[] { "NextDocIndex", "1" }))));
             string second = Upload(client, "SubmitOrder/UploadImportImage");
-            return Html(Post(client, "SubmitOrder/Index", Doc(1, 2, second, grantor: "LENDER").Concat(new[] { "NextDocIndex", "1", "buttonSubmitSubmitOrder", "Submit" })));
+            return Html(PostForm(client, "SubmitOrder/Index", Doc(1, 2, second, grantor: "LENDER").Concat(new[] { "NextDocIndex", "1", "buttonSubmitSubmitOrder", "Submit" })));
         }
 
         private static string Pay(HttpClient client, params string[] fields)
         {
-            string page = Html(client.GetAsync("SubmitOrderPayment/PaymentIndex").Result);
-            string token = Regex.Match(page, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-            return Html(Post(client, "SubmitOrderPayment/PaymentIndex", new[] { "__RequestVerificationToken", token, "AmountDisplay", "20.00" }.Concat(fields)));
+            string page = GetHtml(client, "SubmitOrderPayment/PaymentIndex");
+            string token = Token(page);
+            return Html(PostForm(client, "SubmitOrderPayment/PaymentIndex", new[] { "__RequestVerificationToken", token, "AmountDisplay", "20.00" }.Concat(fields)));
         }
 
         [Fact]
@@ -109,21 +95,21 @@ namespace LandmarkWeb.Tests
             string file = Upload(client, "SubmitOrder/UploadImportImage");
             byte[] pdf = client.GetAsync("SubmitOrder/GetImportPreview?filename=" + file).Result.Content.ReadAsByteArrayAsync().Result;
             Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(pdf, 0, 4));
-            Assert.Contains("Parcel ID", Html(Post(client, "SubmitOrder/LoadDocumentByIndex",
+            Assert.Contains("Parcel ID", Html(PostForm(client, "SubmitOrder/LoadDocumentByIndex",
                 new[] { "SharedProperties.DocumentLimit", "5", "CurrentDocument.Index", "0", "CurrentDocument.DocumentTypeId", "1", "NextDocIndex", "0" })));
-            Assert.Contains("Subdivision", Html(client.GetAsync("SubmitOrder/BlankGroupLegalEditor?groupLegalIndex=1&docIndex=0").Result));
-            Assert.Contains("GrantorNames[1].LastName", Html(client.GetAsync("SubmitOrder/BlankNameEditorRow?nameIndex=1&nameType=0&docIndex=0").Result));
+            Assert.Contains("Subdivision", GetHtml(client, "SubmitOrder/BlankGroupLegalEditor?groupLegalIndex=1&docIndex=0"));
+            Assert.Contains("GrantorNames[1].LastName", GetHtml(client, "SubmitOrder/BlankNameEditorRow?nameIndex=1&nameType=0&docIndex=0"));
 
             Assert.Contains("$20.00", SubmitTwoDocuments(client));
-            Assert.Contains("Project", Html(Post(client, "SubmitOrderPayment/PaymentEntryEditor", new[] { "PaymentTypeId", "5" })));
+            Assert.Contains("Project", Html(PostForm(client, "SubmitOrderPayment/PaymentEntryEditor", new[] { "PaymentTypeId", "5" })));
             string done = Pay(client, "PaymentTypeId", "5", "ProjectAccountId", "1");
             string order = Regex.Match(done, "Your eRecording order (\\d+) has been submitted").Groups[1].Value;
             Assert.NotEqual("", order);
 
-            string history = Html(client.GetAsync("eRecordOrderHistory").Result);
+            string history = GetHtml(client, "eRecordOrderHistory");
             Assert.Contains("SubmitOrder/OrderDetail/" + order, history);
             Assert.Contains("LENDER, ANN", history);
-            string detail = Html(client.GetAsync("SubmitOrder/OrderDetail/" + order).Result);
+            string detail = GetHtml(client, "SubmitOrder/OrderDetail/" + order);
             Assert.Contains("Status: POSTED", detail);
             Assert.Contains("7 OAK HILLS", detail);
             Assert.Contains("SELLER, ANN; BUYER, BOB", detail);
@@ -139,9 +125,9 @@ namespace LandmarkWeb.Tests
         {
             HttpClient client = NewSubmission();
             string first = Upload(client, "SubmitOrder/UploadImportImage");
-            Html(Post(client, "SubmitOrder/LoadDocumentByIndex", Doc(0, 1, first).Concat(new[] { "NextDocIndex", "1" })));
+            Html(PostForm(client, "SubmitOrder/LoadDocumentByIndex", Doc(0, 1, first).Concat(new[] { "NextDocIndex", "1" })));
             string second = Upload(client, "SubmitOrder/UploadImportImage");
-            string html = Html(Post(client, "SubmitOrder/Index", Doc(1, 2, second, parcel, grantor, lot, pages).Concat(new[] { "NextDocIndex", "1", "buttonSubmitSubmitOrder", "Submit" })));
+            string html = Html(PostForm(client, "SubmitOrder/Index", Doc(1, 2, second, parcel, grantor, lot, pages).Concat(new[] { "NextDocIndex", "1", "buttonSubmitSubmitOrder", "Submit" })));
             Assert.Contains(WebUtility.HtmlEncode(message), html);
             Assert.Contains("eRecording Submission", html);
         }
@@ -150,7 +136,7 @@ namespace LandmarkWeb.Tests
         public void E1_Submission_WithoutAnImage_IsRefused()
         {
             HttpClient client = NewSubmission();
-            string html = Html(Post(client, "SubmitOrder/Index", Doc(0, 1, "").Concat(new[] { "NextDocIndex", "0", "buttonSubmitSubmitOrder", "Submit" })));
+            string html = Html(PostForm(client, "SubmitOrder/Index", Doc(0, 1, "").Concat(new[] { "NextDocIndex", "0", "buttonSubmitSubmitOrder", "Submit" })));
             Assert.Contains("Document 1 is missing an uploaded image.", html);
         }
 
@@ -174,8 +160,8 @@ namespace LandmarkWeb.Tests
             HttpClient client = site.NewClient();
             string json = Upload(client, "WebCaptureHandler.ashx", "capture-test.tif", "contentType", "eRecordings", "contentTypeDocumentClass", "Orders", "contentTypeDescription", "test");
             string id = Regex.Match(json, "\"id\":\"([0-9a-f-]{36})\"").Groups[1].Value;
-            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(System.Environment.GetEnvironmentVariable("SITE") ?? System.IO.Path.Combine(site.RepoRoot, "src"), "App_Data", "DocumentStore", "eRecordings", "Orders", id + ".tif")), json);
-            Assert.Contains("\"pageCount\":1", Html(client.GetAsync("WebDocViewer.ashx?document=capture-test.tif").Result));
+            Assert.True(System.IO.File.Exists(System.IO.Path.Combine(site.SiteFolder, "App_Data", "DocumentStore", "eRecordings", "Orders", id + ".tif")), json);
+            Assert.Contains("\"pageCount\":1", GetHtml(client, "WebDocViewer.ashx?document=capture-test.tif"));
             Assert.Equal("image/png", client.GetAsync("WebDocViewer.ashx?document=capture-test.tif&page=0").Result.Content.Headers.ContentType.MediaType);
         }
     }

@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Landmark.ServiceAgents;
 using LandmarkWeb.Models;
 using Xunit;
+using static LandmarkWeb.Tests.Web;
 
 namespace LandmarkWeb.Tests
 {
@@ -132,8 +133,7 @@ namespace LandmarkWeb.Tests
             Send(client, "MarriageIntro/Index", null);
             Send(client, "MarriageIntro/SubmitMarriageIntroLanguageSelect", "idSelectedLanguage=eEnglish");
             string html = Send(client, "MarriageIntro/SubmitMarriageIntro", "BrideAnswer=yes&GroomAnswer=yes&buttonSubmitMarriage=");
-            string token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
-            return Send(client, "MarriageKiosk/Save", "__RequestVerificationToken=" + Uri.EscapeDataString(token) + "&" + form + "&buttonSubmitSave=",
+            return Send(client, "MarriageKiosk/Save", "__RequestVerificationToken=" + Uri.EscapeDataString(Token(html)) + "&" + form + "&buttonSubmitSave=",
                 "MarriageKiosk?title=Marriage%20License");
         }
 
@@ -141,7 +141,7 @@ namespace LandmarkWeb.Tests
         {
             var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, new Uri(site.BaseAddress, path));
             if (form != null)
-                request.Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
+                request.Content = Encoded(form);
             if (referer != null)
                 request.Headers.Referrer = new Uri(site.BaseAddress, referer);
             using (HttpResponseMessage response = client.SendAsync(request).Result)

@@ -8,6 +8,7 @@ using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
+using static LandmarkWeb.Tests.Web;
 
 namespace LandmarkWeb.Tests
 {
@@ -203,7 +204,7 @@ namespace LandmarkWeb.Tests
         {
             var request = new HttpRequestMessage(method, path);
             if (form != null)
-                request.Content = new StringContent(form.Replace(" ", "+"), Encoding.UTF8, "application/x-www-form-urlencoded");
+                request.Content = Encoded(form.Replace(" ", "+"));
             using (HttpResponseMessage response = client.SendAsync(request).Result)
             {
                 string body = response.Content.ReadAsStringAsync().Result;
@@ -216,7 +217,7 @@ namespace LandmarkWeb.Tests
         {
             var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, path);
             if (form != null)
-                request.Content = new StringContent(form, Encoding.UTF8, "application/x-www-form-urlencoded");
+                request.Content = Encoded(form);
             using (HttpResponseMessage response = client.SendAsync(request).Result)
                 return response.Content.ReadAsByteArrayAsync().Result;
         }

@@ -1,9 +1,11 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Xunit;
 
@@ -23,6 +25,7 @@ namespace LandmarkWeb.Tests
         public SiteFixture()
         {
             RepoRoot = FindRepoRoot();
+            SiteFolder = Environment.GetEnvironmentVariable("SITE") ?? Path.Combine(RepoRoot, "src");
             Port = FreePort();
             BaseAddress = new Uri("http://127.0.0.1:" + Port + "/");
             LogFile = Path.Combine(RepoRoot, ".scratch", "site-" + Port + ".log");
@@ -48,6 +51,9 @@ namespace LandmarkWeb.Tests
 
         public string RepoRoot { get; }
 
+        /// <summary>The folder of the site that start.sh serves: SITE when set, else src.</summary>
+        public string SiteFolder { get; }
+
         public int Port { get; }
 
         public Uri BaseAddress { get; }
@@ -63,6 +69,27 @@ namespace LandmarkWeb.Tests
         public HttpClient NewClient()
         {
             return NewClient(new CookieContainer());
+        }
+
+        /// <summary>
+        /// The decoded text of the newest mail to the address whose subject holds the given text, from the
+        /// site's mail pickup folder.
+        /// </summary>
+        public string Mail(string to, string subject)
+        {
+            string folder = Path.Combine(SiteFolder, "App_Data", "mail");
+            foreach (string file in Directory.GetFiles(folder, "*.eml").OrderByDescending(File.GetLastWriteTimeUtc))
+            {
+                string text = File.ReadAllText(file).Replace("\r", "");
+                int split = text.IndexOf("\n\n", StringComparison.Ordinal);
+                string head = text.Substring(0, split), body = text.Substring(split + 2);
+                if (head.IndexOf(to, StringComparison.OrdinalIgnoreCase) < 0 || head.IndexOf(subject, StringComparison.OrdinalIgnoreCase) < 0)
+                {
+                    continue;
+                }
+                return head + "\n" + (head.Contains("base64") ? Encoding.UTF8.GetString(Convert.FromBase64String(body.Replace("\n", ""))) : body);
+            }
+            throw new InvalidOperationException("No mail to " + to + " about '" + subject + "' in " + folder);
         }
 
         public void Dispose()

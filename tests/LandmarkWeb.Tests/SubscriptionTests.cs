@@ -14,6 +14,7 @@ using Landmark.ServiceAgents;
 using LandmarkWeb.Controllers;
 using LandmarkWeb.Models.ECommerce;
 using Xunit;
+using static LandmarkWeb.Tests.Web;
 
 namespace LandmarkWeb.Tests
 {
@@ -46,44 +47,32 @@ namespace LandmarkWeb.Tests
                 if (!Clients.TryGetValue(site.Port + user, out client))
                 {
                     Clients[site.Port + user] = client = site.NewClient();
-                    Post(client, "Account/LogOn", "UserName=" + WebUtility.UrlEncode(user) + "&Password=" + WebUtility.UrlEncode(password));
+                    Web.LogOn(client, user, password);
                 }
                 return client;
             }
         }
 
-        private static string Html(HttpResponseMessage response)
-        {
-            string html = response.Content.ReadAsStringAsync().Result;
-            Assert.True(response.StatusCode == HttpStatusCode.OK, (int)response.StatusCode + ":\n" + html);
-            return html;
-        }
-
-        private static string Get(HttpClient client, string url)
-        {
-            return Html(client.GetAsync(url).Result);
-        }
-
         private static string Post(HttpClient client, string url, string form)
         {
-            return Html(client.PostAsync(url, new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result);
+            return Html(client.PostAsync(url, Encoded(form)).Result);
         }
 
         /// <summary>GETs the form page and posts the fields with its anti-forgery token.</summary>
         private static string Submit(HttpClient client, string page, string action, string form)
         {
-            string html = Get(client, page);
+            string html = GetHtml(client, page);
             if (!html.Contains("__RequestVerificationToken"))
-                html = Get(client, page); // the first visit after a purchase goes to the account page once
-            string token = Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value;
+                html = GetHtml(client, page); // the first visit after a purchase goes to the account page once
+            string token = Token(html);
             return Post(client, action, "__RequestVerificationToken=" + WebUtility.UrlEncode(token) + "&" + form);
         }
 
         private static string Upload(HttpClient client, string page, string action, params string[] fields)
         {
-            string html = Get(client, page);
+            string html = GetHtml(client, page);
             var content = new MultipartFormDataContent();
-            content.Add(new StringContent(Regex.Match(html, "name=\"__RequestVerificationToken\" type=\"hidden\" value=\"([^\"]+)\"").Groups[1].Value), "__RequestVerificationToken");
+            content.Add(new StringContent(Token(html)), "__RequestVerificationToken");
             for (int i = 0; i < fields.Length; i += 2)
                 content.Add(new StringContent(fields[i + 1]), fields[i]);
             content.Add(new ByteArrayContent(System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 agreement")), "File", "agreement.pdf");
@@ -95,16 +84,16 @@ namespace LandmarkWeb.Tests
         {
             HttpClient client = LogOn("subscriber@example.com", "Subscriber#123");
             string page = "SubscriberMaintenance/SubscriberIndex", action = "SubscriberMaintenance/SubscriberIndex";
-            Assert.Contains("$10.00", Get(client, page));
+            Assert.Contains("$10.00", GetHtml(client, page));
             Assert.Contains("the card was not accepted.", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2410.00&AmountDisplay=10&" + Card + "&buttonPayCreditCart=Pay"));
             Assert.Contains("Subscription receipt", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2410.00&AmountDisplay=10&buttonPayEscrow=Pay"));
-            Assert.Contains("Paid To: " + DateTime.Now.AddMonths(3).ToString("M/d/yyyy"), Get(client, "AccountWebUser/AccountInfoWebUser"));
+            Assert.Contains("Paid To: " + DateTime.Now.AddMonths(3).ToString("M/d/yyyy"), GetHtml(client, "AccountWebUser/AccountInfoWebUser"));
         }
 
         [Fact]
         public void U3_Subscription_NotLoggedOn_GoesToLogOn()
         {
-            Assert.Contains("name=\"UserName\"", Get(site.NewClient(), "SubscriberMaintenance/SubscriberIndex"));
+            Assert.Contains("name=\"UserName\"", GetHtml(site.NewClient(), "SubscriberMaintenance/SubscriberIndex"));
         }
 
         [Fact]
@@ -112,7 +101,7 @@ namespace LandmarkWeb.Tests
         {
             HttpClient client = LogOn("bank@example.com", "Bank#123");
             string page = "SubscriberMaintenanceOnQuantity/SubscriberOnQuantityIndex";
-            string html = Get(client, page);
+            string html = GetHtml(client, page);
             Assert.Contains("Error in setting ECommerce or SubsriptionsAreBasedOnQuantities.", html);
             Assert.Contains("50 for $100.00", html);
             Assert.Contains("the card was not accepted.", Submit(client, page, page, "FeeListID=100.00&AmountDisplay=100.00&" + Card + "&buttonPayCreditCart=Pay"));
@@ -129,8 +118,8 @@ namespace LandmarkWeb.Tests
             string html = Submit(client, page, action, "buttonSubmitpayescrow=Pay" + row(0, "sub1@example.com", "sub1@example.com", "") + row(1, "", "sub5@example.com", "2") + row(2, "", "", ""));
             Assert.Contains("User sub5@example.com,   Months Purchased 2.", html);
             Assert.Contains("Total escrow purchase $20.00", html);
-            html = Get(client, page);
-            html = html.Contains("sub5@example.com") ? html : Get(client, page);
+            html = GetHtml(client, page);
+            html = html.Contains("sub5@example.com") ? html : GetHtml(client, page);
             Assert.Contains("value=\"sub5@example.com\"", html);
             Assert.Contains(DateTime.Now.AddMonths(2).ToString("M/d/yyyy"), html);
 
@@ -154,15 +143,14 @@ namespace LandmarkWeb.Tests
             HttpClient client = LogOn("master@example.com", "Master#123");
             Assert.Equal("Error: Name cannot be blank.", Upload(client, "FTPSubscription/Index", "FTPSubscription/Submit", "Name", "", "Email", "m@example.com", "SubscriptionType", "quarterly", "DataImages", "data"));
             Assert.Equal("", Upload(client, "FTPSubscription/Index", "FTPSubscription/Submit", "Name", "Ftp Buyer", "Email", "m@example.com", "SubscriptionType", "quarterly", "DataImages", "images"));
-            string list = Get(client, "FTPSubscription/Index");
+            string list = GetHtml(client, "FTPSubscription/Index");
             string orderId = Regex.Match(list, "PaymentIndex\\?orderId=(\\d+)\"[^<]*Pay").Groups[1].Value;
             Assert.Contains("FTP Subscription Quarterly", list);
-            Assert.Contains("$150.00", Get(client, "FTPSubscription/PaymentIndex?orderId=" + orderId));
+            Assert.Contains("$150.00", GetHtml(client, "FTPSubscription/PaymentIndex?orderId=" + orderId));
             string done = Submit(client, "FTPSubscription/PaymentIndex?orderId=" + orderId, "FTPSubscription/PaymentIndex", "PaymentTypeId=3&AmountDisplay=150.00");
             Assert.Contains("FTP subscription order " + orderId + " is paid.", done);
-            Assert.Matches("<td>" + orderId + "</td>.*<td>Yes</td>", Regex.Replace(Get(client, "FTPSubscription/Index"), "\\s+", " "));
-            string folder = Path.Combine(Environment.GetEnvironmentVariable("SITE") ?? Path.Combine(site.RepoRoot, "src"), "App_Data", "mail");
-            string mail = Directory.GetFiles(folder, "*.eml").Select(File.ReadAllText).First(x => x.Contains("FTP subscription order " + orderId + " paid"));
+            Assert.Matches("<td>" + orderId + "</td>.*<td>Yes</td>", Regex.Replace(GetHtml(client, "FTPSubscription/Index"), "\\s+", " "));
+            string mail = site.Mail("ftp@sample-county.example", "FTP subscription order " + orderId + " paid");
             Assert.Contains("To: ftp@sample-county.example", mail);
             Assert.Contains("filename=FTPDocument.pdf", mail);
         }
@@ -173,12 +161,12 @@ namespace LandmarkWeb.Tests
             HttpClient client = LogOn("master@example.com", "Master#123");
             Assert.Equal("Error: Email cannot be blank.", Upload(client, "ServiceRequest/Index", "ServiceRequest/Submit", "Name", "Req", "Email", ""));
             Assert.Equal("", Upload(client, "ServiceRequest/Index", "ServiceRequest/Submit", "Name", "Service Buyer", "Email", "s@example.com"));
-            string list = Regex.Replace(Get(client, "ServiceRequest/Index"), "\\s+", " ");
+            string list = Regex.Replace(GetHtml(client, "ServiceRequest/Index"), "\\s+", " ");
             string orderId = Regex.Match(list, "<td>(\\d+)</td><td>Service Buyer</td>").Groups[1].Value;
             Assert.Contains("<td>Pending</td>", list);
             string done = Submit(client, "ServiceRequest/PaymentIndex?orderId=" + orderId, "ServiceRequest/PaymentIndex", "PaymentTypeId=3&AmountDisplay=25.00");
             Assert.Contains("Service request order " + orderId + " is paid.", done);
-            Assert.Matches("<td>" + orderId + "</td><td>Service Buyer</td>.*?<td>Yes</td>", Regex.Replace(Get(client, "ServiceRequest/Index"), "\\s+", " "));
+            Assert.Matches("<td>" + orderId + "</td><td>Service Buyer</td>.*?<td>Yes</td>", Regex.Replace(GetHtml(client, "ServiceRequest/Index"), "\\s+", " "));
         }
 
         // In-process: the site's own controllers and models run in this process, where the test

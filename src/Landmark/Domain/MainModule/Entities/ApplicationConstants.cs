@@ -6,8 +6,8 @@ namespace Landmark.Domain.MainModule.Entities
     public static class ApplicationConstants
     {
         /// <summary>
-        /// The licence key handed to the PDF library. Empty: no licence is installed with this
-        /// build, so the library runs unlicensed.
+        /// The licence key handed to the PDF library. Empty: no key ships, and the library's
+        /// licence call refuses it.
         /// </summary>
         public const string abcLicense11 = "";
     }

@@ -16,7 +16,7 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.Crypto
     public static class Crypto
     {
         private const string Passphrase = "Landmark.Infrastructure.CrossCutting.Utility.Crypto";
-        private static readonly byte[] Salt = Encoding.ASCII.GetBytes("LandmarkWebRequestToken");
+        private static readonly byte[] Salt = Encoding.ASCII.GetBytes("SiteRequestToken");
 
         private static readonly byte[] EncryptionKey;
         private static readonly byte[] SigningKey;
