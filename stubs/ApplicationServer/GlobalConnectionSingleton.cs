@@ -93,7 +93,7 @@ namespace Landmark.ServiceAgents
 
             if (name.Contains("@"))
             {
-                WebUser webUser = DataStore.Instance.FirstOrDefault<WebUser>(x => string.Equals((x.Email ?? string.Empty).Trim(), name, StringComparison.OrdinalIgnoreCase));
+                WebUser webUser = DataStore.Instance.FirstOrDefault<WebUser>(x => LandmarkPresentationServices.SameText(x.Email, name));
                 if (webUser != null && !webUser.Active)
                 {
                     result.LoginFailureReason = "This account is not active.";
@@ -112,7 +112,7 @@ namespace Landmark.ServiceAgents
             }
             else
             {
-                User user = DataStore.Instance.FirstOrDefault<User>(x => string.Equals((x.UserName ?? string.Empty).Trim(), name, StringComparison.OrdinalIgnoreCase));
+                User user = DataStore.Instance.FirstOrDefault<User>(x => LandmarkPresentationServices.SameText(x.UserName, name));
                 UserCredential credential = user == null ? null : DataStore.Instance.FirstOrDefault<UserCredential>(x => x.UserId == user.Id);
                 if (credential != null && credential.Password == password)
                 {

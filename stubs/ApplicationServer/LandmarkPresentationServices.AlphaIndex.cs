@@ -165,7 +165,7 @@ namespace Landmark.ServiceAgents
         /// </summary>
         public IEnumerable<AlphaPageDirectory> GetAlphaPageAdditionsFromAlphaPageDirectory(string searchType, string indexType, string additionName)
         {
-            return AlphaPages(searchType, indexType).Where(x => SameText(x.NbAdditions, additionName))
+            return GetAlphaPageAdditions(searchType, indexType, additionName).Cast<AlphaPageRecord>()
                 .GroupBy(x => (x.NbSearchType + "|" + x.NbIndexType).ToUpperInvariant())
                 .Select((g, i) => ToDirectory(g.First(), i + 1)).ToList();
         }

@@ -37,11 +37,7 @@ namespace Landmark.ServiceAgents
         /// </summary>
         public ReceiptPostParams ProcessCreditCardStage(ReceiptPostParams entity)
         {
-            foreach (ReceiptPayment payment in entity.Receipt.ReceiptPayments.Where(x => x.CreditInfo != null))
-            {
-                if (!CardProcessorStandIn.Charge(payment))
-                    entity.Receipt.ProcessMessage = "Declined: the card was not accepted.";
-            }
+            ChargePayments(entity.Receipt, x => x.CreditInfo != null);
             return entity;
         }
 

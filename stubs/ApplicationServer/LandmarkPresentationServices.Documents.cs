@@ -193,12 +193,12 @@ namespace Landmark.ServiceAgents
         /// The receipt of the stored order as report rows: one for each document of the order with
         /// its fees, one for each payment of its receipt. No rows for an unknown order.
         /// </summary>
-        private static byte[] ReceiptDataTable(Query query, string orderId)
+        private byte[] ReceiptDataTable(Query query, string orderId)
         {
             long id;
             long.TryParse(orderId, out id);
             Order order = Store.GetById<Order>(id);
-            Receipt receipt = Store.FirstOrDefault<Receipt>(x => x.OrderId == id);
+            Receipt receipt = GetReceiptForOrder(id);
             var table = new DataTable(query.Description ?? "Receipt");
             table.Columns.Add("orderid", typeof(long));
             table.Columns.Add("Receipt Number", typeof(long));

@@ -106,22 +106,12 @@ namespace Landmark.ServiceAgents
             if (submission.AddPrePaymentSuspense && order.TotalFees() > 0)
                 order.Suspenses.Add(new Suspense { Amount = order.TotalFees(), Reason = "Awaiting payment", PrePayment = true });
 
-            Store.Add(order);
+            SaveWithDocuments(order, doc => doc.DocumentImages.ForEach(x => x.DocumentId = doc.Id));
             for (int i = 0; i < order.Documents.Count; i++)
-            {
-                Document doc = order.Documents[i];
-                doc.OrderId = order.Id;
-                doc.DocumentImages.ForEach(x => x.DocumentId = doc.Id);
-                Store.Save(doc);
-                PageStore[doc.Id + ":" + (int)DocumentImageType.NormalImage] = pages[i];
-            }
-            Store.Save(order);
+                PageStore[order.Documents[i].Id + ":" + (int)DocumentImageType.NormalImage] = pages[i];
 
             if (saveReceipt)
-            {
-                result.Receipt = Receipt.CreateNew(order);
                 SaveOrderReceipt(result);
-            }
             result.Orders[0] = Store.GetById<Order>(order.Id);
             return result;
         }

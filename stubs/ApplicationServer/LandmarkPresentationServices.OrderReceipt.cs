@@ -8,6 +8,8 @@ namespace Landmark.ServiceAgents
 {
     internal sealed partial class LandmarkPresentationServices
     {
+        private const string DeclinedMessage = "Declined: the card was not accepted.";
+
         /// <summary>
         /// Stores the orders of the post with their documents (each document also on its own, so
         /// that it can be read by its id) and the receipt with its payments; a post without a
@@ -22,13 +24,7 @@ namespace Landmark.ServiceAgents
             foreach (Order order in entity.Orders.Where(x => x != null))
             {
                 order.ModifyDate = DateTime.Now;
-                Store.Save(order);
-                foreach (Document doc in order.Documents)
-                {
-                    doc.OrderId = order.Id;
-                    Store.Save(doc);
-                }
-                Store.Save(order);
+                SaveWithDocuments(order, null);
             }
 
             if (entity.Receipt == null)
@@ -37,12 +33,8 @@ namespace Landmark.ServiceAgents
                 entity.Receipt.OrderId = entity.Order.Id;
             // The message tells of this post only (a card declined before is not declined again).
             entity.Receipt.ProcessMessage = null;
-            foreach (ReceiptPayment payment in entity.Receipt.ReceiptPayments.Where(x => (x.CreditInfo != null && !SameText(x.Status, ReceiptPayment.SuccessStatus))
-                || (x.ExternalPayment && !entity.Receipt.CashierDate.HasValue)))
-            {
-                if (!CardProcessorStandIn.Charge(payment))
-                    entity.Receipt.ProcessMessage = "Declined: the card was not accepted.";
-            }
+            ChargePayments(entity.Receipt, x => (x.CreditInfo != null && !SameText(x.Status, ReceiptPayment.SuccessStatus))
+                || (x.ExternalPayment && !entity.Receipt.CashierDate.HasValue));
 
             if (!entity.Receipt.CashierDate.HasValue && entity.Balance() <= 0m)
             {
@@ -58,6 +50,34 @@ namespace Landmark.ServiceAgents
             }
             Store.Save(entity.Receipt);
             return entity;
+        }
+
+        /// <summary>
+        /// Stores the order, then each of its documents on its own (with the order's id, after
+        /// beforeSave), then the order again with them.
+        /// </summary>
+        private static void SaveWithDocuments(Order order, Action<Document> beforeSave)
+        {
+            Store.Save(order);
+            foreach (Document doc in order.Documents)
+            {
+                doc.OrderId = order.Id;
+                beforeSave?.Invoke(doc);
+                Store.Save(doc);
+            }
+            Store.Save(order);
+        }
+
+        /// <summary>
+        /// Charges the receipt's payments that pass the filter; a decline goes on the receipt.
+        /// </summary>
+        private static void ChargePayments(Receipt receipt, Func<ReceiptPayment, bool> filter)
+        {
+            foreach (ReceiptPayment payment in receipt.ReceiptPayments.Where(filter))
+            {
+                if (!CardProcessorStandIn.Charge(payment))
+                    receipt.ProcessMessage = DeclinedMessage;
+            }
         }
 
         /// <summary>

@@ -49,8 +49,8 @@ namespace Landmark.ServiceAgents
         public List<DocumentName> GetMatchingNames(SearchFilter filter)
         {
             return SearchDocuments(filter)
-                .SelectMany(d => (d.DocumentNames ?? new List<DocumentName>()).Where(n => OnSide(n, filter.SearchPartyType) && Like(n.FullName, filter.FullName, filter.SearchLikeType)))
-                .GroupBy(n => (n.FullName ?? string.Empty).Trim().ToUpperInvariant())
+                .SelectMany(d => Names(d).Where(n => OnSide(n, filter.SearchPartyType) && Like(n.FullName, filter.FullName, filter.SearchLikeType)))
+                .GroupBy(n => Key(n.FullName))
                 .Select(g => g.First())
                 .ToList();
         }
@@ -87,7 +87,7 @@ namespace Landmark.ServiceAgents
 
         public void LoadDocumentDetail(SearchResult searchResult)
         {
-            searchResult.DocumentInfo = FullDocument(searchResult.DocumentId);
+            searchResult.DocumentInfo = StoredDocument(searchResult.DocumentId);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Landmark.ServiceAgents
                 return new List<Document>();
             HashSet<string> parcels = new HashSet<string>(Legals(doc).Select(l => Digits(l.ParcelID)).Where(p => p.Length > 0));
             return Store.Find<Document>(d => d.Id != doc.Id && Legals(d).Any(l => parcels.Contains(Digits(l.ParcelID))))
-                .OrderBy(d => d.RecordDate).Select(d => FullDocument(d.Id)).ToList();
+                .OrderBy(d => d.RecordDate).Select(d => StoredDocument(d.Id)).ToList();
         }
 
         /// <summary>
@@ -179,14 +179,14 @@ namespace Landmark.ServiceAgents
             {
                 List<long> ids = (param("documentid") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(x => long.Parse(x.Trim())).ToList();
-                docs = ids.Select(id => FullDocument(id)).Where(d => d != null).ToList();
+                docs = ids.Select(id => StoredDocument(id)).Where(d => d != null).ToList();
             }
             else if (control == "partybyyear")
             {
                 string name = param("name");
                 int year;
                 bool byYear = int.TryParse(param("year"), out year);
-                docs = SearchDocuments(new SearchFilter()).Where(d => (d.DocumentNames ?? new List<DocumentName>()).Any(n => Like(n.FullName, name, SearchLikeTypeEnum.Contains))
+                docs = SearchDocuments(new SearchFilter()).Where(d => Names(d).Any(n => Like(n.FullName, name, SearchLikeTypeEnum.Contains))
                     && (!byYear || (d.RecordDate.HasValue && d.RecordDate.Value.Year == year))).OrderBy(d => d.RecordDate).ToList();
             }
             else if (control == "receipt")
@@ -260,14 +260,6 @@ namespace Landmark.ServiceAgents
             return docs;
         }
 
-        private Document FullDocument(long id)
-        {
-            Document doc = Store.GetById<Document>(id);
-            if (doc != null)
-                doc.DocType = Store.GetById<DocumentType>(doc.DocumentTypeId);
-            return doc;
-        }
-
         /// <summary>
         /// Each document the filter finds, with the name it was found by (name searches).
         /// </summary>
@@ -299,7 +291,7 @@ namespace Landmark.ServiceAgents
                         return false;
                     if (f.BookType > 0 && !SameText(d.BookType, BookTypeCode(f)))
                         return false;
-                    DocumentName name = (d.DocumentNames ?? new List<DocumentName>()).FirstOrDefault(n => OnSide(n, f.SearchPartyType) && NameWanted(n, f));
+                    DocumentName name = Names(d).FirstOrDefault(n => OnSide(n, f.SearchPartyType) && NameWanted(n, f));
                     foundName = name?.FullName;
                     return name != null;
                 case SearchTypeEnum.BookPage:
@@ -389,7 +381,7 @@ namespace Landmark.ServiceAgents
             if (picked.Count == 0 && f.SelectedNames != null && f.SelectedNames.Count > 0)
             {
                 HashSet<long> ids = new HashSet<long>(f.SelectedNames.Select(x => { long id; long.TryParse(x, out id); return id; }));
-                picked = Store.GetAll<Document>().SelectMany(x => x.DocumentNames ?? new List<DocumentName>()).Where(x => ids.Contains(x.Id)).Select(x => x.FullName).ToList();
+                picked = Store.GetAll<Document>().SelectMany(Names).Where(x => ids.Contains(x.Id)).Select(x => x.FullName).ToList();
             }
             if (picked.Count > 0)
                 return picked.Any(p => SameText(p, n.FullName));
@@ -417,6 +409,7 @@ namespace Landmark.ServiceAgents
             List<DocumentLegal> legals = Legals(d).ToList();
             DocumentLegal first = legals.FirstOrDefault() ?? new DocumentLegal();
             decimal consideration = d.Consideration1.GetValueOrDefault();
+            string legal = string.Join(Environment.NewLine, legals.Select(l => l.Description));
             return new SearchResult
             {
                 DocumentId = d.Id,
@@ -441,9 +434,9 @@ namespace Landmark.ServiceAgents
                 Status = d.Status,
                 City = d.CityDistrict,
                 ImageCount = d.NormalPageCount,
-                Legal = string.Join(Environment.NewLine, legals.Select(l => l.Description)),
-                PlainLegal = string.Join(Environment.NewLine, legals.Select(l => l.Description)),
-                _plainLegalO = string.Join(Environment.NewLine, legals.Select(l => l.Description)),
+                Legal = legal,
+                PlainLegal = legal,
+                _plainLegalO = legal,
                 ParcelID = first.ParcelID,
                 ParcelIdWithDashes = first.ParcelID,
                 ParcelIdNoDashes = Digits(first.ParcelID),
@@ -479,9 +472,14 @@ namespace Landmark.ServiceAgents
             return d.DocumentLegals ?? new List<DocumentLegal>();
         }
 
+        private static IEnumerable<DocumentName> Names(Document d)
+        {
+            return d.DocumentNames ?? new List<DocumentName>();
+        }
+
         private static string NamesOf(Document d, NameType side, string separator)
         {
-            return string.Join(separator, (d.DocumentNames ?? new List<DocumentName>()).Where(n => n.NameType == (int)side).Select(n => n.FullName));
+            return string.Join(separator, Names(d).Where(n => n.NameType == (int)side).Select(n => n.FullName));
         }
 
         /// <summary>
@@ -492,14 +490,19 @@ namespace Landmark.ServiceAgents
         {
             if (string.IsNullOrWhiteSpace(wanted))
                 return true;
-            string v = (value ?? string.Empty).Trim().ToUpperInvariant();
-            string w = wanted.Trim().ToUpperInvariant();
+            string v = Key(value);
+            string w = Key(wanted);
             switch (how)
             {
                 case SearchLikeTypeEnum.StartsWith: return v.StartsWith(w, StringComparison.Ordinal);
                 case SearchLikeTypeEnum.Contains: return v.Contains(w);
                 default: return v == w;
             }
+        }
+
+        private static string Key(string value)
+        {
+            return (value ?? string.Empty).Trim().ToUpperInvariant();
         }
 
         private static string Digits(string value)

@@ -23,8 +23,7 @@ namespace Landmark.ServiceAgents
         /// </summary>
         public Order GetWebUserMonthlyOrder(long webUserId, int months)
         {
-            return NewFeeOrder(Store.GetById<WebUser>(webUserId), MonthlyOrderSource, "SUBSCRIPTION",
-                GetSettingByKey("GetSubscriberPaymentFeeCode")?.SettingValue, months, months);
+            return MonthlyOrder(webUserId, months, MonthlyOrderSource);
         }
 
         /// <summary>
@@ -33,7 +32,12 @@ namespace Landmark.ServiceAgents
         /// </summary>
         public Order GetWebSubUserMonthlyOrder(long webUserId, int months)
         {
-            return NewFeeOrder(Store.GetById<WebUser>(webUserId), SubUserMonthlyOrderSource, "SUBSCRIPTION",
+            return MonthlyOrder(webUserId, months, SubUserMonthlyOrderSource);
+        }
+
+        private Order MonthlyOrder(long webUserId, int months, string source)
+        {
+            return NewFeeOrder(Store.GetById<WebUser>(webUserId), source, "SUBSCRIPTION",
                 GetSettingByKey("GetSubscriberPaymentFeeCode")?.SettingValue, months, months);
         }
 
@@ -136,18 +140,7 @@ namespace Landmark.ServiceAgents
 
         private Order NewFeeOrder(WebUser webUser, string source, string documentTypeCode, string feeCode, decimal quantity, int months)
         {
-            Order order = new Order
-            {
-                OrderSource = source,
-                CreateByUserId = GlobalConnectionSingleton.GetInstance().ActiveConnection.DefaultLoginUserID
-            };
-            if (webUser != null)
-            {
-                order.WebUserId = webUser.Id;
-                order.AgentId = webUser.AgentId;
-                order.ContactName = (webUser.FirstName + " " + webUser.LastName).Trim();
-                order.Email = webUser.Email;
-            }
+            Order order = NewWebUserOrder(webUser, source);
             DocumentType type = Store.FirstOrDefault<DocumentType>(x => SameText(x.Code, documentTypeCode));
             Document doc = Document.CreateNew();
             doc.DocumentTypeId = type == null ? 0 : type.Id;
@@ -186,9 +179,7 @@ namespace Landmark.ServiceAgents
             Store.Add(order);
             doc.OrderId = order.Id;
             Store.Save(doc);
-            Receipt receipt = Receipt.CreateNew(order);
-            receipt.OrderId = order.Id;
-            Store.Add(receipt);
+            Store.Add(Receipt.CreateNew(order));
 
             Queue item = Queue.CreateNew();
             item.OrderId = order.Id;

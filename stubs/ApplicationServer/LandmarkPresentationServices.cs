@@ -33,7 +33,7 @@ namespace Landmark.ServiceAgents
             return new NotSupportedException("not yet in the stand-in");
         }
 
-        private static bool SameText(string a, string b)
+        internal static bool SameText(string a, string b)
         {
             return string.Equals((a ?? string.Empty).Trim(), (b ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase);
         }
@@ -210,21 +210,30 @@ namespace Landmark.ServiceAgents
             if (cart != null)
                 return cart;
 
-            cart = new Order
-            {
-                WebUserId = webUserId,
-                OrderSource = CartOrderSource,
-                CreateByUserId = GlobalConnectionSingleton.GetInstance().ActiveConnection.DefaultLoginUserID
-            };
-            WebUser webUser = Store.GetById<WebUser>(webUserId);
-            if (webUser != null)
-            {
-                cart.AgentId = webUser.AgentId;
-                cart.ContactName = (webUser.FirstName + " " + webUser.LastName).Trim();
-                cart.Email = webUser.Email;
-            }
+            cart = NewWebUserOrder(Store.GetById<WebUser>(webUserId), CartOrderSource);
+            cart.WebUserId = webUserId;
             Store.Add(cart);
             return Store.GetById<Order>(cart.Id);
+        }
+
+        /// <summary>
+        /// A new (unsaved) order of the source, made by the default log-on for the web user if any.
+        /// </summary>
+        private static Order NewWebUserOrder(WebUser webUser, string source)
+        {
+            Order order = new Order
+            {
+                OrderSource = source,
+                CreateByUserId = GlobalConnectionSingleton.GetInstance().ActiveConnection.DefaultLoginUserID
+            };
+            if (webUser != null)
+            {
+                order.WebUserId = webUser.Id;
+                order.AgentId = webUser.AgentId;
+                order.ContactName = (webUser.FirstName + " " + webUser.LastName).Trim();
+                order.Email = webUser.Email;
+            }
+            return order;
         }
 
         public Order GetWebUserOrderById(long orderId)
@@ -326,7 +335,7 @@ namespace Landmark.ServiceAgents
         /// </summary>
         public void GetTokenFromProvider(ReceiptPayment payment, Receipt receipt, Order order)
         {
-            receipt.ProcessMessage = "Declined: the card was not accepted.";
+            receipt.ProcessMessage = DeclinedMessage;
         }
 
         #endregion
@@ -359,7 +368,7 @@ namespace Landmark.ServiceAgents
 
         public List<Document> GetSearchDocumentsForOrderHistory(List<long> documentIds)
         {
-            return documentIds.Distinct().Select(FullDocument).Where(x => x != null).ToList();
+            return documentIds.Distinct().Select(StoredDocument).Where(x => x != null).ToList();
         }
 
         #endregion

@@ -256,21 +256,12 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
             var output = new MemoryStream();
             using (LibTiff tif = LibTiff.ClientOpen("page.tif", "w", output, new TiffStream()))
             {
-                tif.SetField(TiffTag.IMAGEWIDTH, width);
-                tif.SetField(TiffTag.IMAGELENGTH, height);
-                tif.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
-                tif.SetField(TiffTag.XRESOLUTION, dpiX);
-                tif.SetField(TiffTag.YRESOLUTION, dpiY);
-                tif.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
+                Tiff.SetPageFields(tif, width, height, dpiX, dpiY);
 
                 if (palette != null)
                 {
                     // Indexed samples are expanded to RGB.
-                    tif.SetField(TiffTag.BITSPERSAMPLE, 8);
-                    tif.SetField(TiffTag.SAMPLESPERPIXEL, 3);
-                    tif.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
-                    tif.SetField(TiffTag.COMPRESSION, Compression.LZW);
-                    tif.SetField(TiffTag.ROWSPERSTRIP, tif.DefaultStripSize(0));
+                    Tiff.SetRgbLzwFields(tif);
                     var line = new byte[width * 3];
                     for (int y = 0; y < height; y++)
                     {

@@ -218,41 +218,11 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
         {
             int width = bitmap.Width;
             int height = bitmap.Height;
-            var pixels = new int[width * height];
-            using (Bitmap argb = To32bpp(bitmap))
-            {
-                BitmapData bits = argb.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                try
-                {
-                    for (int y = 0; y < height; y++)
-                    {
-                        Marshal.Copy(IntPtr.Add(bits.Scan0, y * bits.Stride), pixels, y * width, width);
-                    }
-                }
-                finally
-                {
-                    argb.UnlockBits(bits);
-                }
-            }
-
-            bool bilevel = true;
-            foreach (int p in pixels)
-            {
-                int rgb = p & 0xFFFFFF;
-                if (rgb != 0 && rgb != 0xFFFFFF)
-                {
-                    bilevel = false;
-                    break;
-                }
-            }
+            bool bilevel;
+            int[] pixels = ReadPixels(bitmap, out bilevel);
 
             {
-                tif.SetField(TiffTag.IMAGEWIDTH, width);
-                tif.SetField(TiffTag.IMAGELENGTH, height);
-                tif.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
-                tif.SetField(TiffTag.XRESOLUTION, (double)bitmap.HorizontalResolution);
-                tif.SetField(TiffTag.YRESOLUTION, (double)bitmap.VerticalResolution);
-                tif.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
+                SetPageFields(tif, width, height, bitmap.HorizontalResolution, bitmap.VerticalResolution);
 
                 if (bilevel)
                 {
@@ -279,11 +249,7 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
                 }
                 else
                 {
-                    tif.SetField(TiffTag.BITSPERSAMPLE, 8);
-                    tif.SetField(TiffTag.SAMPLESPERPIXEL, 3);
-                    tif.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
-                    tif.SetField(TiffTag.COMPRESSION, Compression.LZW);
-                    tif.SetField(TiffTag.ROWSPERSTRIP, tif.DefaultStripSize(0));
+                    SetRgbLzwFields(tif);
 
                     var line = new byte[width * 3];
                     for (int y = 0; y < height; y++)
@@ -300,6 +266,69 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
                 }
                 tif.WriteDirectory();
             }
+        }
+
+        /// <summary>
+        /// The pixels of a bitmap drawn on white, as 32-bit ARGB values row by row; bilevel tells
+        /// whether every pixel is black or white.
+        /// </summary>
+        internal static int[] ReadPixels(Bitmap bitmap, out bool bilevel)
+        {
+            int width = bitmap.Width;
+            int height = bitmap.Height;
+            var pixels = new int[width * height];
+            using (Bitmap argb = To32bpp(bitmap))
+            {
+                BitmapData bits = argb.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
+                try
+                {
+                    for (int y = 0; y < height; y++)
+                    {
+                        Marshal.Copy(IntPtr.Add(bits.Scan0, y * bits.Stride), pixels, y * width, width);
+                    }
+                }
+                finally
+                {
+                    argb.UnlockBits(bits);
+                }
+            }
+
+            bilevel = true;
+            foreach (int p in pixels)
+            {
+                int rgb = p & 0xFFFFFF;
+                if (rgb != 0 && rgb != 0xFFFFFF)
+                {
+                    bilevel = false;
+                    break;
+                }
+            }
+            return pixels;
+        }
+
+        /// <summary>
+        /// Sets the size and resolution (dots per inch) of the page being written.
+        /// </summary>
+        internal static void SetPageFields(LibTiff tif, int width, int height, double dpiX, double dpiY)
+        {
+            tif.SetField(TiffTag.IMAGEWIDTH, width);
+            tif.SetField(TiffTag.IMAGELENGTH, height);
+            tif.SetField(TiffTag.PLANARCONFIG, PlanarConfig.CONTIG);
+            tif.SetField(TiffTag.XRESOLUTION, dpiX);
+            tif.SetField(TiffTag.YRESOLUTION, dpiY);
+            tif.SetField(TiffTag.RESOLUTIONUNIT, ResUnit.INCH);
+        }
+
+        /// <summary>
+        /// Sets up the page being written (after SetPageFields) as 8-bit RGB with LZW.
+        /// </summary>
+        internal static void SetRgbLzwFields(LibTiff tif)
+        {
+            tif.SetField(TiffTag.BITSPERSAMPLE, 8);
+            tif.SetField(TiffTag.SAMPLESPERPIXEL, 3);
+            tif.SetField(TiffTag.PHOTOMETRIC, Photometric.RGB);
+            tif.SetField(TiffTag.COMPRESSION, Compression.LZW);
+            tif.SetField(TiffTag.ROWSPERSTRIP, tif.DefaultStripSize(0));
         }
 
         internal static byte[] ToPng(Bitmap bitmap)

@@ -55,38 +55,8 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
         {
             int width = bitmap.Width;
             int height = bitmap.Height;
-            var pixels = new int[width * height];
-            using (var argb = new Bitmap(width, height, PixelFormat.Format32bppArgb))
-            {
-                using (Graphics g = Graphics.FromImage(argb))
-                {
-                    g.Clear(Color.White);
-                    g.DrawImage(bitmap, 0, 0, width, height);
-                }
-                BitmapData bits = argb.LockBits(new Rectangle(0, 0, width, height), ImageLockMode.ReadOnly, PixelFormat.Format32bppArgb);
-                try
-                {
-                    for (int y = 0; y < height; y++)
-                    {
-                        Marshal.Copy(System.IntPtr.Add(bits.Scan0, y * bits.Stride), pixels, y * width, width);
-                    }
-                }
-                finally
-                {
-                    argb.UnlockBits(bits);
-                }
-            }
-
-            bool bilevel = true;
-            foreach (int p in pixels)
-            {
-                int rgb = p & 0xFFFFFF;
-                if (rgb != 0 && rgb != 0xFFFFFF)
-                {
-                    bilevel = false;
-                    break;
-                }
-            }
+            bool bilevel;
+            int[] pixels = Tiff.ReadPixels(bitmap, out bilevel);
 
             if (bilevel)
             {
