@@ -21,6 +21,7 @@ namespace LandmarkWeb.Controllers
 
         public ActionResult Error()
         {
+            Initialize();
             return View("Error");
         }
     }

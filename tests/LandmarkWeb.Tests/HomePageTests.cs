@@ -13,14 +13,16 @@ namespace LandmarkWeb.Tests
             this.site = site;
         }
 
-        [Fact]
-        public void HomePage_ShowsCountyName()
+        [Theory]
+        [InlineData("")]
+        [InlineData("Home/Error")]
+        public void HomeAndErrorPages_ShowCountyName(string path)
         {
-            using (var response = site.Client.GetAsync("").Result)
+            using (var response = site.Client.GetAsync(path).Result)
             {
                 string html = response.Content.ReadAsStringAsync().Result;
-                Assert.True(response.StatusCode == HttpStatusCode.OK, "GET / gave " + (int)response.StatusCode + ":\n" + html);
-                Assert.Contains("Sample County", html);
+                Assert.True(response.StatusCode == HttpStatusCode.OK, "GET /" + path + " gave " + (int)response.StatusCode + ":\n" + html);
+                Assert.Contains("<h1>Sample County", html);
             }
         }
     }

@@ -7,6 +7,8 @@ using System.Net;
 using System.Net.Http;
 using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using static LandmarkWeb.Tests.Web;
 
@@ -36,6 +38,9 @@ namespace LandmarkWeb.Tests
             string html = Send(client, HttpMethod.Get, "Search/Index", null);
             foreach (string form in new[] { "searchCriteriaName", "searchCriteriaBookPage", "searchCriteriaMarriage", "searchCriteriaTorren", "searchCriteriaParcelId" })
                 Assert.Contains("id=\"" + form + "\"", html);
+            html = Send(client, HttpMethod.Get, "search/index?theme=.blue&section=searchCriteriaConsideration&quickSearchSelection=", null);
+            Assert.Contains("id=\"searchCriteriaConsideration\">", html);
+            Assert.Contains("id=\"searchCriteriaName\" hidden", html);
         }
 
         [Theory]
@@ -108,9 +113,16 @@ namespace LandmarkWeb.Tests
         public void PrintExportAndReport_GiveTheResultRows()
         {
             HttpClient client = Start();
-            Search(client, "NameSearch", "name=SMITH JOHN&type=1&searchLikeType=0&bookType=0");
+            string page = Send(client, HttpMethod.Post, "Search/NameSearch", "name=SMITH JOHN&type=1&searchLikeType=0&bookType=0");
+            Assert.DoesNotContain("No results were returned", page);
             List<long> ids = Ids(client, 0, 25);
-            string rows = Regex.Match(Send(client, HttpMethod.Post, "Search/GetSearchResultsExport", "cols=[5,6,7,13]&headers=" + WebUtility.UrlEncode("[\"Name\",\"Grantor\",\"Grantee\",\"Number\"]")), "\"data\":\"(.*)\"").Groups[1].Value;
+            // The page's headers name the grid's data columns: numbered, past the row number, no icon, cart or hidden one.
+            string[] names = JsonConvert.DeserializeObject<string[]>(Regex.Match(page, @"names = (\[[^\]]*\])").Groups[1].Value);
+            var row = (JObject)JObject.Parse(Send(client, HttpMethod.Post, "Search/GetSearchResults", "draw=1&start=0&length=25"))["aaData"][0];
+            string[] cols = row.Properties().Where(p => Regex.IsMatch(p.Name, "^[1-9][0-9]*$") && !Regex.IsMatch((string)p.Value, "^(hidden_|unclickable_|<i )")).Select(p => p.Name).ToArray();
+            Assert.Equal(cols.Length, names.Length);
+            Assert.Equal("Clerk File Number", names[Array.FindIndex(cols, c => ((string)row[c]).EndsWith("2021000101"))]);
+            string rows = Regex.Match(Send(client, HttpMethod.Post, "Search/GetSearchResultsExport", "cols=[" + string.Join(",", cols) + "]&headers=" + WebUtility.UrlEncode(JsonConvert.SerializeObject(names))), "\"data\":\"(.*)\"").Groups[1].Value;
             rows = Regex.Unescape(rows);
             Assert.Contains("2021000101", rows);
             string printed = Send(client, HttpMethod.Post, "Search/PrintResults", "format=print&filter=x&resultsToPrint=" + WebUtility.UrlEncode(rows + "<script>alert(1)</script>"));
@@ -118,7 +130,8 @@ namespace LandmarkWeb.Tests
             Assert.DoesNotContain("<script>alert", printed);
             string sheet = SheetText(Bytes(client, "Search/PrintResults", "format=export"));
             Assert.Contains("2021000101", sheet);
-            Assert.Contains("Grantee", sheet);
+            Assert.Contains("Clerk File Number", sheet);
+            Assert.DoesNotContain("&lt;", sheet);
             Send(client, HttpMethod.Post, "Search/SetPrintReportIds", "ids=" + string.Join(",", ids));
             Assert.StartsWith("%PDF", Encoding.ASCII.GetString(Bytes(client, "Search/PrintReport?type=detailed", null), 0, 4));
         }
@@ -133,7 +146,9 @@ namespace LandmarkWeb.Tests
             Send(client, HttpMethod.Post, "Search/AddDocumentToList", "documentId=4&" + cols);
             string list = Send(client, HttpMethod.Post, "Search/AddDocumentToList", "documentId=12&" + cols);
             Assert.Contains("Book/Page 1100/44 (Doc 4)", list);
-            Assert.Contains("Book/Page 1450/60 (Doc 12)", Send(client, HttpMethod.Get, "Search/GetDocumentList", null));
+            string myList = Send(client, HttpMethod.Get, "Search/Index?section=myList", null);
+            Assert.Contains("Book/Page 1450/60 (Doc 12)", myList);
+            Assert.Contains("<h1>Sample County", myList);
             Assert.Contains("2024000210", SheetText(Bytes(client, "Search/ExportMyList", null)));
             Send(client, HttpMethod.Get, "Document/RemoveDocumentFromList?documentId=12", null);
             string printed = Send(client, HttpMethod.Get, "Search/PrintMyList", null);
