@@ -51,6 +51,15 @@ namespace LandmarkWeb.Controllers
         }
 
         /// <summary>
+        /// Ends the log-on with the session: Session_OnEnd then releases the web user's one-session slot.
+        /// </summary>
+        public ActionResult LogOff()
+        {
+            Session.Abandon();
+            return GoHome();
+        }
+
+        /// <summary>
         /// Sets (loggedOn true) or clears the session values that tell who is logged on.
         /// </summary>
         public static void SetUserSessionInfo(bool loggedOn, string userName, long userId, long webUserId, string agentId)

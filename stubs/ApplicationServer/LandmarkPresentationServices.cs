@@ -342,9 +342,15 @@ namespace Landmark.ServiceAgents
 
         #region IOrderService: documents and images
 
+        /// <summary>
+        /// The document with its order, as the server loads it (the site reads the submitting agent from it).
+        /// </summary>
         public Document GetDocumentById(long documentId)
         {
-            return Store.GetById<Document>(documentId);
+            Document doc = Store.GetById<Document>(documentId);
+            if (doc != null && doc.OrderId > 0)
+                doc.Order = Store.GetById<Order>(doc.OrderId);
+            return doc;
         }
 
         public DocumentGA GetDocumentGAById(long documentId)

@@ -109,6 +109,8 @@ namespace LandmarkWeb.Tests
             string history = GetHtml(client, "eRecordOrderHistory");
             Assert.Contains("SubmitOrder/OrderDetail/" + order, history);
             Assert.Contains("LENDER, ANN", history);
+            string image = Regex.Match(history, "href=\"/(Document/GetDocumentForPrintPNG[^\"]*)\"").Groups[1].Value.Replace("&amp;", "&");
+            Assert.Contains("data:image/png;base64", GetHtml(client, image));
             string detail = GetHtml(client, "SubmitOrder/OrderDetail/" + order);
             Assert.Contains("Status: POSTED", detail);
             Assert.Contains("7 OAK HILLS", detail);

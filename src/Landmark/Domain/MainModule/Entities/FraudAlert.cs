@@ -57,7 +57,7 @@ namespace Landmark.Domain.MainModule.Entities
 
         public static FraudAlert CreateNew()
         {
-            return new FraudAlert { CreateDate = DateTime.Now };
+            return new FraudAlert { FirstName = string.Empty, LastName = string.Empty, CreateDate = DateTime.Now };
         }
 
         public void AssignGUIDIfNeeded()
