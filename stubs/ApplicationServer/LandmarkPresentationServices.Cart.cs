@@ -50,12 +50,15 @@ namespace Landmark.ServiceAgents
         }
 
         /// <summary>
-        /// The stand-in hosted payment page takes no payment: the buyer is sent to the cancel address
-        /// (to the return address only when a test approves charges).
+        /// The stand-in hosted payment page (HostedPaymentPage.ashx) takes no payment and posts the buyer
+        /// back to the cancel address (the buyer is sent to the return address only when a test approves charges).
         /// </summary>
         public string GetCreditCardPaymentURL(string returnPath, string cancelPath, decimal amount, string email, long orderId)
         {
-            return CardProcessorStandIn.ApproveCharges ? returnPath : cancelPath;
+            if (CardProcessorStandIn.ApproveCharges)
+                return returnPath;
+            return new System.Uri(new System.Uri(cancelPath), "/HostedPaymentPage.ashx?amount=" + amount.ToString("C")
+                + "&cancel=" + System.Uri.EscapeDataString(cancelPath)).AbsoluteUri;
         }
     }
 }

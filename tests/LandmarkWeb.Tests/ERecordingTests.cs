@@ -100,7 +100,11 @@ namespace LandmarkWeb.Tests
             Assert.Contains("Subdivision", GetHtml(client, "SubmitOrder/BlankGroupLegalEditor?groupLegalIndex=1&docIndex=0"));
             Assert.Contains("GrantorNames[1].LastName", GetHtml(client, "SubmitOrder/BlankNameEditorRow?nameIndex=1&nameType=0&docIndex=0"));
 
-            Assert.Contains("$20.00", SubmitTwoDocuments(client));
+            string payment = SubmitTwoDocuments(client);
+            Assert.Contains("$20.00", payment);
+            // Only payment types that take money are offered: card, escrow, project account.
+            Assert.Contains(">Escrow</option>", payment);
+            Assert.DoesNotContain(">Web payment</option>", payment);
             Assert.Contains("Project", Html(PostForm(client, "SubmitOrderPayment/PaymentEntryEditor", new[] { "PaymentTypeId", "5" })));
             string done = Pay(client, "PaymentTypeId", "5", "ProjectAccountId", "1");
             string order = Regex.Match(done, "Your eRecording order (\\d+) has been submitted").Groups[1].Value;
