@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
+using ExpressMath;
 using Landmark.Domain.MainModule.Entities.Business.Aggregates.Payment;
 
 namespace Landmark.Domain.MainModule.Entities
@@ -189,9 +190,28 @@ namespace Landmark.Domain.MainModule.Entities
             return (DocTypeFees ?? new List<DocumentTypeFee>()).Where(x => x.DocumentTypeId == documentTypeId);
         }
 
-        private static decimal Round(decimal amount)
+        /// <summary>
+        /// Rounds amount to the given decimals, breaking a tie by ExpressionEngine.RoundingRule
+        /// (set at start-up from the FeeCalculationRoundingRule setting).
+        /// </summary>
+        private static decimal Round(decimal amount, int decimals = 2)
         {
-            return Math.Round(amount, 2, MidpointRounding.AwayFromZero);
+            ExpressionEngine.RoundingTieBreakingRule rule = ExpressionEngine.RoundingRule;
+            decimal scale = (decimal)Math.Pow(10, decimals);
+            decimal scaled = amount * scale;
+            if (Math.Abs(scaled - Math.Truncate(scaled)) != 0.5m || rule == ExpressionEngine.RoundingTieBreakingRule.AwayFromZero)
+                return Math.Round(amount, decimals, MidpointRounding.AwayFromZero);
+            switch (rule)
+            {
+                case ExpressionEngine.RoundingTieBreakingRule.ToEven:
+                    return Math.Round(amount, decimals, MidpointRounding.ToEven);
+                case ExpressionEngine.RoundingTieBreakingRule.Up:
+                    return Math.Ceiling(scaled) / scale;
+                case ExpressionEngine.RoundingTieBreakingRule.Down:
+                    return Math.Floor(scaled) / scale;
+                default:
+                    return Math.Truncate(scaled) / scale;
+            }
         }
 
         #endregion
@@ -562,7 +582,7 @@ namespace Landmark.Domain.MainModule.Entities
                     case "max":
                         return args.Max();
                     case "round":
-                        return Math.Round(args[0], args.Count > 1 ? (int)args[1] : 0, MidpointRounding.AwayFromZero);
+                        return Round(args[0], args.Count > 1 ? (int)args[1] : 0);
                     case "ceiling":
                         return Math.Ceiling(args[0]);
                     case "floor":
