@@ -1,6 +1,7 @@
 // Stand-in for CrystalDecisions.CrystalReports.Engine.ReportDocument (SAP Crystal Reports
 // runtime, which cannot be had). It does not lay out the .rpt design: it renders a plain PDF
-// titled with the report's file name that lists every row of the data source it was given.
+// titled with the text of the report file (the application server's stand-in stores the query's
+// description there) that lists every row of the data source it was given.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -12,11 +13,11 @@ namespace CrystalDecisions.CrystalReports.Engine
 {
     public class ReportDocument : IDisposable
     {
-        private string _fileName;
+        private string _title;
         private DataTable _data;
 
         /// <summary>
-        /// Loads the report design from a file; the file must exist.
+        /// Loads the report design from a file, which must exist; its text is the report's title.
         /// </summary>
         public void Load(string filename)
         {
@@ -24,7 +25,7 @@ namespace CrystalDecisions.CrystalReports.Engine
             {
                 throw new FileNotFoundException("Report file not found.", filename);
             }
-            _fileName = filename;
+            _title = File.ReadAllText(filename).Trim();
         }
 
         public void SetDataSource(DataTable dataTable)
@@ -37,7 +38,7 @@ namespace CrystalDecisions.CrystalReports.Engine
         /// </summary>
         public Stream ExportToStream(ExportFormatType formatType)
         {
-            if (_fileName == null)
+            if (_title == null)
             {
                 throw new InvalidOperationException("Load the report before exporting it.");
             }
@@ -45,7 +46,7 @@ namespace CrystalDecisions.CrystalReports.Engine
             {
                 throw new NotSupportedException("Only PDF export is available.");
             }
-            byte[] pdf = ReportPdf.Render(Path.GetFileNameWithoutExtension(_fileName),
+            byte[] pdf = ReportPdf.Render(_title,
                 new List<KeyValuePair<string, string>>(),
                 new[] { _data });
             return new MemoryStream(pdf);
