@@ -192,7 +192,7 @@ namespace Landmark.ServiceAgents
             else if (control == "receipt")
                 return ReceiptDataTable(query, param("orderid"));
             else
-                throw NotYet();
+                throw NotSeeded();
 
             DataTable table = new DataTable(query.Description ?? "Report");
             table.Columns.Add("documentid", typeof(long));

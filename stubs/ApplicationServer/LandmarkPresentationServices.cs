@@ -12,9 +12,9 @@ using Landmark.Services.SmartSearch;
 namespace Landmark.ServiceAgents
 {
     /// <summary>
-    /// The application server's services over the in-memory store. Members whose server
-    /// logic (search, images, reports, alpha index, eRecording, payments) is not in the
-    /// stand-in yet throw NotSupportedException.
+    /// The application server's services over the in-memory store. A report whose
+    /// ProgramControl the stand-in has no rows for, and a query's combo list (no seeded query
+    /// has one), throw NotSupportedException.
     /// </summary>
     internal sealed partial class LandmarkPresentationServices : ILandmarkPresentationServices
     {
@@ -28,9 +28,9 @@ namespace Landmark.ServiceAgents
             get { return DataStore.Instance; }
         }
 
-        private static NotSupportedException NotYet()
+        private static NotSupportedException NotSeeded()
         {
-            return new NotSupportedException("not yet in the stand-in");
+            return new NotSupportedException("the application server stand-in has no data for this");
         }
 
         internal static bool SameText(string a, string b)
@@ -173,7 +173,7 @@ namespace Landmark.ServiceAgents
 
         public List<LookupListComboItem> GetComboListItems(string comboListValue)
         {
-            throw NotYet();
+            throw NotSeeded();
         }
 
         #endregion

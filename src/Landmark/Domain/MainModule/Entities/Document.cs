@@ -437,8 +437,9 @@ namespace Landmark.Domain.MainModule.Entities
 
         /// <summary>
         /// The document's data as labelled rows for display: each label with its lines. Names are
-        /// listed grantors first unless grantorFirst is false; names and legals are HTML-encoded
-        /// (and URL-encoded in links when bUrlEncode is set).
+        /// listed grantors first unless grantorFirst is false; the text fields are HTML-encoded.
+        /// No links are built: bUrlEncode, appraiserLink, postfixDocTypeInLinks, enforceBookTypeMatch,
+        /// useModifiedBy, confidentialText and the parcel URLs are not used.
         /// </summary>
         public Dictionary<string, List<string>> GetData(bool bUrlEncode, string appraiserLink, bool grantorFirst, string commaBetweenNames,
             string dynamicDocLinks, int legalSummaryPlacement, bool postfixDocTypeInLinks, bool hideClerkFileNumber,

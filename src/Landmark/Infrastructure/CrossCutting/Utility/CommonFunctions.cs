@@ -1,8 +1,8 @@
 namespace Landmark.Infrastructure.CrossCutting.Utility
 {
     /// <summary>
-    /// Shared helper functions. FTPSubscriptionController imports it with "using static"; it
-    /// calls none of its members, so the class carries none.
+    /// Empty: FTPSubscriptionController names it in a "using static" but uses none of its
+    /// members (its ConvertToBytes is a local function of its own).
     /// </summary>
     public static class CommonFunctions
     {
