@@ -33,7 +33,7 @@ namespace WebSupergoo.ABCpdf11
 
         /// <summary>
         /// Draws the image (the first page of a TIFF) on the current page, scaled to fit the page
-        /// keeping its proportions; returns an id for the placed image.
+        /// keeping its proportions, at the top and centred across; returns an id for the placed image.
         /// </summary>
         public int AddImage(XImage image)
         {
@@ -46,17 +46,10 @@ namespace WebSupergoo.ABCpdf11
                 throw new ArgumentException("The image has no data.");
             }
 
-            PdfPage page = _document.Pages[Page - 1];
-            double pageWidth = page.Width.Point;
-            double pageHeight = page.Height.Point;
             var bitmaps = Tiff.ReadPages(image.Data);
             try
             {
-                Bitmap bitmap = bitmaps[0];
-                double width = bitmap.Width * 72.0 / bitmap.HorizontalResolution;
-                double height = bitmap.Height * 72.0 / bitmap.VerticalResolution;
-                double scale = Math.Min(pageWidth / width, pageHeight / height);
-                TiffPdfWriter.DrawImage(page, bitmap, new XRect(0, 0, width * scale, height * scale));
+                TiffPdfWriter.DrawFitted(_document.Pages[Page - 1], bitmaps[0], true);
             }
             finally
             {

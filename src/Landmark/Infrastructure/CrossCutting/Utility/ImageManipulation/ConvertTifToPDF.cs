@@ -44,35 +44,16 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
                     {
                         using (bitmap)
                         {
-                            double imageWidth = bitmap.Width * 72.0 / bitmap.HorizontalResolution;
-                            double imageHeight = bitmap.Height * 72.0 / bitmap.VerticalResolution;
-
-                            PdfPage page = document.AddPage();
-                            XRect rect;
                             if (recordHeight)
                             {
-                                page.Width = XUnit.FromPoint(imageWidth);
-                                page.Height = XUnit.FromPoint(imageHeight);
-                                rect = new XRect(0, 0, imageWidth, imageHeight);
+                                TiffPdfWriter.AddImagePage(document, bitmap);
+                                continue;
                             }
-                            else
-                            {
-                                bool landscape = imageWidth > imageHeight;
-                                double pageWidth = landscape ? LetterHeight : LetterWidth;
-                                double pageHeight = landscape ? LetterWidth : LetterHeight;
-                                page.Width = XUnit.FromPoint(pageWidth);
-                                page.Height = XUnit.FromPoint(pageHeight);
-
-                                double scale = Math.Min(pageWidth / imageWidth, pageHeight / imageHeight);
-                                if (!plotScaling && scale > 1)
-                                {
-                                    scale = 1;
-                                }
-                                double width = imageWidth * scale;
-                                double height = imageHeight * scale;
-                                rect = new XRect((pageWidth - width) / 2, 0, width, height);
-                            }
-                            TiffPdfWriter.DrawImage(page, bitmap, rect);
+                            bool landscape = bitmap.Width / bitmap.HorizontalResolution > bitmap.Height / bitmap.VerticalResolution;
+                            PdfPage page = document.AddPage();
+                            page.Width = XUnit.FromPoint(landscape ? LetterHeight : LetterWidth);
+                            page.Height = XUnit.FromPoint(landscape ? LetterWidth : LetterHeight);
+                            TiffPdfWriter.DrawFitted(page, bitmap, plotScaling);
                         }
                     }
                 }

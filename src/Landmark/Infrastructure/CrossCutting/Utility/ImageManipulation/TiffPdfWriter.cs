@@ -24,14 +24,41 @@ namespace Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation
                 {
                     using (page)
                     {
-                        PdfPage pdfPage = document.AddPage();
-                        pdfPage.Width = XUnit.FromPoint(page.Width * 72.0 / page.HorizontalResolution);
-                        pdfPage.Height = XUnit.FromPoint(page.Height * 72.0 / page.VerticalResolution);
-                        DrawImage(pdfPage, page, new XRect(0, 0, pdfPage.Width.Point, pdfPage.Height.Point));
+                        AddImagePage(document, page);
                     }
                 }
                 document.Save(output, false);
             }
+        }
+
+        /// <summary>
+        /// Adds a page of the bitmap's physical size (pixels divided by resolution) filled by it.
+        /// </summary>
+        internal static void AddImagePage(PdfDocument document, Bitmap bitmap)
+        {
+            PdfPage pdfPage = document.AddPage();
+            pdfPage.Width = XUnit.FromPoint(bitmap.Width * 72.0 / bitmap.HorizontalResolution);
+            pdfPage.Height = XUnit.FromPoint(bitmap.Height * 72.0 / bitmap.VerticalResolution);
+            DrawImage(pdfPage, bitmap, new XRect(0, 0, pdfPage.Width.Point, pdfPage.Height.Point));
+        }
+
+        /// <summary>
+        /// Draws the bitmap at the top of the page, centred across, at its physical size shrunk to
+        /// fit the page when larger, or always scaled to fit when enlarge is set.
+        /// </summary>
+        internal static void DrawFitted(PdfPage page, Bitmap bitmap, bool enlarge)
+        {
+            double pageWidth = page.Width.Point;
+            double pageHeight = page.Height.Point;
+            double imageWidth = bitmap.Width * 72.0 / bitmap.HorizontalResolution;
+            double imageHeight = bitmap.Height * 72.0 / bitmap.VerticalResolution;
+            double scale = System.Math.Min(pageWidth / imageWidth, pageHeight / imageHeight);
+            if (!enlarge && scale > 1)
+            {
+                scale = 1;
+            }
+            double width = imageWidth * scale;
+            DrawImage(page, bitmap, new XRect((pageWidth - width) / 2, 0, width, imageHeight * scale));
         }
 
         /// <summary>
