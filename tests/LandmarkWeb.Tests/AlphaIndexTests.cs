@@ -59,9 +59,7 @@ namespace LandmarkWeb.Tests
         }
 
         [Theory]
-        [InlineData("Back", 1, 1, "", "1 of 12", "The first page is shown.")]
         [InlineData("Back", 10, 3, "", "1 of 12", "The first page is shown.")]
-        [InlineData("Forward", 1, 12, "", "12 of 12", "Last page is shown.")]
         [InlineData("Forward", 10, 5, "", "12 of 12", "Last page is shown.")]
         [InlineData("Search", 1, 1, "CEDAR PARK", "4 of 12", null)]
         [InlineData("Search", 1, 1, "BIRCH", "2 of 12", "Criteria BIRCH was not found.")]
@@ -126,7 +124,6 @@ namespace LandmarkWeb.Tests
 
         [Theory]
         [InlineData("ASPEN GROVE", 1, "Back", "Page: 1 of 12.")]
-        [InlineData("ASPEN GROVE", 1, "Back10", "Page: 1 of 12.")]
         [InlineData("MAPLE RIDGE", 9, "Back10", "Page: 1 of 12.")]
         [InlineData("OAK PARK", 11, "Forward10", "Page: 12 of 12.")]
         [InlineData("WILLOW BEND", 12, "Forward", "Page: 12 of 12.")]

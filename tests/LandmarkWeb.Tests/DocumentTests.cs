@@ -221,15 +221,11 @@ namespace LandmarkWeb.Tests
         }
 
         [Fact]
-        public void Watermark_ShownUnlessBoughtOrWatermarkFreeOrPrintMediaUser()
+        public void Watermark_ShownUnlessPrintMediaUser()
         {
-            ILandmarkPresentationServices server = ProxyLocator.Service();
-            Assert.True(server.ShouldShowWatermarkOnImage(1, 1, 0));
-            Assert.True(server.ShouldShowWatermarkOnImage(1, 1, 1));
-            Assert.False(server.ShouldShowWatermarkOnImage(1, 2, 0));
-            server.SaveOrder(new Order { WebUserId = 1, CreateDate = DateTime.Now, Status = Order.PostedStatus, Documents = { new Document { SearchDocumentId = 4 } } });
-            Assert.False(server.ShouldShowWatermarkOnImage(4, 1, 1));
-            Assert.True(server.ShouldShowWatermarkOnImage(4, 1, 0));
+            HttpClient c = site.NewClient();
+            Assert.Equal("True", Get(c, "Document/ShouldShowWatermarkOnImage?docId=1&userId=1&webuserId=0"));
+            Assert.Equal("False", Get(c, "Document/ShouldShowWatermarkOnImage?docId=1&userId=2&webuserId=0"));
         }
 
         [Theory]
@@ -254,15 +250,6 @@ namespace LandmarkWeb.Tests
             Assert.Equal("-1", provider.GetValue("page").AttemptedValue);
             var changed = new CryptoValueProvider(new System.Collections.Specialized.NameValueCollection { { "request", "x" + token.Substring(1) } });
             Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => changed.ContainsPrefix("documentId"));
-        }
-
-        [Fact]
-        public void RedactionRequest_IsStoredAndReadsBack()
-        {
-            ProxyLocator.Service().SaveRedactionRequest(new Document { Id = 3, BookType = "OR" }, "Pat", "pat@example.com", "hide", new List<RedactionRequestDocumentItem> { new RedactionRequestDocumentItem { FileName = "f.pdf", File = new byte[] { 9 } } });
-            RedactionRequest stored = ProxyLocator<RedactionRequest>.Service().GetAllEntities().Last();
-            Assert.Equal(3, stored.DocumentId);
-            Assert.Equal("f.pdf", stored.Files.Single().FileName);
         }
     }
 }

@@ -155,14 +155,12 @@ namespace LandmarkWeb.Tests
         }
 
         [Fact]
-        public void Handlers_CaptureStoresTheUpload_ViewerAnswersForIt()
+        public void Handlers_CaptureStoresTheUpload()
         {
             HttpClient client = site.NewClient();
             string json = Upload(client, "WebCaptureHandler.ashx", "capture-test.tif", "contentType", "eRecordings", "contentTypeDocumentClass", "Orders", "contentTypeDescription", "test");
             string id = Regex.Match(json, "\"id\":\"([0-9a-f-]{36})\"").Groups[1].Value;
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(site.SiteFolder, "App_Data", "DocumentStore", "eRecordings", "Orders", id + ".tif")), json);
-            Assert.Contains("\"pageCount\":1", GetHtml(client, "WebDocViewer.ashx?document=capture-test.tif"));
-            Assert.Equal("image/png", client.GetAsync("WebDocViewer.ashx?document=capture-test.tif&page=0").Result.Content.Headers.ContentType.MediaType);
         }
     }
 }

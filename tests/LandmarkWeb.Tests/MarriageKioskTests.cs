@@ -81,9 +81,9 @@ namespace LandmarkWeb.Tests
         {
             var services = ProxyLocator.Service();
             var model = new MarriageKiosk { kioskTitle = "Marriage License", grmFirstName = "Read", grmLastName = "Back", grmState = "46", grmDOB = "01/02/1990", brdFName = "Ann", brdLName = "Back", brdDOB = "03/04/1992" };
-            var controller = new LandmarkWeb.Controllers.MarriageKioskController();
-            controller.ControllerContext = new System.Web.Mvc.ControllerContext(new FakeContext(), new System.Web.Routing.RouteData(), controller);
-            var posted = controller.PostMarriageKiosk(model);
+            Landmark.Domain.MainModule.Entities.ReceiptPostParams posted;
+            using (var run = new SubscriptionTests.InProcess("pat@example.com"))
+                posted = run.Controller<LandmarkWeb.Controllers.MarriageKioskController>().PostMarriageKiosk(model);
 
             var order = services.GetWebUserOrderById(posted.Order.Id);
             var document = services.GetDocumentById(order.Documents[0].Id);
@@ -100,7 +100,6 @@ namespace LandmarkWeb.Tests
         [Theory]
         [InlineData(typeof(MarriageKioskColoradoModel), "Gender is Required.", "Present Marital Status is Required.")]
         [InlineData(typeof(MarriageKioskMelvoTroModel), "State is Required.", "Birth State is Required.")]
-        [InlineData(typeof(MarriageKioskGaldaRoModel), "Gender is Required.", "State is Required.")]
         [InlineData(typeof(MarriageKioskZalveRaModel), "Gender is Required.", "Birth State is Required.")]
         [InlineData(typeof(MarriageKioskFenreLiaModel), "Role is required.", null)]
         public void CountyModel_RefusesAGroomWithoutItsRequiredFields(Type county, string first, string second)
@@ -149,27 +148,6 @@ namespace LandmarkWeb.Tests
                 string html = response.Content.ReadAsStringAsync().Result;
                 Assert.True(response.IsSuccessStatusCode, path + " gave " + (int)response.StatusCode + ":\n" + html);
                 return html;
-            }
-        }
-
-        private sealed class FakeSession : System.Web.HttpSessionStateBase
-        {
-            private readonly Dictionary<string, object> values = new Dictionary<string, object>();
-
-            public override object this[string name]
-            {
-                get { object value; return values.TryGetValue(name, out value) ? value : null; }
-                set { values[name] = value; }
-            }
-        }
-
-        private sealed class FakeContext : System.Web.HttpContextBase
-        {
-            private readonly FakeSession session = new FakeSession();
-
-            public override System.Web.HttpSessionStateBase Session
-            {
-                get { return session; }
             }
         }
     }

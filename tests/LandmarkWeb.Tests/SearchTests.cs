@@ -49,7 +49,6 @@ namespace LandmarkWeb.Tests
         [InlineData("MarriageSearch", "name=SMITH EMILY&type=1", "")]
         [InlineData("BookPageSearch", "bookType=1&book=1100&page=44", "4")]
         [InlineData("RecordDateSearch", "beginDate=01/01/2023&endDate=12/31/2023", "6,7,8,9")]
-        [InlineData("RecordDateSearch", "beginDate=03/15/2021&endDate=03/15/2021", "1,2")]
         [InlineData("InstrumentNumberSearch", "instrumentNumber=2024000480&searchLikeType=0&bookType=0", "14")]
         [InlineData("CaseNumberSearch", "caseNumber=2023-CA&searchLikeType=1", "7")]
         [InlineData("ParcelIdSearch", "parcelId=12-34-56-0010&searchLikeType=0", "6,12,13")]

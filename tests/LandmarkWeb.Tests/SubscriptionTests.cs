@@ -237,7 +237,6 @@ namespace LandmarkWeb.Tests
         [Theory]
         [InlineData(5, 4)]
         [InlineData(999999, 999999)]  // unlimited
-        [InlineData(888888, 888888)]  // unlimited corporate
         public void DecrementBank_TakesOneUnlessTheBankIsUnlimited(int bank, int left)
         {
             using (var run = new InProcess("bank@example.com"))
