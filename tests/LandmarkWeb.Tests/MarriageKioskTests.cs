@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using Landmark.ServiceAgents;
@@ -113,6 +114,39 @@ namespace LandmarkWeb.Tests
             Assert.Contains(first, errors);
             if (second != null)
                 Assert.Contains(second, errors);
+        }
+
+        /// <summary>M2 with the FenreLia county model, in-process (the seed picks Generic): the form gets the party roles
+        /// (IndexFenreLia shows them as grmRole and brdRole), and a save with one chosen is taken.</summary>
+        [Fact]
+        public void FenreLia_OffersThePartyRoles_AndSavesWithTheChosenRoles()
+        {
+            MarriageDataModel("FenreLia");
+            try
+            {
+                using (var run = new SubscriptionTests.InProcess("pat@example.com"))
+                {
+                    System.Web.HttpContext.Current.Session["MarriageIntroVisited"] = true;
+                    var form = (System.Web.Mvc.ViewResult)run.Controller<LandmarkWeb.Controllers.MarriageKioskController>().Index("Marriage License", null, null);
+                    Assert.Equal("~/Views/MarriageKiosk/IndexFenreLia.cshtml", form.ViewName);
+                    string role = ((System.Web.Mvc.SelectList)form.ViewBag.PartyRoles).First().Value;
+                    var saved = run.Controller<LandmarkWeb.Controllers.MarriageKioskController>("buttonSubmitSave=").Save(run.Form(Filled + "&grmRole=" + role + "&brdRole=" + role));
+                    Assert.Equal("Save", ((System.Web.Mvc.ViewResult)saved).ViewName);
+                }
+            }
+            finally
+            {
+                MarriageDataModel("Generic");
+            }
+        }
+
+        private static void MarriageDataModel(string county)
+        {
+            var setting = Main<Landmark.Domain.MainModule.Entities.Setting>.GetAll().First(x => x.SettingName == "GetMarriageDataModel");
+            setting.SettingValue = county;
+            Main<Landmark.Domain.MainModule.Entities.Setting>.Change(setting);
+            MvcApplication.Settings = null;
+            Main.Instance().GetSettingValue = null;
         }
 
         [Theory]
