@@ -2,7 +2,8 @@
 // document viewer, which cannot be had): the HTTP handler base class behind WebDocViewer.ashx.
 // It serves the documents of the capture upload folder (see WebCaptureRequestHandler.UploadPath):
 // "document=name" answers the page count as JSON, "document=name&page=n" the 0-based page n as
-// PNG, read with the project's TIFF helpers.
+// PNG, read with the project's TIFF helpers. A PDF is not rendered: its page count comes from
+// PDFsharp and each page is a plain image that names the page.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
@@ -30,22 +31,24 @@ namespace Atalasoft.Imaging.WebControls
                 throw new HttpException(404, "Document not found.");
             }
 
-            List<Bitmap> pages = Tiff.ReadPages(File.ReadAllBytes(path));
+            bool pdf = Path.GetExtension(name).Equals(".pdf", StringComparison.OrdinalIgnoreCase);
+            List<Bitmap> pages = pdf ? new List<Bitmap>() : Tiff.ReadPages(File.ReadAllBytes(path));
             try
             {
+                int pageCount = pdf ? ConvertTifToPDF.GetPdfPageCount(path) : pages.Count;
                 int page;
                 if (!int.TryParse(context.Request["page"], out page))
                 {
                     context.Response.ContentType = "application/json";
-                    context.Response.Write(JsonConvert.SerializeObject(new Dictionary<string, int> { { "pageCount", pages.Count } }));
+                    context.Response.Write(JsonConvert.SerializeObject(new Dictionary<string, int> { { "pageCount", pageCount } }));
                     return;
                 }
-                if (page < 0 || page >= pages.Count)
+                if (page < 0 || page >= pageCount)
                 {
                     throw new HttpException(404, "Page not found.");
                 }
                 context.Response.ContentType = "image/png";
-                byte[] png = Tiff.ToPng(pages[page]);
+                byte[] png = pdf ? Tiff.CreateCustomMsgPNG(string.Format("Page {0} of {1}", page + 1, pageCount), false) : Tiff.ToPng(pages[page]);
                 context.Response.OutputStream.Write(png, 0, png.Length);
             }
             finally
