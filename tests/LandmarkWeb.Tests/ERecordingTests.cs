@@ -72,6 +72,13 @@ namespace LandmarkWeb.Tests
             };
         }
 
+        /// <summary>The hidden fields of a page or editor whose names start with prefix, as its form posts them.</summary>
+        private static IEnumerable<string> Hidden(string html, string prefix)
+        {
+            return Regex.Matches(html, "<input type=\"hidden\" name=\"(" + Regex.Escape(prefix) + "[^\"]*)\" value=\"([^\"]*)\"").Cast<Match>()
+                .SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
+        }
+
         /// <summary>Enters a deed and a mortgage, each with an uploaded one-page TIFF, and submits them: the payment page.</summary>
         private static string SubmitTwoDocuments(HttpClient client)
         {
@@ -100,7 +107,9 @@ namespace LandmarkWeb.Tests
             Assert.Contains("Subdivision", GetHtml(client, "SubmitOrder/BlankGroupLegalEditor?groupLegalIndex=1&docIndex=0"));
             Assert.Contains("GrantorNames[1].LastName", GetHtml(client, "SubmitOrder/BlankNameEditorRow?nameIndex=1&nameType=0&docIndex=0"));
 
-            Assert.Contains("$20.00", SubmitTwoDocuments(client));
+            string payment = SubmitTwoDocuments(client);
+            Assert.Contains("$20.00", payment);
+            Assert.Contains("<h2>Landmark Web Official Records Search</h2>", payment);
             Assert.Contains("Project", Html(PostForm(client, "SubmitOrderPayment/PaymentEntryEditor", new[] { "PaymentTypeId", "5" })));
             string done = Pay(client, "PaymentTypeId", "5", "ProjectAccountId", "1");
             string order = Regex.Match(done, "Your eRecording order (\\d+) has been submitted").Groups[1].Value;
@@ -130,6 +139,21 @@ namespace LandmarkWeb.Tests
             string html = Html(PostForm(client, "SubmitOrder/Index", Doc(1, 2, second, parcel, grantor, lot, pages).Concat(new[] { "NextDocIndex", "1", "buttonSubmitSubmitOrder", "Submit" })));
             Assert.Contains(WebUtility.HtmlEncode(message), html);
             Assert.Contains("eRecording Submission", html);
+        }
+
+        /// <summary>Add document (the page's script posts the form, with its shared properties) gives the new document the
+        /// default type's fields, and Save document keeps their required marks.</summary>
+        [Fact]
+        public void E1_AddedDocument_HasTheDefaultTypesFields_WhoseRequiredMarksStayOnSave()
+        {
+            HttpClient client = NewSubmission();
+            IEnumerable<string> shared = Hidden(GetHtml(client, "SubmitOrder/Index"), "SharedProperties.");
+            string added = Html(PostForm(client, "SubmitOrder/LoadDocumentByIndex", shared.Concat(new[] { "CurrentDocument.Index", "0", "NextDocIndex", "1" })));
+            Assert.Contains("<h3>Document 2</h3>", added);
+            Assert.Contains("Parcel ID *", added);
+            string saved = Html(PostForm(client, "SubmitOrder/Index", shared.Concat(Hidden(added, "CurrentDocument."))
+                .Concat(new[] { "CurrentDocument.DocumentTypeId", "1", "NextDocIndex", "1", "buttonSubmitSave", "Save document" })));
+            Assert.Contains("Parcel ID *", saved);
         }
 
         [Fact]
@@ -163,6 +187,12 @@ namespace LandmarkWeb.Tests
             Assert.True(System.IO.File.Exists(System.IO.Path.Combine(site.SiteFolder, "App_Data", "DocumentStore", "eRecordings", "Orders", id + ".tif")), json);
             Assert.Contains("\"pageCount\":1", GetHtml(client, "WebDocViewer.ashx?document=capture-test.tif"));
             Assert.Equal("image/png", client.GetAsync("WebDocViewer.ashx?document=capture-test.tif&page=0").Result.Content.Headers.ContentType.MediaType);
+            // A PDF imported through eRecording: the site's preview of an uploaded scan, uploaded as a PDF.
+            var pdf = new ByteArrayContent(client.GetAsync("SubmitOrder/GetImportPreview?filename=" + Upload(client, "SubmitOrder/UploadImportImage")).Result.Content.ReadAsByteArrayAsync().Result);
+            pdf.Headers.ContentType = new MediaTypeHeaderValue("application/pdf");
+            string name = Html(client.PostAsync("SubmitOrder/UploadImportImage", new MultipartFormDataContent { { pdf, "file", "scan.pdf" } }).Result);
+            Assert.Contains("\"pageCount\":1", GetHtml(client, "WebDocViewer.ashx?document=" + name));
+            Assert.Equal("image/png", client.GetAsync("WebDocViewer.ashx?document=" + name + "&page=0").Result.Content.Headers.ContentType.MediaType);
         }
     }
 }
