@@ -72,6 +72,13 @@ namespace LandmarkWeb.Tests
             };
         }
 
+        /// <summary>The hidden fields of a page or editor whose names start with prefix, as its form posts them.</summary>
+        private static IEnumerable<string> Hidden(string html, string prefix)
+        {
+            return Regex.Matches(html, "<input type=\"hidden\" name=\"(" + Regex.Escape(prefix) + "[^\"]*)\" value=\"([^\"]*)\"").Cast<Match>()
+                .SelectMany(m => new[] { m.Groups[1].Value, WebUtility.HtmlDecode(m.Groups[2].Value) });
+        }
+
         /// <summary>Enters a deed and a mortgage, each with an uploaded one-page TIFF, and submits them: the payment page.</summary>
         private static string SubmitTwoDocuments(HttpClient client)
         {
@@ -105,6 +112,7 @@ namespace LandmarkWeb.Tests
             // Only payment types that take money are offered: card, escrow, project account.
             Assert.Contains(">Escrow</option>", payment);
             Assert.DoesNotContain(">Web payment</option>", payment);
+            Assert.Contains("<h2>Landmark Web Official Records Search</h2>", payment);
             Assert.Contains("Project", Html(PostForm(client, "SubmitOrderPayment/PaymentEntryEditor", new[] { "PaymentTypeId", "5" })));
             string done = Pay(client, "PaymentTypeId", "5", "ProjectAccountId", "1");
             string order = Regex.Match(done, "Your eRecording order (\\d+) has been submitted").Groups[1].Value;
@@ -136,6 +144,21 @@ namespace LandmarkWeb.Tests
             string html = Html(PostForm(client, "SubmitOrder/Index", Doc(1, 2, second, parcel, grantor, lot, pages).Concat(new[] { "NextDocIndex", "1", "buttonSubmitSubmitOrder", "Submit" })));
             Assert.Contains(WebUtility.HtmlEncode(message), html);
             Assert.Contains("eRecording Submission", html);
+        }
+
+        /// <summary>Add document (the page's script posts the form, with its shared properties) gives the new document the
+        /// default type's fields, and Save document keeps their required marks.</summary>
+        [Fact]
+        public void E1_AddedDocument_HasTheDefaultTypesFields_WhoseRequiredMarksStayOnSave()
+        {
+            HttpClient client = NewSubmission();
+            IEnumerable<string> shared = Hidden(GetHtml(client, "SubmitOrder/Index"), "SharedProperties.");
+            string added = Html(PostForm(client, "SubmitOrder/LoadDocumentByIndex", shared.Concat(new[] { "CurrentDocument.Index", "0", "NextDocIndex", "1" })));
+            Assert.Contains("<h3>Document 2</h3>", added);
+            Assert.Contains("Parcel ID *", added);
+            string saved = Html(PostForm(client, "SubmitOrder/Index", shared.Concat(Hidden(added, "CurrentDocument."))
+                .Concat(new[] { "CurrentDocument.DocumentTypeId", "1", "NextDocIndex", "1", "buttonSubmitSave", "Save document" })));
+            Assert.Contains("Parcel ID *", saved);
         }
 
         [Fact]
