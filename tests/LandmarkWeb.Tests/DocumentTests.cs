@@ -26,13 +26,16 @@ namespace LandmarkWeb.Tests
             this.site = site;
         }
 
+        /// <summary>The results page of <see cref="Searched"/>.</summary>
+        private string results;
+
         /// <summary>A new visitor who accepted the disclaimer and searched for DOE JANE (documents 1, 2 and 3).</summary>
         private HttpClient Searched()
         {
             HttpClient c = site.NewClient();
             Get(c, "Search/SetDisclaimer");
             Get(c, "Search/Index");
-            Post(c, "Search/NameSearch", "name=DOE JANE&type=0&searchLikeType=0&bookType=0&doctype=&beginDate=01/01/1980&endDate=12/31/2030");
+            results = Post(c, "Search/NameSearch", "name=DOE JANE&type=0&searchLikeType=0&bookType=0&doctype=&beginDate=01/01/1980&endDate=12/31/2030");
             Post(c, "Search/GetSearchResults", "draw=1&start=0&length=25");
             return c;
         }
@@ -58,9 +61,14 @@ namespace LandmarkWeb.Tests
         public void D1_Panel_ShowsPartiesLegalAndNumbers_AndNextStopsAtTheLastResult()
         {
             HttpClient c = Searched();
-            string html = Get(c, "Document/Index?id=2&row=1");
+            // a click on a result row (DT_RowId doc_2_1) opens the panel of document 2, row 1, in the results page
+            Assert.Contains("openDocument('/Document?id=' + p[1] + '&row=' + p[2])", results);
+            string html = Get(c, "Document?id=2&row=1");
             foreach (string part in new[] { "2021000102", "DOE JANE", "FIRST BANK", "LOT 5 BLOCK A OAK HILLS", "1001/25", "5 page(s)" })
                 Assert.Contains(part, html);
+            // D5: the panel asks for the view-this-image button face and a click on it counts the view
+            Assert.Contains("fetch('/Document/ViewThisImageButtonFace?documentId=2'", html);
+            Assert.Contains("fetch('/Document/ViewThisImageUpdate?documentId=2'", html);
             Assert.DoesNotContain("prevDocument", html);
             int visited = 1;
             string next;
