@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Landmark.Domain.MainModule.Entities;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -133,7 +134,12 @@ namespace Landmark.ServiceAgents
             if (entity == null)
                 return null;
             string json = JsonConvert.SerializeObject(entity, typeof(T), _copySettings);
-            return (T)JsonConvert.DeserializeObject(json, entity.GetType(), _copySettings);
+            T copy = (T)JsonConvert.DeserializeObject(json, entity.GetType(), _copySettings);
+            // A document's link to its order is not copied (it would loop): the order's copy links its documents.
+            Order order = copy as Order;
+            if (order != null)
+                order.Documents.ForEach(x => x.Order = order);
+            return copy;
         }
 
         public static long GetId(object entity)

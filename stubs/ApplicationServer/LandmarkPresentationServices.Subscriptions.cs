@@ -113,7 +113,8 @@ namespace Landmark.ServiceAgents
         /// <summary>
         /// The bookkeeping of a posted order: a subscription order moves the web user's paid-to date
         /// (from today when it has passed) by the months bought and makes the user a subscriber; a
-        /// deposit order raises the escrow balance of its agent by the amount.
+        /// deposit order raises the escrow balance of its agent by the amount. With annual
+        /// subscriptions the site moves the web user's own paid-to date by the year itself.
         /// </summary>
         private void PostSubscriptionOrder(Order order)
         {
@@ -123,7 +124,8 @@ namespace Landmark.ServiceAgents
                 if (webUser == null)
                     return;
                 DateTime from = webUser.PaidToDate.HasValue && webUser.PaidToDate.Value > DateTime.Now ? webUser.PaidToDate.Value : DateTime.Now;
-                webUser.PaidToDate = from.AddMonths(order.Documents.Sum(x => x.SubscriptionMonths));
+                if (!SameText(order.OrderSource, MonthlyOrderSource) || !SameText(GetSettingByKey("GetUseAnnualSubscription")?.SettingValue, "true"))
+                    webUser.PaidToDate = from.AddMonths(order.Documents.Sum(x => x.SubscriptionMonths));
                 webUser.SubscriberLevel = Math.Max(1, webUser.SubscriberLevel);
                 Store.Save(webUser);
             }

@@ -241,9 +241,12 @@ namespace Landmark.ServiceAgents
             return Store.GetById<Order>(orderId);
         }
 
+        /// <summary>
+        /// The web user's cart orders (the recorded documents bought) made between the two dates.
+        /// </summary>
         public List<Order> GetWebUserOrders(long webUserId, DateTime fromDate, DateTime toDate)
         {
-            return Store.Find<Order>(x => x.WebUserId == webUserId && x.CreateDate >= fromDate && x.CreateDate <= toDate);
+            return Store.Find<Order>(x => x.WebUserId == webUserId && SameText(x.OrderSource, CartOrderSource) && x.CreateDate >= fromDate && x.CreateDate <= toDate);
         }
 
         public Order GetOrderById_EscrowEmailUSPS(long orderId)
@@ -261,9 +264,16 @@ namespace Landmark.ServiceAgents
             return Store.GetById<Order>(orderId);
         }
 
+        /// <summary>
+        /// The order with its documents whose images are shown: a line that bought a recorded
+        /// document gives that document.
+        /// </summary>
         public Order GetOrderForWebImagesById(long orderId)
         {
-            return Store.GetById<Order>(orderId);
+            Order order = Store.GetById<Order>(orderId);
+            if (order != null)
+                order.Documents = order.Documents.Select(x => x.SearchDocumentId.GetValueOrDefault() > 0 ? StoredDocument(x.SearchDocumentId.Value) : x).Where(x => x != null).ToList();
+            return order;
         }
 
         public List<long> GetWebAccountUsersIds(long parentWebUserId)
