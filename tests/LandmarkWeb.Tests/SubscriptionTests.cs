@@ -85,9 +85,12 @@ namespace LandmarkWeb.Tests
             HttpClient client = LogOn("subscriber@example.com", "Subscriber#123");
             string page = "SubscriberMaintenance/SubscriberIndex", action = "SubscriberMaintenance/SubscriberIndex";
             Assert.Contains("$10.00", GetHtml(client, page));
-            Assert.Contains("the card was not accepted.", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2410.00&AmountDisplay=10&" + Card + "&buttonPayCreditCart=Pay"));
-            Assert.Contains("Subscription receipt", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2410.00&AmountDisplay=10&buttonPayEscrow=Pay"));
+            Assert.Contains("the card was not accepted.", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2430.00&AmountDisplay=30.00&" + Card + "&buttonPayCreditCart=Pay"));
+            // The page's script posts the fee per month times the months chosen.
+            Assert.Contains("Subscription receipt", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2430.00&AmountDisplay=30.00&buttonPayEscrow=Pay"));
+            Assert.Contains("Total purchase $30.00.", site.Mail("subscriber@example.com", "Subscription receipt"));
             Assert.Contains("Paid To: " + DateTime.Now.AddMonths(3).ToString("M/d/yyyy"), GetHtml(client, "AccountWebUser/AccountInfoWebUser"));
+            Assert.Contains("<h2>Order History</h2>", GetHtml(client, "OrderHistory"));
         }
 
         [Fact]
@@ -180,6 +183,27 @@ namespace LandmarkWeb.Tests
                 var result = (ViewResult)run.Controller<SubscriberMaintenanceController>("buttonPayCreditCart=Pay").SubscriberIndex(run.Model(Card + "&CreditCardSelectedMonthsToPay=03&AmountDisplay=30"), run.Form("TotalAmountHiddenControl=$30.00"));
                 Assert.Equal("~/Views/SubscriberMaintenance/SubscriberIndexReceipt.cshtml", result.ViewName);
                 Assert.Equal(DateTime.Today.AddMonths(3), Main<WebUser>.GetById(run.User.Id).PaidToDate.Value.Date);
+            }
+        }
+
+        [Fact]
+        public void U3_AnnualSubscription_FromEscrow_MovesPaidToDateByOneYear()
+        {
+            Setting annual = Main<Setting>.GetAll().FirstOrDefault(x => x.SettingName == "GetUseAnnualSubscription") ?? new Setting { SettingName = "GetUseAnnualSubscription" };
+            Action<string> set = value => { annual.SettingValue = value; Main<Setting>.Change(annual); MvcApplication.Settings = null; Main.Instance().GetSettingValue = null; };
+            set("true");
+            try
+            {
+                using (var run = new InProcess("subscriber@example.com"))
+                {
+                    DateTime from = run.User.PaidToDate.HasValue && run.User.PaidToDate.Value.Date > DateTime.Today ? run.User.PaidToDate.Value.Date : DateTime.Today;
+                    run.Controller<SubscriberMaintenanceController>("buttonPayEscrow=Pay").SubscriberIndex(run.Model("AmountDisplay=120"), run.Form("TotalAmountHiddenControl=$120.00"));
+                    Assert.Equal(from.AddYears(1), Main<WebUser>.GetById(run.User.Id).PaidToDate.Value.Date);
+                }
+            }
+            finally
+            {
+                set("false");
             }
         }
 
