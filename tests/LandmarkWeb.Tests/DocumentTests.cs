@@ -29,7 +29,7 @@ namespace LandmarkWeb.Tests
         /// <summary>The results page of <see cref="Searched"/>.</summary>
         private string results;
 
-        /// <summary>A new visitor who accepted the disclaimer and searched for DOE JANE (documents 1, 2 and 3).</summary>
+        /// <summary>A new visitor who accepted the disclaimer and searched for DOE JANE (documents 15, 16 and 3).</summary>
         private HttpClient Searched()
         {
             HttpClient c = site.NewClient();
@@ -61,14 +61,14 @@ namespace LandmarkWeb.Tests
         public void D1_Panel_ShowsPartiesLegalAndNumbers_AndNextStopsAtTheLastResult()
         {
             HttpClient c = Searched();
-            // a click on a result row (DT_RowId doc_2_1) opens the panel of document 2, row 1, in the results page
+            // a click on a result row (DT_RowId doc_16_1) opens the panel of document 16, row 1, in the results page
             Assert.Contains("openDocument('/Document?id=' + p[1] + '&row=' + p[2])", results);
-            string html = Get(c, "Document?id=2&row=1");
+            string html = Get(c, "Document?id=16&row=1");
             foreach (string part in new[] { "2021000102", "DOE JANE", "FIRST BANK", "LOT 5 BLOCK A OAK HILLS", "1001/25", "5 page(s)" })
                 Assert.Contains(part, html);
             // D5: the panel asks for the view-this-image button face and a click on it counts the view
-            Assert.Contains("fetch('/Document/ViewThisImageButtonFace?documentId=2'", html);
-            Assert.Contains("fetch('/Document/ViewThisImageUpdate?documentId=2'", html);
+            Assert.Contains("fetch('/Document/ViewThisImageButtonFace?documentId=16'", html);
+            Assert.Contains("fetch('/Document/ViewThisImageUpdate?documentId=16'", html);
             Assert.DoesNotContain("prevDocument", html);
             int visited = 1;
             string next;
@@ -87,7 +87,7 @@ namespace LandmarkWeb.Tests
         public void D2_PageImage_IsAPngOfThePage_TurnedByRotate(int rotate, int width, int height)
         {
             HttpClient c = Searched();
-            using (var image = new Bitmap(new MemoryStream(Bytes(c, "Document/GetDocumentImage?documentId=2&pageNum=3&rotate=" + rotate))))
+            using (var image = new Bitmap(new MemoryStream(Bytes(c, "Document/GetDocumentImage?documentId=16&pageNum=3&rotate=" + rotate))))
             {
                 Assert.Equal(width, image.Width);
                 Assert.Equal(height, image.Height);
@@ -98,7 +98,7 @@ namespace LandmarkWeb.Tests
         public void D3_Download_HasOnePdfPagePerImage_AndPrintBeforePurchaseWarns()
         {
             HttpClient c = Searched();
-            string html = Get(c, "Document/Index?id=2&row=1");
+            string html = Get(c, "Document/Index?id=16&row=1");
             Assert.Equal(5, PdfPages(Bytes(c, "Document/GetDocumentForDownLoad" + Link(html, "GetDocumentForDownLoad"))));
             string print = Get(c, "Document/GetDocumentForPrintPNG" + Link(html, "GetDocumentForPrintPNG"));
             Assert.Single(Regex.Matches(print, "data:image/png;base64"));
@@ -125,7 +125,7 @@ namespace LandmarkWeb.Tests
         public void D6_RedactionRequest(string email, string notes, bool withFile, string answer)
         {
             HttpClient c = Searched();
-            Get(c, "Document/Index?id=1&row=1");
+            Get(c, "Document/Index?id=15&row=1");
             var form = new MultipartFormDataContent { { new StringContent("Pat Public"), "Name" }, { new StringContent(email), "Email" }, { new StringContent(notes), "Notes" } };
             if (withFile)
                 form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "File", "form.pdf");
@@ -160,7 +160,7 @@ namespace LandmarkWeb.Tests
             Post(c, "Account/LogOn", "UserName=CLERK1&Password=Clerk%232024");
             Assert.Contains("\"Description\":\"Documents of a Party\",\"Id\":105", Post(c, "Report/GetQueries", ""));
             string rows = PdfText(Bytes(c, "Document/RunReport?queryId=105&parameters=" + Uri.EscapeDataString("[\"DOE JANE\",\"2021\"]")));
-            Assert.Contains("2 | 2021000102 |", rows);
+            Assert.Contains("16 | 2021000102 |", rows);
             Assert.Contains("2 row\\(s\\)", rows);
             string receipt = PdfText(Bytes(c, "Document/ShowReceipt?request=" + Crypto.Encrypt(new Dictionary<string, string> { { "orderid", "900" } })));
             Assert.Contains("900 | 5001 | 06/03/2024 09:35:00 | MORTGAGE 2021000102 | 5", receipt);
@@ -169,9 +169,9 @@ namespace LandmarkWeb.Tests
         }
 
         [Theory]
-        [InlineData("Page", "1001/10", 1, 0, 2)]
+        [InlineData("Page", "1001/10", 15, 0, 16)]
         [InlineData("Page", "1500/12", 14, 13, 0)]
-        [InlineData("Cfn", "2020000900", 11, 0, 1)]
+        [InlineData("Cfn", "2020000900", 11, 0, 15)]
         [InlineData("Cfn", "2024000480", 14, 13, 0)]
         public void D1_NavigationByBookPageAndByCfn_MovesToTheNeighbour_AndStopsAtTheEnds(string kind, string typed, int id, int prev, int next)
         {
@@ -209,14 +209,14 @@ namespace LandmarkWeb.Tests
                     run.User.SubscriptionBank = bank;
                     run.User.PaidToDate = new DateTime(paidToYear, 12, 31);
                     Main<WebUser>.Change(run.User);
-                    Func<LandmarkWeb.Controllers.ShowViewThisImageProperties> faceOf = () => (LandmarkWeb.Controllers.ShowViewThisImageProperties)run.Controller<LandmarkWeb.Controllers.DocumentController>().ViewThisImageButtonFace("2").Data;
+                    Func<LandmarkWeb.Controllers.ShowViewThisImageProperties> faceOf = () => (LandmarkWeb.Controllers.ShowViewThisImageProperties)run.Controller<LandmarkWeb.Controllers.DocumentController>().ViewThisImageButtonFace("16").Data;
                     var before = faceOf();
                     Assert.StartsWith(face ?? "", before.showViewThisImageText);
                     Assert.Equal(face == null ? "false" : "true", before.showViewThisImageButton);
                     Assert.Equal(enabled ?? "na", before.enableViewThisImageButton);
                     if (enabled == "true")
                     {
-                        run.Controller<LandmarkWeb.Controllers.DocumentController>().ViewThisImageUpdate("2");
+                        run.Controller<LandmarkWeb.Controllers.DocumentController>().ViewThisImageUpdate("16");
                         Assert.Equal(bank - 1, Main<WebUser>.GetById(run.User.Id).SubscriptionBank);
                         Assert.Equal("true", faceOf().showDocumentImage);
                     }
@@ -232,8 +232,8 @@ namespace LandmarkWeb.Tests
         public void Watermark_ShownUnlessPrintMediaUser()
         {
             HttpClient c = site.NewClient();
-            Assert.Equal("True", Get(c, "Document/ShouldShowWatermarkOnImage?docId=1&userId=1&webuserId=0"));
-            Assert.Equal("False", Get(c, "Document/ShouldShowWatermarkOnImage?docId=1&userId=2&webuserId=0"));
+            Assert.Equal("True", Get(c, "Document/ShouldShowWatermarkOnImage?docId=15&userId=1&webuserId=0"));
+            Assert.Equal("False", Get(c, "Document/ShouldShowWatermarkOnImage?docId=15&userId=2&webuserId=0"));
         }
 
         [Theory]

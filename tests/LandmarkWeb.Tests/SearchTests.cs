@@ -44,12 +44,12 @@ namespace LandmarkWeb.Tests
         }
 
         [Theory]
-        [InlineData("NameSearch", "name=SMITH JOHN&type=0&searchLikeType=1&bookType=0", "1,4,5,12,13")]
-        [InlineData("NameSearch", "name=SMITH JOHN&type=1&searchLikeType=1&bookType=0", "1,5,13")]
+        [InlineData("NameSearch", "name=SMITH JOHN&type=0&searchLikeType=1&bookType=0", "4,5,12,13,15")]
+        [InlineData("NameSearch", "name=SMITH JOHN&type=1&searchLikeType=1&bookType=0", "5,13,15")]
         [InlineData("NameSearch", "name=SMITH JOHN&type=2&searchLikeType=1&bookType=0", "4,12")]
         [InlineData("NameSearch", "name=SMITH JOHN&type=0&searchLikeType=0&bookType=0&beginDate=01/01/2022&endDate=12/31/2022", "4,5")]
         [InlineData("NameSearch", "name=&type=0&searchLikeType=1&bookType=0", "")]
-        [InlineData("QuickSearch", "name=DOE JANE&doctype=2,3&searchLikeType=1", "2,3")]
+        [InlineData("QuickSearch", "name=DOE JANE&doctype=2,3&searchLikeType=1", "3,16")]
         [InlineData("MarriageSearch", "name=SMITH EMILY&type=2&MarriageDateInsteadOfRecordDate=true&beginDate=02/14/2024&endDate=02/14/2024", "10")]
         [InlineData("MarriageSearch", "name=SMITH EMILY&type=1", "")]
         [InlineData("BookPageSearch", "bookType=1&book=1100&page=44", "4")]
@@ -57,11 +57,11 @@ namespace LandmarkWeb.Tests
         [InlineData("InstrumentNumberSearch", "instrumentNumber=2024000480&searchLikeType=0&bookType=0", "14")]
         [InlineData("CaseNumberSearch", "caseNumber=2023-CA&searchLikeType=1", "7")]
         [InlineData("ParcelIdSearch", "parcelId=12-34-56-0010&searchLikeType=0", "6,12,13")]
-        [InlineData("ConsiderationSearch", "lowerBound=200000&upperBound=300000", "1,2,13")]
+        [InlineData("ConsiderationSearch", "lowerBound=200000&upperBound=300000", "13,15,16")]
         [InlineData("DocumentTypeSearch", "doctype=7", "7,8")]
         [InlineData("LegalSearch", "legal=RIVER BEND&searchLikeType=2", "4,5,14")]
         [InlineData("LegalDocSearch", "Lot=3&Block=2&Subdivision=RIVER", "14")]
-        [InlineData("AbstractSearch", "legallookupid=1&legalblock=A", "1,2,3")]
+        [InlineData("AbstractSearch", "legallookupid=1&legalblock=A", "3,15,16")]
         public void EachSearchType_FindsTheDocumentsOfItsOwnFields(string action, string form, string expected)
         {
             HttpClient client = Start();
@@ -75,7 +75,7 @@ namespace LandmarkWeb.Tests
             HttpClient client = Start();
             Search(client, "NameSearch", "name=SMITH JOHN&type=0&searchLikeType=1&bookType=0");
             List<long> all = Ids(client, 0, 2).Concat(Ids(client, 2, 2)).Concat(Ids(client, 4, 2)).ToList();
-            Assert.Equal(new long[] { 1, 4, 5, 12, 13 }, all.OrderBy(x => x));
+            Assert.Equal(new long[] { 4, 5, 12, 13, 15 }, all.OrderBy(x => x));
             Assert.Equal("5", Send(client, HttpMethod.Post, "Search/GetSearchCount", ""));
         }
 
@@ -95,7 +95,7 @@ namespace LandmarkWeb.Tests
             HttpClient client = Start();
             Assert.Contains("not available", Send(client, HttpMethod.Post, "Search/AdditionalSearch", "QueryId=999&ItemsJSON=[]"));
             Search(client, "AdditionalSearch", "QueryId=103&ItemsJSON=" + WebUtility.UrlEncode("[{\"Name\":\"name\",\"Value\":\"DOE\"},{\"Name\":\"year\",\"Value\":\"2021\"}]"));
-            Assert.Equal("1,2", string.Join(",", Ids(client, 0, 25).OrderBy(x => x)));
+            Assert.Equal("15,16", string.Join(",", Ids(client, 0, 25).OrderBy(x => x)));
         }
 
         [Fact]

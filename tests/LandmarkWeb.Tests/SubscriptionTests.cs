@@ -235,7 +235,7 @@ namespace LandmarkWeb.Tests
                 Assert.Equal(7, Main<SubscriptionHistory>.GetAll().Last(x => x.WebUserId == master.Id).UnusedBank); // the bank the purchase ended
 
                 run.LogOn("sub1@example.com");
-                run.Controller<DocumentController>().ViewThisImageUpdate("1");
+                run.Controller<DocumentController>().ViewThisImageUpdate("15");
                 Assert.Equal(49, Main<WebUser>.GetById(master.Id).SubscriptionBank);
             }
         }
