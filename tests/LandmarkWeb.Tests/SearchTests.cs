@@ -149,10 +149,13 @@ namespace LandmarkWeb.Tests
             Assert.Contains("Book/Page 1450/60 (Doc 12)", myList);
             Assert.Contains("<h1>Sample County", myList);
             Assert.Contains("2024000210", SheetText(Bytes(client, "Search/ExportMyList", null)));
-            Send(client, HttpMethod.Get, "Document/RemoveDocumentFromList?documentId=12", null);
+            // Remove and Clear post their links, as the list's script does.
+            Send(client, HttpMethod.Post, Regex.Match(myList, "href=\"/(Document/RemoveDocumentFromListNoView\\?documentId=12)\"").Groups[1].Value, "");
             string printed = Send(client, HttpMethod.Get, "Search/PrintMyList", null);
             Assert.Contains("2022000315", printed);
             Assert.DoesNotContain("2024000210", printed);
+            Send(client, HttpMethod.Post, Regex.Match(myList, "href=\"/(Document/ClearDocumentList)\"").Groups[1].Value, "");
+            Assert.DoesNotContain("(Doc 4)", Send(client, HttpMethod.Get, "Search/Index?section=myList", null));
         }
 
         [Theory]
