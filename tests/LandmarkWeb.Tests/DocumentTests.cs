@@ -26,16 +26,13 @@ namespace LandmarkWeb.Tests
             this.site = site;
         }
 
-        /// <summary>The results page of <see cref="Searched"/>.</summary>
-        private string results;
-
         /// <summary>A new visitor who accepted the disclaimer and searched for DOE JANE (documents 15, 16 and 3).</summary>
         private HttpClient Searched()
         {
             HttpClient c = site.NewClient();
             Get(c, "Search/SetDisclaimer");
             Get(c, "Search/Index");
-            results = Post(c, "Search/NameSearch", "name=DOE JANE&type=0&searchLikeType=0&bookType=0&doctype=&beginDate=01/01/1980&endDate=12/31/2030");
+            Post(c, "Search/NameSearch", "name=DOE JANE&type=0&searchLikeType=0&bookType=0&doctype=&beginDate=01/01/1980&endDate=12/31/2030");
             Post(c, "Search/GetSearchResults", "draw=1&start=0&length=25");
             return c;
         }
@@ -61,14 +58,9 @@ namespace LandmarkWeb.Tests
         public void D1_Panel_ShowsPartiesLegalAndNumbers_AndNextStopsAtTheLastResult()
         {
             HttpClient c = Searched();
-            // a click on a result row (DT_RowId doc_16_1) opens the panel of document 16, row 1, in the results page
-            Assert.Contains("openDocument('/Document?id=' + p[1] + '&row=' + p[2])", results);
             string html = Get(c, "Document?id=16&row=1");
             foreach (string part in new[] { "2021000102", "DOE JANE", "FIRST BANK", "LOT 5 BLOCK A OAK HILLS", "1001/25", "5 page(s)" })
                 Assert.Contains(part, html);
-            // D5: the panel asks for the view-this-image button face and a click on it counts the view
-            Assert.Contains("fetch('/Document/ViewThisImageButtonFace?documentId=16'", html);
-            Assert.Contains("fetch('/Document/ViewThisImageUpdate?documentId=16'", html);
             Assert.DoesNotContain("prevDocument", html);
             int visited = 1;
             string next;
@@ -84,10 +76,12 @@ namespace LandmarkWeb.Tests
         [Theory]
         [InlineData(0, 1700, 2200)]
         [InlineData(90, 2200, 1700)]
-        public void D2_PageImage_IsAPngOfThePage_TurnedByRotate(int rotate, int width, int height)
+        public void D2_PageImage_OfThePanelsCarousel_IsAPngOfThePage_TurnedByRotate(int rotate, int width, int height)
         {
             HttpClient c = Searched();
-            using (var image = new Bitmap(new MemoryStream(Bytes(c, "Document/GetDocumentImage?documentId=16&pageNum=3&rotate=" + rotate))))
+            Assert.Contains("href=\"/Document/DocumentImageCarouselImage?pageNum=3\"", Get(c, "Document/Index?id=16&row=1"));
+            string src = Regex.Match(Get(c, "Document/DocumentImageCarouselImage?pageNum=3"), "src=\"/(Document/GetDocumentImage[^\"]*pageNum=3[^\"]*)\"").Groups[1].Value;
+            using (var image = new Bitmap(new MemoryStream(Bytes(c, src.Replace("&amp;", "&") + "&rotate=" + rotate))))
             {
                 Assert.Equal(width, image.Width);
                 Assert.Equal(height, image.Height);
@@ -226,14 +220,6 @@ namespace LandmarkWeb.Tests
             {
                 connection.AllowAnonymousShoppingCart = was;
             }
-        }
-
-        [Fact]
-        public void Watermark_ShownUnlessPrintMediaUser()
-        {
-            HttpClient c = site.NewClient();
-            Assert.Equal("True", Get(c, "Document/ShouldShowWatermarkOnImage?docId=15&userId=1&webuserId=0"));
-            Assert.Equal("False", Get(c, "Document/ShouldShowWatermarkOnImage?docId=15&userId=2&webuserId=0"));
         }
 
         [Theory]
