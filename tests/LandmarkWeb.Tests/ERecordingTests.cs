@@ -85,6 +85,8 @@ namespace LandmarkWeb.Tests
             string first = Upload(client, "SubmitOrder/UploadImportImage");
             Assert.Contains("Document 2", Html(PostForm(client, "SubmitOrder/LoadDocumentByIndex", Doc(0, 1, first).Concat(new[] { "NextDocIndex", "1" }))));
             string second = Upload(client, "SubmitOrder/UploadImportImage");
+            // Back to the deed from the mortgage: its own type is shown, not the one posted.
+            Assert.Contains("<option selected=\"selected\" value=\"1\">DEED", Html(PostForm(client, "SubmitOrder/LoadDocumentByIndex", Doc(1, 2, second).Concat(new[] { "NextDocIndex", "0" }))));
             return Html(PostForm(client, "SubmitOrder/Index", Doc(1, 2, second, grantor: "LENDER").Concat(new[] { "NextDocIndex", "1", "buttonSubmitSubmitOrder", "Submit" })));
         }
 
