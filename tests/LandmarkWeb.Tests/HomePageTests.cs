@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Http;
 using Xunit;
 
 namespace LandmarkWeb.Tests
@@ -14,15 +15,24 @@ namespace LandmarkWeb.Tests
         }
 
         [Theory]
-        [InlineData("")]
-        [InlineData("Home/Error")]
-        public void HomeAndErrorPages_ShowCountyName(string path)
+        [InlineData("", null)]
+        [InlineData("Home/Error", null)]
+        [InlineData("Search/Index?section=searchCriteriaConsideration", null)]
+        [InlineData("Search/ConsiderationSearch", "lowerBound=abc&upperBound=0")]
+        [InlineData("Support", null)]
+        [InlineData("Admin", null)]
+        [InlineData("UITest", null)]
+        public void EveryPage_ShowsCountyNameAndMenu(string path, string form)
         {
-            using (var response = site.Client.GetAsync(path).Result)
+            HttpClient client = site.NewClient();
+            Web.Get(client, "");
+            Web.Get(client, "Search/SetDisclaimer");
+            using (var response = form == null ? client.GetAsync(path).Result : client.PostAsync(path, Web.Encoded(form)).Result)
             {
                 string html = response.Content.ReadAsStringAsync().Result;
-                Assert.True(response.StatusCode == HttpStatusCode.OK, "GET /" + path + " gave " + (int)response.StatusCode + ":\n" + html);
+                Assert.True(response.StatusCode == (form == null ? HttpStatusCode.OK : HttpStatusCode.InternalServerError), "/" + path + " gave " + (int)response.StatusCode + ":\n" + html);
                 Assert.Contains("<h1>Sample County", html);
+                Assert.Contains("<a href=\"/AlphaIndex\">Alpha Index</a>", html);
             }
         }
     }
