@@ -61,11 +61,14 @@ namespace LandmarkWeb.Tests
         /// <summary>GETs the form page and posts the fields with its anti-forgery token.</summary>
         private static string Submit(HttpClient client, string page, string action, string form)
         {
-            string html = GetHtml(client, page);
-            if (!html.Contains("__RequestVerificationToken"))
-                html = GetHtml(client, page); // the first visit after a purchase goes to the account page once
-            string token = Token(html);
+            string token = Token(GetHtml(client, page));
             return Post(client, action, "__RequestVerificationToken=" + WebUtility.UrlEncode(token) + "&" + form);
+        }
+
+        /// <summary>The receipt's way back to the account: through its job's page, which takes the purchase's pending address.</summary>
+        private static string BackToAccount(HttpClient client, string receipt)
+        {
+            return GetHtml(client, Regex.Match(receipt, "href=\"/([^\"]*)\">Back to account<").Groups[1].Value);
         }
 
         private static string Upload(HttpClient client, string page, string action, params string[] fields)
@@ -85,11 +88,13 @@ namespace LandmarkWeb.Tests
             HttpClient client = LogOn("subscriber@example.com", "Subscriber#123");
             string page = "SubscriberMaintenance/SubscriberIndex", action = "SubscriberMaintenance/SubscriberIndex";
             Assert.Contains("$10.00", GetHtml(client, page));
-            Assert.Contains("the card was not accepted.", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2430.00&AmountDisplay=30.00&" + Card + "&buttonPayCreditCart=Pay"));
-            // The page's script posts the fee per month times the months chosen.
-            Assert.Contains("Subscription receipt", Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2430.00&AmountDisplay=30.00&buttonPayEscrow=Pay"));
-            Assert.Contains("Total purchase $30.00.", site.Mail("subscriber@example.com", "Subscription receipt"));
-            Assert.Contains("Paid To: " + DateTime.Now.AddMonths(3).ToString("M/d/yyyy"), GetHtml(client, "AccountWebUser/AccountInfoWebUser"));
+            string declined = Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2430.00&AmountDisplay=30.00&" + Card + "&buttonPayCreditCart=Pay");
+            Assert.Contains("the card was not accepted.", declined);
+            Assert.Contains("Amount to be charged <span id=\"AmountCharged\">$30.00</span>", declined); // for the 03 months chosen
+            string receipt = Submit(client, page, action, "CreditCardSelectedMonthsToPay=03&TotalAmountHiddenControl=%2430.00&AmountDisplay=30.00&buttonPayEscrow=Pay");
+            Assert.Contains("Subscription receipt", receipt);
+            Assert.Contains("Paid To: " + DateTime.Now.AddMonths(3).ToString("M/d/yyyy"), BackToAccount(client, receipt));
+            Assert.Contains("<h2>Escrow deposit</h2>", GetHtml(client, "EscrowBalance/EscrowIndex"));
             Assert.Contains("<h2>Order History</h2>", GetHtml(client, "OrderHistory"));
         }
 
@@ -121,8 +126,8 @@ namespace LandmarkWeb.Tests
             string html = Submit(client, page, action, "buttonSubmitpayescrow=Pay" + row(0, "sub1@example.com", "sub1@example.com", "") + row(1, "", "sub5@example.com", "2") + row(2, "", "", ""));
             Assert.Contains("User sub5@example.com,   Months Purchased 2.", html);
             Assert.Contains("Total escrow purchase $20.00", html);
+            Assert.Contains("<h2>Account Information</h2>", BackToAccount(client, html));
             html = GetHtml(client, page);
-            html = html.Contains("sub5@example.com") ? html : GetHtml(client, page);
             Assert.Contains("value=\"sub5@example.com\"", html);
             Assert.Contains(DateTime.Now.AddMonths(2).ToString("M/d/yyyy"), html);
 
@@ -182,6 +187,18 @@ namespace LandmarkWeb.Tests
             {
                 var result = (ViewResult)run.Controller<SubscriberMaintenanceController>("buttonPayCreditCart=Pay").SubscriberIndex(run.Model(Card + "&CreditCardSelectedMonthsToPay=03&AmountDisplay=30"), run.Form("TotalAmountHiddenControl=$30.00"));
                 Assert.Equal("~/Views/SubscriberMaintenance/SubscriberIndexReceipt.cshtml", result.ViewName);
+                Assert.Equal(DateTime.Today.AddMonths(3), Main<WebUser>.GetById(run.User.Id).PaidToDate.Value.Date);
+            }
+        }
+
+        [Fact]
+        public void U3_HostedPage_PaidThere_MovesPaidToDateByTheMonthsBought()
+        {
+            using (var run = new InProcess("buyer2@example.com", hosted: true))
+            {
+                var hosted = (RedirectResult)run.Controller<SubscriberMaintenanceController>("buttonPayCreditCartExternal=Pay").SubscriberIndex(run.Model("CreditCardSelectedMonthsToPay=03&AmountDisplay=30"), run.Form("TotalAmountHiddenControl=$30.00"));
+                var back = HttpUtility.ParseQueryString(new Uri(hosted.Url).Query); // the approving page sends the buyer back at once
+                run.Controller<SubscriberMaintenanceController>().ExternalCreditCard(back["reference"], back["guid"], back["method"], back["certified"], back["username"], null, back["ptgorderid"], back["payprogcontrol"], back["ptgprovider"], "1", "T-1", "30.00");
                 Assert.Equal(DateTime.Today.AddMonths(3), Main<WebUser>.GetById(run.User.Id).PaidToDate.Value.Date);
             }
         }
@@ -295,17 +312,20 @@ namespace LandmarkWeb.Tests
         /// A request of the site in this process: HttpContext.Current with a session logged on as
         /// the user (by the site's own SetUserSessionInfo) and the card processor stand-in approving
         /// charges until disposed; with quantity, this process's settings switch to subscriptions
-        /// based on quantities paid with the bank fee until disposed.
+        /// based on quantities paid with the bank fee until disposed; with hosted, to the hosted payment page.
         /// </summary>
         internal sealed class InProcess : IDisposable
         {
-            private readonly bool quantity;
+            private readonly bool quantity, hosted;
 
-            public InProcess(string email, bool quantity = false)
+            public InProcess(string email, bool quantity = false, bool hosted = false)
             {
                 this.quantity = quantity;
+                this.hosted = hosted;
                 if (quantity)
-                    Settings("true", "SUBBANK");
+                    Settings("GetSubsriptionsAreBasedOnQuantities", "true", "GetSubscriberPaymentFeeCode", "SUBBANK");
+                if (hosted)
+                    Settings("WebUseExternalCreditCardProvider", "true", "WebExternalCreditCardProvider", "PayNowLink");
                 // Outside a web host Mono reads the web configuration only while HttpContext.Current
                 // is null: the cache, the model metadata and the XML serializer of the connection
                 // read theirs once, here, before it is set.
@@ -365,15 +385,18 @@ namespace LandmarkWeb.Tests
                 CardProcessorStandIn.ApproveCharges = false;
                 HttpContext.Current = null;
                 if (quantity)
-                    Settings("false", "SUBMONTH");
+                    Settings("GetSubsriptionsAreBasedOnQuantities", "false", "GetSubscriberPaymentFeeCode", "SUBMONTH");
+                if (hosted)
+                    Settings("WebUseExternalCreditCardProvider", "false");
             }
 
-            private static void Settings(string quantity, string fee)
+            /// <summary>Sets each named setting (name, value, name, value, ...) in this process.</summary>
+            private static void Settings(params string[] pairs)
             {
-                foreach (var pair in new[] { Tuple.Create("GetSubsriptionsAreBasedOnQuantities", quantity), Tuple.Create("GetSubscriberPaymentFeeCode", fee) })
+                for (int i = 0; i < pairs.Length; i += 2)
                 {
-                    Setting setting = Main<Setting>.GetAll().FirstOrDefault(x => x.SettingName == pair.Item1) ?? new Setting { SettingName = pair.Item1 };
-                    setting.SettingValue = pair.Item2;
+                    Setting setting = Main<Setting>.GetAll().FirstOrDefault(x => x.SettingName == pairs[i]) ?? new Setting { SettingName = pairs[i] };
+                    setting.SettingValue = pairs[i + 1];
                     Main<Setting>.Change(setting);
                 }
                 MvcApplication.Settings = null;
