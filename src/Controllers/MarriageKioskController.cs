@@ -189,7 +189,7 @@ namespace LandmarkWeb.Controllers
                 ViewBag.GuardianMessage = string.Format("On ceremony day, person will be less than {0} years old.", Main.Instance().GetSettingValue.GetMinimumAgeNotToRequireGuardian());
                 ViewBag.PresentMaritalStatus = SelectDropDown(model.bridePresentMaritalStatus);
                 ViewBag.ProofOfAge = SelectDropDown(model.brideProofOfAge);
-                ViewBag.DivorcedWidowedTypeOfCourt = SelectDropDown(model.groomDivorcedWidowedTypeOfCourt);
+                ViewBag.DivorcedWidowedTypeOfCourt = MarriageKiosk._SelectListOfDivorcedWidowedTypeOfCourt_InitialList = SelectDropDown(model.groomDivorcedWidowedTypeOfCourt);
                 ViewBag.Education = SelectDropDown(model.groomEducation);
                 ViewBag.County = SelectDropDown(model.groomCounty);
             }
