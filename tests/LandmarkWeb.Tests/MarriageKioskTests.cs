@@ -115,22 +115,29 @@ namespace LandmarkWeb.Tests
                 Assert.Contains(second, errors);
         }
 
-        /// <summary>M2 with the FenreLia county model, in-process (the seed picks Generic): the form gets the party roles
-        /// (IndexFenreLia shows them as grmRole and brdRole), and a save with one chosen is taken.</summary>
-        [Fact]
-        public void FenreLia_OffersThePartyRoles_AndSavesWithTheChosenRoles()
+        /// <summary>M2 with the FenreLia and ZalveRa county models, in-process (the seed picks Generic): the FenreLia
+        /// form offers the seeded party roles (IndexFenreLia shows them as grmRole and brdRole) and the groom's role is
+        /// saved; the ZalveRa form saves with a court chosen. Each save gives its order number.</summary>
+        [Theory]
+        [InlineData("FenreLia", "&grmRole=2&brdRole=3", "GROOM")]
+        [InlineData("ZalveRa", "&grmGender=1&brdGender=1&grmDivorcedWidowedTypeOfCourt=1", null)]
+        public void CountyModel_OffersItsLists_AndSavesTheChoicesWithAnOrderNumber(string county, string choices, string groomRole)
         {
-            MarriageDataModel("FenreLia");
+            MarriageDataModel(county);
             try
             {
                 using (var run = new SubscriptionTests.InProcess("pat@example.com"))
                 {
                     System.Web.HttpContext.Current.Session["MarriageIntroVisited"] = true;
+                    System.Web.HttpContext.Current.Session["PreferredLanguage"] = "eEnglish";
                     var form = (System.Web.Mvc.ViewResult)run.Controller<LandmarkWeb.Controllers.MarriageKioskController>().Index("Marriage License", null, null);
-                    Assert.Equal("~/Views/MarriageKiosk/IndexFenreLia.cshtml", form.ViewName);
-                    string role = ((System.Web.Mvc.SelectList)form.ViewBag.PartyRoles).First().Value;
-                    var saved = run.Controller<LandmarkWeb.Controllers.MarriageKioskController>("buttonSubmitSave=").Save(run.Form(Filled + "&grmRole=" + role + "&brdRole=" + role));
-                    Assert.Equal("Save", ((System.Web.Mvc.ViewResult)saved).ViewName);
+                    Assert.Equal("~/Views/MarriageKiosk/Index" + county + ".cshtml", form.ViewName);
+                    if (groomRole != null)
+                        Assert.Equal(new[] { "Bride", "Groom", "Spouse" }, ((System.Web.Mvc.SelectList)form.ViewBag.PartyRoles).Select(x => x.Text));
+                    var saved = (System.Web.Mvc.ViewResult)run.Controller<LandmarkWeb.Controllers.MarriageKioskController>("buttonSubmitSave=").Save(run.Form(Filled + choices));
+                    Assert.Matches(@"Order/Transaction #\d+", (string)saved.ViewBag.MarriageKioskReceiptMessage);
+                    var order = ProxyLocator.Service().GetWebUserOrderById((long)saved.ViewBag.OrderId);
+                    Assert.Equal(groomRole, ProxyLocator.Service().GetDocumentById(order.Documents[0].Id).ComboField7);
                 }
             }
             finally
