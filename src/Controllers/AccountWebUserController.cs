@@ -122,7 +122,7 @@ namespace LandmarkWeb.Controllers
             ReportErrors(accountWebUserModel);
 
             accountWebUserModel = new AccountWebUserModel(webUser.Email);
-            if (0 == accountWebUserModel.WebUserModel.nvRangeErrors.Count)
+            if (ModelState.IsValid)
             {
                 TempData["AccountWebUserUpdated"] = "true";
             }
