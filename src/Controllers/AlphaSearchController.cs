@@ -164,6 +164,7 @@ namespace LandmarkWeb.Controllers
         public ActionResult ViewImage(String documentId)
         {
             AlphaSearchModel tAlphaSearchModel = (AlphaSearchModel)Session[cTempModel];
+            if (tAlphaSearchModel == null) { return Content("Error: Invalid Model"); }
 
             // If no result matches documentId, the model is saved and shown unchanged.
             foreach (AlpahSearchResultModel resultModel in tAlphaSearchModel.tAlpahSearchResultModel)
@@ -190,9 +191,9 @@ namespace LandmarkWeb.Controllers
             CheckForValidActiveWebUser();
             AlphaSearchModel tAlphaSearchModel = (AlphaSearchModel)Session[cTempModel];
 
-            // With no back/next list there is nothing to page through, so a new default model is
-            // stored and shown.
-            if (tAlphaSearchModel.tAlpahSearchBackNextModel == null)
+            // With no stored model or no back/next list there is nothing to page through, so a new
+            // default model is stored and shown.
+            if (tAlphaSearchModel == null || tAlphaSearchModel.tAlpahSearchBackNextModel == null)
             {
                 tAlphaSearchModel = new AlphaSearchModel();
                 ModelDefaults(tAlphaSearchModel);
