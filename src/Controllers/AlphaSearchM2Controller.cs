@@ -130,11 +130,10 @@ namespace LandmarkWeb.Controllers
             else
             {
                 string sub = tAlphaSearchModelM2.ReqAddition.NullSafeTrimToUpper();
-                // Quotes, @ and & are removed because the value goes into the query string
-                // unencoded. An & would start a new parameter.
+                // Quotes, @ and & are removed before the value is encoded into the query string.
                 sub = sub.Replace("'", "").Replace("@", "").Replace("&", "");
 
-                urlToGo = $"{this.HttpContext.Request.ApplicationPath}/search/DocumentAndInfoBySubDivision?Key={key}&SubDivision={sub}";
+                urlToGo = $"{this.HttpContext.Request.ApplicationPath}/search/DocumentAndInfoBySubDivision?Key={key}&SubDivision={HttpUtility.UrlEncode(sub)}";
             }
 
 
@@ -201,6 +200,11 @@ namespace LandmarkWeb.Controllers
         {
             AlphaSearchModelM2 tAlphaSearchModelM2 = (AlphaSearchModelM2)Session[cTempModel];
 
+            if (tAlphaSearchModelM2 == null)
+            {
+                return Content("Error: Invalid Model");
+            }
+
             foreach (AlpahSearchResultModelM2 asResultModelM2 in tAlphaSearchModelM2.tAlpahSearchResultModelM2)
             {
                 // Ids are matched as text against the value passed in the link. If nothing
@@ -233,9 +237,9 @@ namespace LandmarkWeb.Controllers
             AlphaSearchModelM2 tAlphaSearchModelM2 = (AlphaSearchModelM2)Session[cTempModel];
             AlpahSearchBackNextModelM2 asBackNextModelM2Curr = null;
 
-            // With no page list there is nothing to page through. A fresh default model replaces
-            // the session one.
-            if (tAlphaSearchModelM2.tAlpahSearchBackNextModelM2 == null)
+            // With no model or no page list there is nothing to page through. A fresh default
+            // model replaces the session one.
+            if (tAlphaSearchModelM2 == null || tAlphaSearchModelM2.tAlpahSearchBackNextModelM2 == null)
             {
                 tAlphaSearchModelM2 = new AlphaSearchModelM2();
                 ModelDefaults(tAlphaSearchModelM2);
@@ -479,7 +483,7 @@ namespace LandmarkWeb.Controllers
             }
 
             // From View Selection
-            if (Download != null)
+            if (Download != null && tAlphaSearchModelM2.tAlpahSearchBackNextModelM2.Count > 0)
             {
                 return DownloadFile(tAlphaSearchModelM2);
             }
