@@ -183,10 +183,10 @@ namespace LandmarkWeb.Controllers
                         foreach (ModelError error in modelState.Errors)
                         {
                             creditCardInformationModel.nvRangeErrors.Add(string.Empty, error.ErrorMessage);  //string.Empty so KeyValuePairs don't raise an exception.
-
-                            Response.Redirect("~/OrderHistory/Index/");
                         }
                     }
+                    TempData["CreditCardInformationModel"] = creditCardInformationModel;
+                    return RedirectToAction("CreditCardInformation", "CreditCardInformation");
                 }
 
                 if (PurchaseWithCreditCard != null)
@@ -331,6 +331,9 @@ namespace LandmarkWeb.Controllers
 
           order = GetCreditCardOrder(null, null, method, certified);
 
+          if (order == null)
+            return RedirectToAction("Index", "Cart");
+
           CreditCardInformationModel.ProcessCreditCardPaymentExternal(order, referenceNumber, true, fee, payprogcontrol, true);
 
 					string controllerToCallReceipt = "ReceiptIndex";
@@ -351,12 +354,15 @@ namespace LandmarkWeb.Controllers
             if (creditCardInformationModel.nvRangeErrors.Count == 0)
             {
                 Order webUserCart = Main.Instance().OrderService.GetWebUserCartOrder(System.Convert.ToInt32(webUser.Id));
-                decimal webUserCartTotalDue = webUserCart.TotalFees();
 
-                if (creditCardInformationModel.Amount != webUserCartTotalDue)
+                if (webUserCart == null)
+                {
+                    creditCardInformationModel.nvRangeErrors.Add(string.Empty, "The shopping cart is empty. ");
+                }
+                else if (creditCardInformationModel.Amount != webUserCart.TotalFees())
                 {
                     creditCardInformationModel.nvRangeErrors.Add(string.Empty,
-                        string.Format("Cart total {0} does not match Order total {1}.", webUserCartTotalDue, creditCardInformationModel.Amount));
+                        string.Format("Cart total {0} does not match Order total {1}.", webUserCart.TotalFees(), creditCardInformationModel.Amount));
                 }
             }
 
@@ -393,7 +399,7 @@ namespace LandmarkWeb.Controllers
                 CreditCardInformationModel.ProcessCreditCardPayment(creditCardInformationModel, cart, ccInfo, true, true);
 
             //Check if email or USPS is proper payment method.
-            if (creditCardInformationModel == null || creditCardInformationModel.nvRangeErrors.Count == 0)
+            if (cart != null && (creditCardInformationModel == null || creditCardInformationModel.nvRangeErrors.Count == 0))
             {
                 PutOrderInDeliveryQueueIfNeeded(OrderRequiresPostageFee(method != null ? method : Session[cSendDocumentMethodEmailOrUSPS]),
                     OrderRequiresCertifiedFee(certified != null ? certified : Session[cPurchaseMustBeCertified]), cart);
@@ -502,6 +508,8 @@ namespace LandmarkWeb.Controllers
         }
 
 			//Called by the button to complete payment for escrow.
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CompletePaymentAndSend(LandmarkWeb.Models.ECommerce.EscrowEmailUSPSModel escrowEmailUSPSModel)
         {
 			if (!CheckForValidActiveWebUser() || HttpContext.Application["AllowAnonymousShoppingCart"] == null)
