@@ -47,7 +47,7 @@ namespace LandmarkWeb.Controllers
                 if (!string.IsNullOrWhiteSpace(sMessage))
                 {
                     sbHtmlReceiptContainer.Append("<li>");
-                    sbHtmlReceiptContainer.Append(sMessage);
+                    sbHtmlReceiptContainer.Append(HttpUtility.HtmlEncode(sMessage));
                     sbHtmlReceiptContainer.Append("</li>");
                 }
             }
@@ -282,9 +282,10 @@ namespace LandmarkWeb.Controllers
                     foreach (ModelError error in modelState.Errors)
                     {
                         creditCardInformationModel.nvRangeErrors.Add(string.Empty, error.ErrorMessage);
-                        Response.Redirect("~/OrderHistory/Index/");
                     }
                 }
+                TempData["CreditCardInformationModel"] = creditCardInformationModel;
+                return RedirectToAction("EscrowIndex", "EscrowBalance");
             }
 
             if (webUser.AgentId == null || webUser.AgentId == 0)
