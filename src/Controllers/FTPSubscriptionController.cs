@@ -311,9 +311,11 @@ namespace LandmarkWeb.Controllers
                 foreach (var a in allModelStateErrors)
                 {
                     creditCardInformationModel.nvRangeErrors.Add(string.Empty, a.ErrorMessage);
-
-                    return RedirectToAction("Index", "FTPSubscription");
                 }
+
+                TempData[cCreditCardInformationModel] = creditCardInformationModel;
+
+                return View("~/Views/SubmitOrderPayment/PaymentIndex.cshtml", creditCardInformationModel);
             }
 
             var cart = (Landmark.Domain.MainModule.Entities.Order)Session[cOrderModel];
@@ -478,7 +480,10 @@ namespace LandmarkWeb.Controllers
 
             var amountToPay = cart.TotalFees();
             if (creditCardInformationModel.Amount != amountToPay)
+            {
                 creditCardInformationModel.nvRangeErrors.Add(string.Empty, string.Format("Cart total {0} does not match Order total {1}.", amountToPay, creditCardInformationModel.Amount));
+                return null;
+            }
 
             try
             {
