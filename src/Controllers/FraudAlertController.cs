@@ -333,7 +333,7 @@ namespace LandmarkWeb.Controllers
                 }
                 var settingName = Main.Instance().GetSettingValue.Prefs.Where(t => t.SettingKey == "TrimNamesBetweenComas").FirstOrDefault();
                 bool val = false;
-                bool.TryParse(settingName.SettingValue, out val);
+                bool.TryParse(settingName?.SettingValue, out val);
                 var spaceBetweenName = val ? "" : " ";
                 var NameComma = Main.Instance().GetSettingValue.NameComma;
                 if (NameComma == " ") spaceBetweenName = "";
@@ -858,7 +858,7 @@ namespace LandmarkWeb.Controllers
             {
                 messageBody.AppendLine("The " + Main.Instance().GetSettingValue.PropertyFraudAlertTitle + " registration process is nearly complete");
                 messageBody.AppendLine("<br /> <br />");
-                messageBody.AppendLine("To complete the alert for '" + fa.MonitorValues + "' ");
+                messageBody.AppendLine("To complete the alert for '" + HttpUtility.HtmlEncode(fa.MonitorValues) + "' ");
                 href = Url.Action("ValidateFraudAlertRegister", "FraudAlert") + "/?request=";
 
                 string encryptedFAId = EncryptId(fa);
