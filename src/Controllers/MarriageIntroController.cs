@@ -258,8 +258,9 @@ namespace LandmarkWeb.Controllers
                 return Redirect(marriageIntroModel.MarriageIntroRedirectToUrlTitle);
             
             // Session["PreferredLanguage"] has to be set before this runs. Index always sets it,
-            // or redirects to LanguageSelect, but an expired session would make the ToString call
-            // throw here.
+            // or redirects to LanguageSelect, so an expired session is sent back to Index.
+            if (Session["PreferredLanguage"] == null)
+                return RedirectToAction("Index", "MarriageIntro");
             marriageIntroModel.Validate(MarriageKioskLanguage.StringToEnum(Session["PreferredLanguage"].ToString()));
             if (marriageIntroModel.nvRangeErrors.Count > 0)
             {
@@ -289,6 +290,8 @@ namespace LandmarkWeb.Controllers
             }
             else
             {
+                if (Session["PreferredLanguage"] == null)
+                    return RedirectToAction("Index", "MarriageIntro");
                 marriageIntroFenreLiaModel.Validate(MarriageKioskLanguage.StringToEnum(Session["PreferredLanguage"].ToString()));
                 if (marriageIntroFenreLiaModel.nvRangeErrors.Count > 0)
                 {
@@ -319,6 +322,8 @@ namespace LandmarkWeb.Controllers
             if (Session["GroomQuestionText"] != null) introModel.GroomQuestionText = Session["GroomQuestionText"].ToString();
             if (Session["BrideQuestionText"] != null) introModel.BrideQuestionText = Session["BrideQuestionText"].ToString();
 
+            if (Session["PreferredLanguage"] == null)
+                return RedirectToAction("Index", "MarriageIntro");
             introModel.Validate(MarriageKioskLanguage.StringToEnum(Session["PreferredLanguage"].ToString()));
             if (introModel.nvRangeErrors.Count > 0)
             {
