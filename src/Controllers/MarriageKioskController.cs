@@ -985,7 +985,7 @@ namespace LandmarkWeb.Controllers
                 if (!string.IsNullOrEmpty(mk.brdMaidenName)) doc.TextField2 = mk.brdMaidenName.ToUpper();
                 if (!string.IsNullOrEmpty(mk.brdCity)) doc.TextField3 = mk.brdCity.ToUpper();
                 if (!string.IsNullOrEmpty(mk.brdCounty)) doc.TextField4 = mk.brdCounty.ToUpper();
-                if (!string.IsNullOrEmpty(mk.brdState)) doc.TextField5 = mk.brdState.ToUpper();
+                if (!string.IsNullOrEmpty(mk.brdState)) { int brdStateIndex; doc.TextField5 = int.TryParse(mk.brdState.ToUpper().Trim(), out brdStateIndex) ? mk.GetTextFromSelectedIndex(mk.brdState.ToUpper().Trim()) : mk.brdState.ToUpper(); }
                 if (!string.IsNullOrEmpty(mk.brdBirthState)) doc.TextField6 = mk.brdBirthState.ToUpper();
                 if (!string.IsNullOrEmpty(mk.brdSSN)) doc.TextField9 = mk.brdSSN.ToUpper();
                 if (mk.brdRace != null) doc.ComboField3 = mk.ComboValueToDbValue(this.webDocType, Convert.ToInt32(mk.brdRace), "ComboField3");
