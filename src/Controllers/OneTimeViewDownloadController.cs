@@ -15,8 +15,7 @@ namespace LandmarkWeb.Controllers
             ViewBag.OrderId = iOrderId;
 
             // The order id is stored in session because DownloadOneDocument and GoToOrderHistory
-            // read it from there, not from the request. Those actions throw if this key was never
-            // set.
+            // read it from there, not from the request.
             Session["OneTimeViewDownloadOrderId"] = iOrderId;
 
             string sMessage = string.Empty;
@@ -157,7 +156,7 @@ namespace LandmarkWeb.Controllers
             string downloadFileName = string.Empty;
             Stream fileStream = null;
 
-            int.TryParse(Session["OneTimeViewDownloadOrderId"].ToString(), out int iOrderId);
+            int.TryParse(Session["OneTimeViewDownloadOrderId"]?.ToString(), out int iOrderId);
 
             // The order id is put back into TempData so that a following load of
             // OneTimeViewDownloadIndex can still read it after this request.
@@ -179,6 +178,7 @@ namespace LandmarkWeb.Controllers
 
             Landmark.Domain.MainModule.Entities.Order orderInfo = Main.Instance().OrderService.GetOrderById_OneTimeDownload(iOrderId);
 
+            if (orderInfo != null)
             foreach (Landmark.Domain.MainModule.Entities.Document document in orderInfo.Documents.Where(m => m.SearchDocumentId == SearchDocId))
             {
                 Landmark.Domain.MainModule.Entities.CopyInfo copyInfo = null;
@@ -230,7 +230,7 @@ namespace LandmarkWeb.Controllers
             if (!CheckForValidActiveWebUser() || (HttpContext.Application["AllowAnonymousShoppingCart"] == null))
                 return GoLogon();
 
-            Int32.TryParse(Session["OneTimeViewDownloadOrderId"].ToString(), out int iOrderId);
+            Int32.TryParse(Session["OneTimeViewDownloadOrderId"]?.ToString(), out int iOrderId);
 
             // Response.Redirect ends the response here, so the null return value is not used to
             // render a view.
