@@ -116,12 +116,14 @@ namespace LandmarkWeb.Controllers
 					OrderReportModel.dateFrom = from;
 				}
 
-				// The day count is capped to the account's allowed history, but the dates passed
-				// to the query are not narrowed to match.
+				// The day count is capped to the account's allowed history, and the start date
+				// passed to the query is narrowed to match, counting back from today.
 				if ( daysSearch > daysToQueryLimit )
 				{
 					daysSearch = daysToQueryLimit;
 				}
+				if ( OrderReportModel.dateFrom < DateTime.Now.Date.AddDays( 1 - daysToQueryLimit ) )
+					OrderReportModel.dateFrom = DateTime.Now.Date.AddDays( 1 - daysToQueryLimit );
 
 				LoadView( OrderReportModel, true, 0, daysSearch );
 			}
@@ -235,9 +237,9 @@ namespace LandmarkWeb.Controllers
 					details.SearchDocumentId = item.SearchDocumentId.ToString().NullSafeTrim();
 					details.pages = doc.PageCount.GetValueOrDefault();
 
-					if ( !string.IsNullOrWhiteSpace( doc.CopyInfo ) )
+					CopyInfo cInfo = string.IsNullOrWhiteSpace( doc.CopyInfo ) ? null : doc.GetCopyInfo();
+					if ( cInfo != null )
 					{
-						CopyInfo cInfo = doc.GetCopyInfo();
 						if ( cInfo != null )
 							cInfo.NumberofDocumentPages = doc.PageCount.GetValueOrDefault();
 
@@ -247,9 +249,8 @@ namespace LandmarkWeb.Controllers
 							details.PageSelectionCount = cInfo.SinglePagesCount();
 						}
 
-						// When CopyInfo is non-blank but GetCopyInfo returns null, this
-						// dereference throws a NullReferenceException rather than falling back to
-						// the defaults below.
+						// When CopyInfo is blank or GetCopyInfo returns null, the defaults in the
+						// else branch are used instead.
 						if ( cInfo.CertifyCopies ) details.CertifiedCopies = cInfo.CertifiedCopies;
 						else details.CertifiedCopies = 0;
 						// A copy count of zero is shown as one uncertified copy, matching the
