@@ -71,7 +71,7 @@ namespace LandmarkWeb.Controllers
 
             // Multiple searches are sorted ascending by ConsiderationWithValue before they are
             // stored.
-            if (((SearchFilter)Session["SearchFilter"]).SearchType == SearchTypeEnum.MultipleSearch)
+            if (((SearchFilter)Session["SearchFilter"])?.SearchType == SearchTypeEnum.MultipleSearch)
                 results = results.OrderBy(x => x.ConsiderationWithValue).ToList();
 
             Session["SearchResults"] = results;
@@ -146,7 +146,7 @@ namespace LandmarkWeb.Controllers
                 }
             }
 
-            var jsonResult = Json(new { cnt = values.Count, data = resultsData.ToString() });
+            var jsonResult = Json(new { cnt = values?.Count ?? 0, data = resultsData.ToString() });
             // Raised so large result tables are not rejected by the serializer's default length
             // limit.
             jsonResult.MaxJsonLength = int.MaxValue;
