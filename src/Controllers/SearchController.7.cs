@@ -123,9 +123,9 @@ namespace LandmarkWeb.Controllers
                 // has none.
                 filter.FetchPage = Session["LastId"] == null ? 1 : Convert.ToInt32(Session["LastId"]);
                 res = ConductSearch(1, 1, 1, res);
-                // The page counter only advances on a full page (row count reaching MaxResults),
-                // so a short final page is asked for again on the next fetch.
-                if (res.Count >= filter.MaxResults) filter.FetchPage++;
+                // The page counter advances after every fetch, so each service page is requested
+                // only once.
+                filter.FetchPage++;
                 Session["LastId"] = filter.FetchPage;
                 SearchTypeEnum searchType = filter.SearchType;
                 if (searchType == SearchTypeEnum.CurrentValue)
@@ -186,7 +186,7 @@ namespace LandmarkWeb.Controllers
             {
                 draw,
                 recordsTotal = iTotalRecords,
-                recordsFiltered = (torren ? count : searchResultsFetchCount > 0 ? count + 1 : count),
+                recordsFiltered = (torren ? ress.Count : searchResultsFetchCount > 0 ? ress.Count + 1 : ress.Count),
                 aaData = resultsToReturn
             });
             // Raised from the default cap so that large result sets still serialise.
