@@ -18,6 +18,7 @@ namespace LandmarkWeb.Controllers
 {
     public partial class SearchController : _FenrizaBaseController
     {
+        private static readonly object GeorgiaTablesLock = new object();
 
 
         public ActionResult DocumentByParcelId(string parcelId)
@@ -87,9 +88,12 @@ namespace LandmarkWeb.Controllers
                 sf.MaxResults = 1;
                 // This sets a static flag, not a per-filter value, so it applies to every later
                 // search until something changes it again.
-                SearchFilter.SearchGeorgiaTables = UseGeorgiaTables;
-
-                var docs = Main.Instance().SearchService.GetSearchResults(sf);
+                System.Collections.Generic.List<SearchResult> docs;
+                lock (GeorgiaTablesLock)
+                {
+                    SearchFilter.SearchGeorgiaTables = UseGeorgiaTables;
+                    docs = Main.Instance().SearchService.GetSearchResults(sf);
+                }
                 if (docs != null && docs.Count > 0)
                 {
                     // Grants five minutes of special document access to this session, counted from
@@ -154,7 +158,7 @@ namespace LandmarkWeb.Controllers
             ViewBag.ParcelDocumentId = documentId;
             ExternalURLCallSetup();
             var URL = System.Web.HttpContext.Current.Request.Url.ToString();
-            URL = URL.Substring(0, URL.Length - (URL.Length - URL.IndexOf("/search/")));
+            URL = URL.Substring(0, URL.Length - (URL.Length - URL.IndexOf("/search/", StringComparison.OrdinalIgnoreCase)));
             var input2 = $"{ URL }/search/DocumentByDocumentId?documentId={documentId}";
             // Only a positive id queues automatic navigation to the document detail page.
             // Otherwise any earlier queued URL is cleared.
