@@ -454,7 +454,10 @@ namespace LandmarkWeb.Controllers
             //everytime we go through Payment index, we have to make this check..
             var cartAmount = cart.TotalFees();
             if (creditCardInformationModel.Amount != cartAmount)
+            {
                 creditCardInformationModel.nvRangeErrors.Add(string.Empty, string.Format("Cart total {0} does not match Order total {1}.", cartAmount, creditCardInformationModel.Amount));
+                return null;
+            }
 
             try
             {                
