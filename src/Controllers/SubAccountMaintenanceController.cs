@@ -187,6 +187,7 @@ namespace LandmarkWeb.Controllers
                 SubscriberMaintenanceOnQuantityController.UpdatedPaidToDateOfSubAccounts(webUser.Id);
                 subAccountMaintenanceModel.ValidateModelRangeSubAccountDetails(webUser);
                 sbReceiptMessages = SubscriberMaintenanceOnQuantityController.GetListOfRelatedAccounts(webUser.Id);
+                totalErrors = subAccountMaintenanceModel.nvRangeErrors.Count + subAccountMaintenanceModel.creditCardInformationModel.nvRangeErrors.Count;
             }
             else
             if (buttonClicked.StartsWith("pay"))
@@ -510,8 +511,9 @@ namespace LandmarkWeb.Controllers
         private StringCollection PayUsingEscrow(Order order, SubAccountMaintenanceModel subAccountMaintenanceModel,
             StringCollection sbReceiptMessages)
         {
-            // Now that we have the total, validate amount of funds in escrow.
-            if (CreditCardInformationModel.EscrowCurrentBalance() < subAccountMaintenanceModel.creditCardInformationModel.Amount)
+            // Now that we have the total, validate amount of funds in escrow once, before the first order is paid.
+            if (sbReceiptMessages.Count == 1
+                && CreditCardInformationModel.EscrowCurrentBalance() < subAccountMaintenanceModel.creditCardInformationModel.Amount)
             {
                 subAccountMaintenanceModel.creditCardInformationModel.nvRangeErrors.Add(string.Empty, 
                     "Escrow balance is insufficient for purchase.");
