@@ -201,9 +201,10 @@ namespace LandmarkWeb.Controllers
                     foreach (ModelError error in state.Errors)
                     {
                         creditCardInformationModel.nvRangeErrors.Add(String.Empty, error.ErrorMessage);
-                        Response.Redirect("~/OrderHistory/Index/");
                     }
                 }
+                TempData[cCreditCardInformationModel] = creditCardInformationModel;
+                return RedirectToAction("PaymentIndex", "SubmitOrderPayment");
             }
 
             long newOrderId = 0;
@@ -265,8 +266,8 @@ namespace LandmarkWeb.Controllers
                 #region External Credit Card Payment
                 var useExternalCreditCardPayment = false;
 
-                if (String.Equals(creditCardInformationModel.PaymentType?.ProgramControl.ToUpper(), "CREDITONLINE", StringComparison.CurrentCultureIgnoreCase)
-                    || String.Equals(creditCardInformationModel.PaymentType?.ProgramControl.ToUpper(), "CREDITONLINEEXTERNAL", StringComparison.CurrentCultureIgnoreCase))
+                if (String.Equals(creditCardInformationModel.PaymentType?.ProgramControl?.ToUpper(), "CREDITONLINE", StringComparison.CurrentCultureIgnoreCase)
+                    || String.Equals(creditCardInformationModel.PaymentType?.ProgramControl?.ToUpper(), "CREDITONLINEEXTERNAL", StringComparison.CurrentCultureIgnoreCase))
                     useExternalCreditCardPayment = Main.Instance().GetSettingValue.WebUseExternalCreditCardProvider;
 
                 if (useExternalCreditCardPayment)
