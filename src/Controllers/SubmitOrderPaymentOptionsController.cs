@@ -247,6 +247,11 @@ namespace LandmarkWeb.Controllers
                         lOrder = rpp.Order;
                     }
                 }
+                if (lOrder == null)
+                {
+                    MvcApplication.LogCreditCard("Order not found", reference, guid, method, certified, username, loggedToken, ptgorderid, payprogcontrol, ptgprovider, waitcontinue, ptgtranid, ptgfee);
+                    return RedirectToAction("PaymentIndex", "SubmitOrderPayment");
+                }
                 /* CA-6144 - remove uniquely assigned table for this cart/order when on credit card processing. */
                 lOrder.DeletePrePaymentSuspense();
 
