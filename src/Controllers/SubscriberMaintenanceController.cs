@@ -342,7 +342,6 @@ namespace LandmarkWeb.Controllers
                     foreach (ModelError error in modelState.Errors)
                     {
                         creditCardInformationModel.nvRangeErrors.Add(string.Empty, error.ErrorMessage);
-                        Response.Redirect(@"~/OrderHistory/Index/");
                     }
                 }
             }
@@ -401,6 +400,10 @@ namespace LandmarkWeb.Controllers
                             return Redirect(response.Url);
                         }
                     }
+                    else
+                    {
+                        creditCardInformationModel.nvRangeErrors.Add(string.Empty, "External payment could not be started.");
+                    }
                 }
                 else if (string.Equals(buttonName, "PayCreditCart", StringComparison.CurrentCultureIgnoreCase))
                 {
@@ -410,6 +413,10 @@ namespace LandmarkWeb.Controllers
                 {
                     sbReceiptMessages = PayUsingEscrow(subscriptionOrder, creditCardInformationModel, monthsToBuy, FeeAmount);
                     CheckForValidActiveWebUser();
+                }
+                else
+                {
+                    creditCardInformationModel.nvRangeErrors.Add(string.Empty, "No payment method selected.");
                 }
 
                 if (creditCardInformationModel.nvRangeErrors.Count == 0)
