@@ -28,10 +28,9 @@ namespace LandmarkWeb.Controllers
                 SubmitOrderReportModel SubmitOrderReportModel = new SubmitOrderReportModel();
 
                 long agentId = 0;
-                // Unlike the POST action, this calls ToString on the session value directly, so a
-                // missing "agentId" entry throws here; a non-numeric value just leaves agentId at
-                // 0.
-                long.TryParse(System.Web.HttpContext.Current.Session["agentId"].ToString(), out agentId);
+                // As in the POST action, a missing or non-numeric "agentId" entry leaves agentId
+                // at 0.
+                long.TryParse(Convert.ToString(System.Web.HttpContext.Current.Session["agentId"]), out agentId);
 
                 if (agentId > 0)
                 {
