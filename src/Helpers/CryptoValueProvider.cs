@@ -28,7 +28,8 @@ namespace LandmarkWeb.Helpers
 
         public ValueProviderResult GetValue(string key)
         {
-            string result = dictionary.ContainsKey(key) ? dictionary[key] : routeData[key];
+            if (dictionary == null && routeData["request"] != null) dictionary = Crypto.Decrypt(routeData["request"].ToString());
+            string result = dictionary != null && dictionary.ContainsKey(key) ? dictionary[key] : routeData[key];
 
             return new ValueProviderResult(result, result, System.Globalization.CultureInfo.CurrentCulture);
         }
