@@ -893,6 +893,8 @@ namespace LandmarkWeb
 
             InitFeeCalculationClass(false);
             entity = PostandRetryAsNeeded(entity);
+            if (entity.BadStateError)
+                throw new Exception(entity.PostExceptionMessage);
             EnsureAllSearchDocsLoaded(entity.Order);
             SetOrderDocTypes(entity.Order);
         }
