@@ -21,6 +21,7 @@ namespace LandmarkWeb.Models
             if (ConnectionID > 0)
             {
                 ActiveUser = Users.FirstOrDefault(t => t.Id == ConnectionID);
+                if (ActiveUser != null)
                 foreach (UserRole ur in ActiveUser.UserRoles)
                 {
                     Role r = ur.Role;
