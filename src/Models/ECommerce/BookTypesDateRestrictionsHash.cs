@@ -11,7 +11,7 @@ namespace LandmarkWeb.Models.ECommerce
     /// </summary>
     public static class BookTypesDateRestrictionsHash
     {
-        private static Dictionary<string, DateTime?> _hashtable;
+        private static volatile Dictionary<string, DateTime?> _hashtable;
 
         /// <summary>
         /// Call after the book list changes so the next lookup rebuilds the cache.
@@ -30,7 +30,8 @@ namespace LandmarkWeb.Models.ECommerce
             string bookType;
             string restrictedMessage = string.Empty;
             //first load the restricted booktypes (only do it once).
-            if (_hashtable == null) LoadHashTable();
+            Dictionary<string, DateTime?> hashtable;
+            while ((hashtable = _hashtable) == null) LoadHashTable();
             DateTime? recordDate;
             GetBookTypeFromDocumentId(doc, out bookType, out recordDate);
 
@@ -39,7 +40,7 @@ namespace LandmarkWeb.Models.ECommerce
             {
                 DateTime? restictedMessageDate;
                 // A book code not in the cache leaves the date null, so no message is produced.
-                _hashtable.TryGetValue(bookType, out restictedMessageDate);
+                hashtable.TryGetValue(bookType, out restictedMessageDate);
                 if (restictedMessageDate.HasValue && recordDate < restictedMessageDate)//this document's book type is restricted since the book's earliest date represented is later than this document's record date 
                 {
                     string booktypeDesc = bookType;
@@ -75,11 +76,12 @@ namespace LandmarkWeb.Models.ECommerce
 
         private static void LoadHashTable()
         {
-            _hashtable = new Dictionary<string, DateTime?>();
+            Dictionary<string, DateTime?> hashtable = new Dictionary<string, DateTime?>();
             //get the active booktypes that have an earliest date represented
             List<Book> bookTypesRestricted = MvcApplication.Books.Where(t => t.Active && t.EarliestDateRepresented.HasValue).ToList();
             // When two books share a code, the first active one with a date is kept.
-            foreach (Book e in bookTypesRestricted)  if (!_hashtable.ContainsKey(e.Code))_hashtable.Add(e.Code, e.EarliestDateRepresented);
+            foreach (Book e in bookTypesRestricted)  if (!hashtable.ContainsKey(e.Code))hashtable.Add(e.Code, e.EarliestDateRepresented);
+            _hashtable = hashtable;
         }
 
         /// <summary>
