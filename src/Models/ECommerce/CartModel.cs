@@ -174,8 +174,11 @@ namespace LandmarkWeb.Models.ECommerce
 
             cartButtonState documentSelectedByUser = null;
             HashSet<int> pagesSelectedByUserForDoc = newCopyInfoToAddToCart != null ? new HashSet<int>(newCopyInfoToAddToCart.SinglePagesInPageRange()) : null;
+            int itemIndex = -1;
+            Document documentToRemove = null;
             foreach (var item in orderSummary)
             {
+                itemIndex++;
                 // Without the Georgia tables the button id is matched. With them, the clicked id
                 // is looked up in the item's comma-separated list of Georgia ids.
                 if ((!GetIfGeorgiaTables() && documentIdSelected == item.buttonId)
@@ -186,13 +189,16 @@ namespace LandmarkWeb.Models.ECommerce
                     // set falls through and is added as a new selection.
                     if (pagesSelectedByUserForDoc?.Count > 0)
                     {
-                        var itemToCompare = existingOrderForUser.Documents.FirstOrDefault(x => x.SearchDocumentId.GetValueOrDefault() == docId);
+                        var itemToCompare = existingOrderForUser.Documents.ElementAtOrDefault(itemIndex);
                         if (!String.IsNullOrWhiteSpace(itemToCompare?.CopyInfo))
                         {
                             var copyInfoToCompare = itemToCompare.GetCopyInfo();
                             HashSet<int> tempPages = new HashSet<int>(copyInfoToCompare.SinglePagesInPageRange());
                             if (pagesSelectedByUserForDoc.SetEquals(tempPages))
+                            {
                                 documentSelectedByUser = item;
+                                documentToRemove = itemToCompare;
+                            }
                         }
                     }
                     else
@@ -211,7 +217,14 @@ namespace LandmarkWeb.Models.ECommerce
 
                 if (documentSelectedByUser != null) // ie remove from cart
                 {
-                    Main.Instance().RemoveDocFromCart(existingOrderForUser, System.Convert.ToInt64(documentSelectedByUser.buttonId));
+                    // A matched page selection is removed itself, not the first entry of the same document.
+                    if (documentToRemove != null)
+                    {
+                        existingOrderForUser.DeleteDocument(documentToRemove);
+                        Main.PostandRetryAsNeeded(Main.Instance().GetReceiptEntity(existingOrderForUser));
+                    }
+                    else
+                        Main.Instance().RemoveDocFromCart(existingOrderForUser, System.Convert.ToInt64(documentSelectedByUser.buttonId));
                     // Remove from cart
                     documentSelectedState.buttonId = documentSelectedByUser.buttonId;
                     documentSelectedState.gaButtonId = documentSelectedByUser.gaButtonId;
