@@ -75,10 +75,15 @@ namespace LandmarkWeb.Models.ECommerce
             if (CreditCardList != null && CreditCardList.Count() >= 0) return;
 
             List<CreditCard> newList = new List<CreditCard>();
-            CreditCardListFeeControls = new System.Collections.Specialized.StringCollection();
-            GetCreditCardListsAndValues(newList);
+            lock (_creditCardListFeeControlsLock)
+            {
+                CreditCardListFeeControls = new System.Collections.Specialized.StringCollection();
+                GetCreditCardListsAndValues(newList);
+            }
             CreditCardList = newList;
         }
+
+        private static readonly object _creditCardListFeeControlsLock = new object();
 
         public static bool AllowECheckPayments = false;
 
