@@ -147,7 +147,7 @@ namespace LandmarkWeb.Models.ECommerce
                 nvRangeErrors.Add(string.Empty, "Amount to pay must be greater than $0.00.");
             }
 
-            if (!bUSPS)
+            if (!bUSPS && EmailAddress == string.Empty)
             {
                 nvRangeErrors.Add(string.Empty, "For delivery of documents an Email Address is Required ");
             }
