@@ -37,26 +37,28 @@ namespace LandmarkWeb.Models.ECommerce
         public static string GetDocumentTypeDescriptionFromCodeOrId(string docTypeCode)
         {
             string docTypeDescription = string.Empty;
-            if (_DocumentTypeDescriptons == null)
+            var descriptions = _DocumentTypeDescriptons;
+            if (descriptions == null)
             {
-                _DocumentTypeDescriptons = new Dictionary<string, string>();
+                descriptions = new Dictionary<string, string>();
                 var docTypes = MvcApplication.DocumentTypes;
                 foreach (var item in docTypes)
                 {
                     // Codes and ids share one key space. When two types share a lowercased code,
                     // the first one listed wins.
-                    if (!_DocumentTypeDescriptons.ContainsKey(item.Code.ToLower()))
+                    if (!descriptions.ContainsKey(item.Code.ToLower()))
                     {
-                        _DocumentTypeDescriptons.Add(item.Code.ToLower(), item.Description);
+                        descriptions.Add(item.Code.ToLower(), item.Description);
                     }
 
-                    if (!_DocumentTypeDescriptons.ContainsKey(item.Id.ToString()))
+                    if (!descriptions.ContainsKey(item.Id.ToString()))
                     {
-                        _DocumentTypeDescriptons.Add(item.Id.ToString(), item.Description);
+                        descriptions.Add(item.Id.ToString(), item.Description);
                     }
                 }
+                _DocumentTypeDescriptons = descriptions;
             }
-            _DocumentTypeDescriptons.TryGetValue(docTypeCode.ToLower(), out docTypeDescription);
+            descriptions.TryGetValue(docTypeCode.ToLower(), out docTypeDescription);
 
             return docTypeDescription.NullSafeTrim();
         }
