@@ -122,7 +122,7 @@ namespace LandmarkWeb.Models.ECommerce
             subAccountsExisting.Clear();
             string licStatus = string.Empty;
             bool isSubAccountsSupported = true;
-            if (parentWebUser == null) { isSubAccountsSupported = false; }
+            if (parentWebUser == null) { isSubAccountsSupported = false; return; }
             //  Determine if the master account is subscribed to receive any sub-accounts. 
             // get the subcription click access gate (right to view this image)
 
@@ -213,6 +213,7 @@ namespace LandmarkWeb.Models.ECommerce
                     if (su.Email.IndexOf('@') == -1)
                     {
                         nvRangeErrors.Add(String.Empty, su.Email + " is not a valid email address.");
+                        continue;
                     }
 
                     WebUser w = Main.Instance().GetWebUserByEmail(su.EmailOriginal);
