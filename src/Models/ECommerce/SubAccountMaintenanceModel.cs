@@ -49,7 +49,7 @@ namespace LandmarkWeb.Models.ECommerce
 
 				foreach (WebUser subAccount in subAccounts)
 				{
-					subAccountsExisting.Add(new SubAccount(true, subAccount.Id, subAccount.Email, subAccount.PasswordHash, subAccount.FirstName, subAccount.LastName, subAccount.Active, subAccount.PaidToDate, false.ToString()));
+					subAccountsExisting.Add(new SubAccount(true, subAccount.Id, subAccount.Email, string.Empty, subAccount.FirstName, subAccount.LastName, subAccount.Active, subAccount.PaidToDate, false.ToString()));
 				}
 
 				//fill up to max with empty subAccount
@@ -197,13 +197,16 @@ namespace LandmarkWeb.Models.ECommerce
 
 							//update existing account
 							WebUser subAccountWebUser = Main.Instance().GetWebUserByEmail(subAccountGridInfo.EmailOriginal);
-							if (subAccountWebUser != null)
+							if (subAccountWebUser != null && subAccountGridInfo.Email.IndexOf('@') != -1)
 							{
 								subAccountWebUser.Active = subAccountGridInfo.Active;
 								subAccountWebUser.Email = subAccountGridInfo.Email;
 								subAccountWebUser.UserName = subAccountGridInfo.Email;
-								subAccountWebUser.PasswordHash = subAccountGridInfo.Password;
-								subAccountWebUser.PasswordSalt = 0;
+								if (!string.IsNullOrWhiteSpace(subAccountGridInfo.Password))
+								{
+									subAccountWebUser.PasswordHash = subAccountGridInfo.Password;
+									subAccountWebUser.PasswordSalt = 0;
+								}
 								subAccountWebUser.FirstName = subAccountGridInfo.FirstName == null ? string.Empty : subAccountGridInfo.FirstName;
 								subAccountWebUser.LastName = subAccountGridInfo.LastName == null ? string.Empty : subAccountGridInfo.LastName;
 								subAccountWebUser.Authenticated = true;
@@ -267,7 +270,7 @@ namespace LandmarkWeb.Models.ECommerce
 					subAccountWebUser.Active = true;
 					subAccountWebUser.Email = subAccountGridInfo.Email;
 					if (string.IsNullOrWhiteSpace(subAccountGridInfo.Password))
-						subAccountGridInfo.Password = "Password1";
+						subAccountGridInfo.Password = Guid.NewGuid().ToString("N");
 					subAccountWebUser.PasswordHash = subAccountGridInfo.Password;
 					subAccountWebUser.PasswordSalt = 0;
 
