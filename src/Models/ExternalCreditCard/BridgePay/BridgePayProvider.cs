@@ -47,7 +47,7 @@ namespace LandmarkWeb.Models.ExternalCreditCard.BridgePay
                     InvoiceNum = this._order.Id.ToString(),
                     ReceiptURL = _path,
                     CompleteURL = _path,
-                    CancelUrl = _cancelPath + " confirm",
+                    CancelUrl = _cancelPath,
                     SoftwareVendor = "Sample Vendor Landmark-"  + softwareVendorVersion
             };
 
