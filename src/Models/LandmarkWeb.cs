@@ -64,9 +64,8 @@ namespace LandmarkWeb.Models
                     // skipped.
                     agentId = user == null ? -1 : Convert.ToInt32(user.AgentId);
 
-                    // Reads user.Id without a null check, so with bypass set an unknown name
-                    // throws here.
-                    if (_bypass)
+                    // Reads user.Id only when a user matched the name.
+                    if (_bypass && user != null)
                         result.UserId = user.Id;
                 }
                 else
@@ -76,7 +75,7 @@ namespace LandmarkWeb.Models
 
                     agentId = user == null ? -1 : Convert.ToInt32(user.AgentId);
 
-                    if (_bypass)
+                    if (_bypass && user != null)
                         result.WebUserId = user.Id;
                 }
             }
