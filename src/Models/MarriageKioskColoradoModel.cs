@@ -181,7 +181,9 @@ namespace LandmarkWeb.Models
 
             // The age check runs only when the guardian flag is explicitly "no"; a null flag skips
             // it. Age is whole years from birth to ceremony date.
-            if (this.grmGuardianRequired != null && LandmarkWeb.Content.Misc.Misc.NormalizeTrueFalse(this.grmGuardianRequired) == false)
+            if (this.grmGuardianRequired != null && LandmarkWeb.Content.Misc.Misc.NormalizeTrueFalse(this.grmGuardianRequired) == false
+                && !string.IsNullOrWhiteSpace(this.grmDOB) && LandmarkWeb.Content.Misc.Misc.IsValidDate(this.grmDOB)
+                && !string.IsNullOrWhiteSpace(this.bthMarriageDate) && LandmarkWeb.Content.Misc.Misc.IsValidDate(this.bthMarriageDate))
             {
                 int groomDifferenceInYears = LandmarkWeb.Content.Misc.Misc.TotalYearsBetweenDates(Convert.ToDateTime(this.grmDOB), Convert.ToDateTime(this.bthMarriageDate));
                 if (groomDifferenceInYears < Main.Instance().GetSettingValue.GetMinimumAgeNotToRequireGuardian())
@@ -253,7 +255,9 @@ namespace LandmarkWeb.Models
 
             // Bride age check mirrors the groom's: only when the guardian flag is explicitly "no",
             // measured to the ceremony date.
-            if (this.brdGuardianRequired != null && LandmarkWeb.Content.Misc.Misc.NormalizeTrueFalse(this.brdGuardianRequired) == false)
+            if (this.brdGuardianRequired != null && LandmarkWeb.Content.Misc.Misc.NormalizeTrueFalse(this.brdGuardianRequired) == false
+                && !string.IsNullOrWhiteSpace(this.brdDOB) && LandmarkWeb.Content.Misc.Misc.IsValidDate(this.brdDOB)
+                && !string.IsNullOrWhiteSpace(this.bthMarriageDate) && LandmarkWeb.Content.Misc.Misc.IsValidDate(this.bthMarriageDate))
             {
                 int bridesDifferenceInYears = LandmarkWeb.Content.Misc.Misc.TotalYearsBetweenDates(Convert.ToDateTime(this.brdDOB), Convert.ToDateTime(this.bthMarriageDate));
                 if (bridesDifferenceInYears < Main.Instance().GetSettingValue.GetMinimumAgeNotToRequireGuardian())
