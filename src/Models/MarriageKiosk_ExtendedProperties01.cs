@@ -535,14 +535,14 @@ namespace LandmarkWeb.Models
             dict.Add("brdBirthCity", this.brideBirthCity);
             dict.Add("grmGuardianFatherFirstName", this.groomGuardianFatherFirstName);
             dict.Add("grmGuardianFatherMiddleName", this.groomGuardianFatherMiddleName);
-            dict.Add("grmGuardianFatherLastName ", this.groomGuardianFatherLastName);
+            dict.Add("grmGuardianFatherLastName", this.groomGuardianFatherLastName);
             dict.Add("grmGuardianFatherCity", this.groomGuardianFatherCity);
             dict.Add("grmGuardianFatherState", this.groomGuardianFatherState);
             dict.Add("brdGuardianFatherFirstName", this.brideGuardianFatherFirstName);
             dict.Add("brdGuardianFatherMiddleName", this.brideGuardianFatherMiddleName);
             dict.Add("brdGuardianFatherLastName", this.brideGuardianFatherLastName);
             dict.Add("brdGuardianFatherCity", this.brideGuardianFatherCity);
-            dict.Add("brdGuardianFatherState ", this.brideGuardianFatherState);
+            dict.Add("brdGuardianFatherState", this.brideGuardianFatherState);
             dict.Add("grmGuardianMotherFirstName", this.groomGuardianMotherFirstName);
             dict.Add("grmGuardianMotherMiddleName", this.groomGuardianMotherMiddleName);
             dict.Add("grmGuardianMotherLastName", this.groomGuardianMotherLastName);
@@ -570,7 +570,7 @@ namespace LandmarkWeb.Models
             dict.Add("brdDivorcedWidowedState", this.brideDivorcedWidowedState);
             dict.Add("brdDivorcedWidowedTypeOfCourt", this.brideDivorcedWidowedTypeOfCourt);
             dict.Add("grmAllLegalNamesOtherThanBirthOrCurrent", this.groomAllLegalNamesOtherThanBirthOrCurrent);
-            dict.Add("brideAllLegalNamesOtherThanBirthOrCurrent", this.brideAllLegalNamesOtherThanBirthOrCurrent);
+            dict.Add("brdAllLegalNamesOtherThanBirthOrCurrent", this.brideAllLegalNamesOtherThanBirthOrCurrent);
 
             return dict;
         }
