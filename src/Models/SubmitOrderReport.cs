@@ -139,13 +139,13 @@ namespace LandmarkWeb.Models
 
             try
             {
-                // The fetched order is added even if the lookup returns null, so the list can hold
-                // a null entry.
+                // The fetched order is added only if the lookup finds it, so the list holds no
+                // null entry.
                 if (specificOrderToGet > 0)
                 {
                     orderlist = new List<Order>();
                     Landmark.Domain.MainModule.Entities.Order o = Main.Instance().OrderService.GetOrder(specificOrderToGet, a_IncludeSuspenses: false);
-                    orderlist.Add(o);
+                    if (o != null) orderlist.Add(o);
                 }else{
 
                     DateTime dsFrom = this.dateFrom;
