@@ -59,6 +59,7 @@ namespace LandmarkWeb.Models.TrieData
 			if ( idx > -1 && StringExtensions.NullSafeTrim(CorrelationId).Length > idx + 1 )
 			{
 				string s = StringExtensions.NullSafeTrim(CorrelationId).Substring(idx + 1);
+				s = s.Substring(s.IndexOf("#") + 1);
 
 				long.TryParse(s, out orderId);
 			}
