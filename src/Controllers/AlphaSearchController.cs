@@ -104,10 +104,10 @@ namespace LandmarkWeb.Controllers
             }
             else
             {
-                // Apostrophes, at signs and ampersands are removed. An unremoved ampersand would
-                // split the query string.
+                // Apostrophes, at signs and ampersands are removed before the value is encoded into
+                // the query string.
                 string ReqAddition = StringExtensions.NullSafeTrimToUpper(tAlphaSearchModel.ReqAddition).Replace("'", "").Replace("@", "").Replace("&", "");
-                strRetUrl = string.Format("{0}/search/{1}?Key={2}&SubDivision={3}", HttpContext.Request.ApplicationPath, "DocumentAndInfoBySubDivision", keycala, ReqAddition);
+                strRetUrl = string.Format("{0}/search/{1}?Key={2}&SubDivision={3}", HttpContext.Request.ApplicationPath, "DocumentAndInfoBySubDivision", keycala, HttpUtility.UrlEncode(ReqAddition));
             }
 
             return Redirect(strRetUrl);
@@ -403,7 +403,7 @@ namespace LandmarkWeb.Controllers
             }
 
             // Download runs after the navigation so it uses the index just updated.
-            if (Download != null)
+            if (Download != null && tAlphaSearchModel.tAlpahSearchBackNextModel.Count > 0)
             {
                 return DownloadFile(tAlphaSearchModel);
             }
