@@ -392,6 +392,13 @@ namespace LandmarkWeb.Controllers
             }
 
             Main.Instance().CheckoutCart(receiptPostParams);
+            if (!string.IsNullOrWhiteSpace(receiptPostParams.Receipt.ProcessMessage))
+            {
+                creditCardInformationModel.nvRangeErrors.Add(string.Empty, receiptPostParams.Receipt.ProcessMessage);
+                TempData[cCreditCardInformationModel] = creditCardInformationModel;
+                ReportErrors(creditCardInformationModel);
+                return View("~/Views/SubmitOrderPayment/PaymentIndex.cshtml", creditCardInformationModel);
+            }
 
             ViewBag.ViewMessage = Main.Instance().GetSettingValue.WebFTPSubscriptionReceiptMessage.Replace("[orderid]", cart.Id.ToString());
 
