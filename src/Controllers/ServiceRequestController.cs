@@ -368,6 +368,13 @@ namespace LandmarkWeb.Controllers
 
             //IF we went through a payment option instead of cancelling and coming here as a redirect with token... SO we don't record... they need to recreate it and pay again
             Main.Instance().CheckoutCart(rpp);
+            if (!string.IsNullOrWhiteSpace(rpp.Receipt.ProcessMessage))
+            {
+                creditCardInformationModel.nvRangeErrors.Add(string.Empty, rpp.Receipt.ProcessMessage);
+                TempData[cCreditCardInformationModel] = creditCardInformationModel;
+                ReportErrors(creditCardInformationModel);
+                return View("~/Views/SubmitOrderPayment/PaymentIndex.cshtml", creditCardInformationModel);
+            }
             ViewBag.ViewMessage = Main.Instance().GetSettingValue.WebServiceRequestReceiptMessage.Replace("[orderid]", order.Id.ToString());
 
             AddPostedQueue(order.Id);
