@@ -177,6 +177,15 @@ namespace LandmarkWeb.Tests
             Assert.Matches("<td>" + orderId + "</td><td>Service Buyer</td>.*?<td>Yes</td>", Regex.Replace(GetHtml(client, "ServiceRequest/Index"), "\\s+", " "));
         }
 
+        [Fact]
+        public void U8_ServiceRequest_CardDeclined_ShowsTheDeclineNotPaid()
+        {
+            HttpClient client = LogOn("master@example.com", "Master#123");
+            Assert.Equal("", Upload(client, "ServiceRequest/Index", "ServiceRequest/Submit", "Name", "Card Buyer", "Email", "c@example.com"));
+            string orderId = Regex.Match(Regex.Replace(GetHtml(client, "ServiceRequest/Index"), "\\s+", " "), "<td>(\\d+)</td><td>Card Buyer</td>").Groups[1].Value;
+            Assert.Contains("the card was not accepted.", Submit(client, "ServiceRequest/PaymentIndex?orderId=" + orderId, "ServiceRequest/PaymentIndex", "PaymentTypeId=2&AmountDisplay=25.00&" + Card));
+        }
+
         // In-process: the site's own controllers and models run in this process, where the test
         // approves the card processor stand-in's charges (the site over HTTP always declines).
 
