@@ -308,9 +308,9 @@ namespace LandmarkWeb.Controllers
                 foreach (ModelError error in ViewData.ModelState.Values.SelectMany(x => x.Errors))
                 {
                     creditCardInformationModel.nvRangeErrors.Add(string.Empty, error.ErrorMessage);
-
-                    return RedirectToAction("Index", "ServiceRequest");
                 }
+                TempData[cCreditCardInformationModel] = creditCardInformationModel;
+                return View("~/Views/SubmitOrderPayment/PaymentIndex.cshtml", creditCardInformationModel);
             }
 
             var order = (Order)Session[cOrderModel];
