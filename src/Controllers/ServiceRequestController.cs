@@ -317,7 +317,7 @@ namespace LandmarkWeb.Controllers
             ReceiptPostParams rpp = null;
             if (creditCardInformationModel.PaymentTypeSelected)
             {
-                if ((string.Equals(creditCardInformationModel.PaymentType?.ProgramControl.ToUpper(), "CREDITONLINE", StringComparison.CurrentCultureIgnoreCase) || string.Equals(creditCardInformationModel.PaymentType?.ProgramControl.ToUpper(), "CREDITONLINEEXTERNAL", StringComparison.CurrentCultureIgnoreCase)) && Main.Instance().GetSettingValue.WebUseExternalCreditCardProvider)
+                if ((string.Equals(creditCardInformationModel.PaymentType?.ProgramControl?.ToUpper(), "CREDITONLINE", StringComparison.CurrentCultureIgnoreCase) || string.Equals(creditCardInformationModel.PaymentType?.ProgramControl?.ToUpper(), "CREDITONLINEEXTERNAL", StringComparison.CurrentCultureIgnoreCase)) && Main.Instance().GetSettingValue.WebUseExternalCreditCardProvider)
                 {
                     var result = CartController.HandleExternalCreditCardPayment(Session, Request, Url, order, "ServiceRequest", CheckForValidActiveAgent(), "CREDIT");
                     if (result != null)
