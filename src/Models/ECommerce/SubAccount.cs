@@ -168,7 +168,7 @@ namespace LandmarkWeb.Models.ECommerce
                 if (count < 1) // subscription has been deactivated, deactivate all subaccounts
                     wu.Active = false;
 
-                this.subAccountsExisting.Add(new SubAccount(true, wu.Id, wu.Email, wu.PasswordHash, wu.FirstName, wu.LastName, wu.Active, wu.PaidToDate, true.ToString()));
+                this.subAccountsExisting.Add(new SubAccount(true, wu.Id, wu.Email, string.Empty, wu.FirstName, wu.LastName, wu.Active, wu.PaidToDate, true.ToString()));
             }
 
             // Display allowed accounts. Some if any may be existing/read-only
@@ -222,8 +222,11 @@ namespace LandmarkWeb.Models.ECommerce
                         w.Active = su.Active;
                         w.Email = su.Email;  // in case changed
                         w.UserName = su.Email;  // in case changed
-                        w.PasswordHash = su.Password;   // in case changed
-                        w.PasswordSalt = 0; // 0 for now
+                        if (!string.IsNullOrWhiteSpace(su.Password))
+                        {
+                            w.PasswordHash = su.Password;   // in case changed
+                            w.PasswordSalt = 0; // 0 for now
+                        }
                         w.FirstName = su.FirstName == null ? string.Empty : su.FirstName;
                         w.LastName = su.LastName == null ? string.Empty : su.LastName;
                         w.Authenticated = true;  // prevent confirmation email
