@@ -156,16 +156,11 @@ namespace LandmarkWeb.Controllers
             {
                 if (subAccountMaintenanceModel.nvRangeErrors.Count == 0)
                 {
-                    // The inner loop calls Response.Redirect for each binding error. The
-                    // boolean-argument overload of Response.Redirect is not used, so the request
-                    // is not ended. The action keeps running, and its own result still goes out in
-                    // the same response.
                     foreach (ModelState modelState in ViewData.ModelState.Values)
                     {
                         foreach (ModelError error in modelState.Errors)
                         {
                             subAccountMaintenanceModel.nvRangeErrors.Add(string.Empty, error.ErrorMessage);
-                            Response.Redirect("~/OrderHistory/Index/");
                         }
                     }
                 }
