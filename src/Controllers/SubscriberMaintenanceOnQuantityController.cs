@@ -256,7 +256,6 @@ namespace LandmarkWeb.Controllers
                     foreach (ModelError error in modelState.Errors)
                     {
                         creditCardInformationModel.nvRangeErrors.Add(string.Empty, error.ErrorMessage);
-                        Response.Redirect("~/OrderHistory/Index/");
                     }
                 }
             }
