@@ -32,7 +32,7 @@ namespace LandmarkWeb.Controllers
             ViewBag.ShowWebLogon = Main.Instance().GetSettingValue.GetShowWebLogon();
 
             var ftpSubscriptionModel = new FTPSubscriptionModel();
-            long.TryParse(System.Web.HttpContext.Current.Session["agentId"].ToString(), out var websiteAgentId);
+            long.TryParse(Convert.ToString(System.Web.HttpContext.Current.Session["agentId"]), out var websiteAgentId);
             if (websiteAgentId > 0)
                 ftpSubscriptionModel.AgentId = websiteAgentId;
 
@@ -66,7 +66,7 @@ namespace LandmarkWeb.Controllers
             ViewBag.ShowAlphaIndex = Main.Instance().GetSettingValue.GetShowAlphaIndex();
             ViewBag.AllowAgentSubmit = CheckForValidActiveAgentCanErecord();
 
-            long.TryParse(System.Web.HttpContext.Current.Session["agentId"].ToString(), out var websiteAgentId);
+            long.TryParse(Convert.ToString(System.Web.HttpContext.Current.Session["agentId"]), out var websiteAgentId);
             if (websiteAgentId > 0)
                 ftpSubscriptionModel.AgentId = websiteAgentId;
 
@@ -173,7 +173,7 @@ namespace LandmarkWeb.Controllers
             var extension = Path.GetExtension(model.File[0].FileName);
             using (var stream = model.File[0].InputStream) fileData = ConvertToBytes(stream);
 
-            long.TryParse(System.Web.HttpContext.Current.Session["agentId"].ToString(), out var websiteAgentId);
+            long.TryParse(Convert.ToString(System.Web.HttpContext.Current.Session["agentId"]), out var websiteAgentId);
             Main.Instance().OrderService.SaveFTPSubscription(websiteAgentId, model.Name, model.Email, model.SubscriptionType, model.DataImages, fileData, extension);
 
             return null;
