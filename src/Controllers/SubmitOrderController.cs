@@ -109,7 +109,7 @@ namespace LandmarkWeb.Controllers
             model.SubmitOrderReport = new SubmitOrderReportModel();
 
             long agentId = 0;
-            long.TryParse(context.Session["agentId"].ToString(), out agentId);
+            long.TryParse(Convert.ToString(context.Session["agentId"]), out agentId);
             if (agentId > 0)
             {
                 model.SubmitOrderReport.AgentId = agentId;
@@ -752,7 +752,7 @@ MvcApplication.LogVerbose("ProcessSubmitOrder: Return View: SubmitComplete");
                 eRecord.Payments = new List<IERecordPayment>();
 
                 long agentId = 0;
-                long.TryParse(System.Web.HttpContext.Current.Session["agentId"].ToString(), out agentId);
+                long.TryParse(Convert.ToString(System.Web.HttpContext.Current.Session["agentId"]), out agentId);
 
                 string agentCode = string.Empty;
                 if (agentId > 0)
