@@ -136,6 +136,13 @@ namespace LandmarkWeb.Tests
             Assert.Contains("Master Account cannot be added as it&#39;s own sub-account.", html);
         }
 
+        [Fact]
+        public void U5_SubAccountPage_DoesNotSendTheStoredPassword()
+        {
+            HttpClient client = LogOn("master@example.com", "Master#123");
+            Assert.Contains("<input type=\"password\" name=\"subAccounts[0].Password\" value=\"\" />", GetHtml(client, "SubAccountMaintenance/SubAccountMaintenanceIndex"));
+        }
+
         [Theory]
         [InlineData("0", "Invalid Payment Amount.")]
         [InlineData("50.00", "the card was not accepted.")]
