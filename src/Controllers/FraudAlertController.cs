@@ -890,7 +890,7 @@ namespace LandmarkWeb.Controllers
                 foreach (var fa2 in Main<Landmark.Domain.MainModule.Entities.FraudAlert>.GetAll().Where(t => t.EMail.ToLower() == fa.EMail.ToLower()).ToList())
                 {
                     ix++;
-                    messageBody.AppendLine(string.Format("{0}. {1}",ix.ToString("00"),fa2.MonitorValues));
+                    messageBody.AppendLine(string.Format("{0}. {1}",ix.ToString("00"),HttpUtility.HtmlEncode(fa2.MonitorValues)));
                     href = Url.Action("ValidateFraudAlertUnRegister", "FraudAlert") + "/?request=";
 
                     string encryptedFAId = EncryptId(fa2);
