@@ -960,7 +960,7 @@ namespace LandmarkWeb.Controllers
                         newOrder.State = doc.TextField16 = mk.grmState.ToUpper();
                     }
                 }
-                if (!string.IsNullOrEmpty(mk.grmBirthState)) doc.TextField17 = mk.grmBirthState.ToUpper();
+                if (!string.IsNullOrEmpty(mk.grmBirthState)) { int grmBirthStateIndex; doc.TextField17 = int.TryParse(mk.grmBirthState.ToUpper().Trim(), out grmBirthStateIndex) ? mk.GetTextFromSelectedIndex(mk.grmBirthState.ToUpper().Trim()) : mk.grmBirthState.ToUpper(); }
                 if (!string.IsNullOrEmpty(mk.grmSSN)) doc.TextField7 = mk.grmSSN.ToUpper();
                 // The drop-down Id is mapped to the value stored in the database for that combo
                 // field; it depends on the sorted 1-based numbering from SelectDropDown.
@@ -986,7 +986,7 @@ namespace LandmarkWeb.Controllers
                 if (!string.IsNullOrEmpty(mk.brdCity)) doc.TextField3 = mk.brdCity.ToUpper();
                 if (!string.IsNullOrEmpty(mk.brdCounty)) doc.TextField4 = mk.brdCounty.ToUpper();
                 if (!string.IsNullOrEmpty(mk.brdState)) { int brdStateIndex; doc.TextField5 = int.TryParse(mk.brdState.ToUpper().Trim(), out brdStateIndex) ? mk.GetTextFromSelectedIndex(mk.brdState.ToUpper().Trim()) : mk.brdState.ToUpper(); }
-                if (!string.IsNullOrEmpty(mk.brdBirthState)) doc.TextField6 = mk.brdBirthState.ToUpper();
+                if (!string.IsNullOrEmpty(mk.brdBirthState)) { int brdBirthStateIndex; doc.TextField6 = int.TryParse(mk.brdBirthState.ToUpper().Trim(), out brdBirthStateIndex) ? mk.GetTextFromSelectedIndex(mk.brdBirthState.ToUpper().Trim()) : mk.brdBirthState.ToUpper(); }
                 if (!string.IsNullOrEmpty(mk.brdSSN)) doc.TextField9 = mk.brdSSN.ToUpper();
                 if (mk.brdRace != null) doc.ComboField3 = mk.ComboValueToDbValue(this.webDocType, Convert.ToInt32(mk.brdRace), "ComboField3");
                 if (DateTime.TryParse(mk.brdDOB, out brddob))
