@@ -98,6 +98,18 @@ namespace LandmarkWeb.Tests
             Assert.NotNull(services.GetReceiptForOrder(order.Id, false).CashierDate);
         }
 
+        [Fact]
+        public void SavedApplication_StoresTheBridesPickedStatesAsText()
+        {
+            var model = new MarriageKiosk { kioskTitle = "Marriage License", grmFirstName = "Read", grmLastName = "Back", grmState = "46", grmDOB = "01/02/1990", brdFName = "Ann", brdLName = "Back", brdState = "46", brdBirthState = "46", brdDOB = "03/04/1992" };
+            Landmark.Domain.MainModule.Entities.ReceiptPostParams posted;
+            using (var run = new SubscriptionTests.InProcess("pat@example.com"))
+                posted = run.Controller<LandmarkWeb.Controllers.MarriageKioskController>().PostMarriageKiosk(model);
+
+            var document = ProxyLocator.Service().GetDocumentById(ProxyLocator.Service().GetWebUserOrderById(posted.Order.Id).Documents[0].Id);
+            Assert.Equal(new[] { "TX", "TX" }, new[] { document.TextField5, document.TextField6 });
+        }
+
         [Theory]
         [InlineData(typeof(MarriageKioskColoradoModel), "Gender is Required.", "Present Marital Status is Required.")]
         [InlineData(typeof(MarriageKioskMelvoTroModel), "State is Required.", "Birth State is Required.")]
