@@ -30,7 +30,7 @@ namespace LandmarkWeb.Controllers
 
             if (_FeeList == null)
             {
-                _FeeList = new List<OneFee>();
+                List<OneFee> feeList = new List<OneFee>();
 
                 bool bSpecialHeaderFormat = true;
                 string strQuantitiesRange = Main.Instance().GetSettingValue.GetSubsriptionsAreBasedOnQuantitiesRange();
@@ -65,7 +65,7 @@ namespace LandmarkWeb.Controllers
                     }
 
                     string strCost = q.Substring(n + 1, q.Length - n - 1);
-                    _FeeList.Add(new OneFee(strQ, strCost));
+                    feeList.Add(new OneFee(strQ, strCost));
                 }
 
                 if (quanities.Length > 1 && _MaxSpecificCopiesDocumentCount == 0)
@@ -79,6 +79,7 @@ namespace LandmarkWeb.Controllers
                     //  In case there is just 1 choice, it must be unlocking for 1 copy.
                     _MaxSpecificCopiesDocumentCount = 1; ;
                 }
+                _FeeList = feeList;
             }
 
             ViewBag.FeeList = _FeeList;
