@@ -1,7 +1,0 @@
-
-namespace LandmarkWeb.Controllers
-{
-	public partial class SearchController : _FenrizaBaseController
-	{
-	}
-}
