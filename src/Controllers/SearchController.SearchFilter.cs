@@ -71,7 +71,7 @@ namespace LandmarkWeb.Controllers
                     filter.Page = webfilter.page;
 
                     filter.OrderByClause = "Book";
-                    ViewBag.SortColumn = (int)7;
+                    ViewBag.SortColumn = 7;
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.CaseNumber:
                     // This setting changes only the wording of the sentence. The value is still
@@ -103,7 +103,7 @@ namespace LandmarkWeb.Controllers
                     SetFilterDates(webfilter.beginDate, webfilter.endDate, filter);
 
                     filter.OrderByClause = "CaseNumber";
-                    ViewBag.SortColumn = (int)3;
+                    ViewBag.SortColumn = 3;
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.Consideration:
                     sUserSearchRequest += " Consideration Search for ";
@@ -124,7 +124,7 @@ namespace LandmarkWeb.Controllers
                     sUserSearchRequest += " and End Date \"" + webfilter.endDate?.ToShortDateString() + "\" ";
                     SetFilterDates(webfilter.beginDate, webfilter.endDate, filter);
                     filter.OrderByClause = "Consideration1";
-                    ViewBag.SortColumn = (int)3;
+                    ViewBag.SortColumn = 3;
 
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.Document:
@@ -137,7 +137,7 @@ namespace LandmarkWeb.Controllers
                     SetFilterDates(webfilter.beginDate, webfilter.endDate, filter);
 
                     filter.OrderByClause = "DirectName";
-                    ViewBag.SortColumn = (int)6;
+                    ViewBag.SortColumn = 6;
 
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.Instrument:
@@ -175,7 +175,7 @@ namespace LandmarkWeb.Controllers
                         filter.IncludeBookTypeWithInstrumentSearch = false;
 
                     filter.OrderByClause = "ClerkFileNumber";
-                    ViewBag.SortColumn = (int)12;
+                    ViewBag.SortColumn = 12;
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.Name:
                     // Handle "searchtype" 0..... Name Search
@@ -229,11 +229,11 @@ namespace LandmarkWeb.Controllers
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.Both:
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.DirectName:
                             filter.OrderByClause = "DirectName";
-                            ViewBag.SortColumn = (int)3;
+                            ViewBag.SortColumn = 3;
                             break;
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.ReverseName:
                             filter.OrderByClause = "ReverseName";
-                            ViewBag.SortColumn = (int)4;
+                            ViewBag.SortColumn = 4;
                             break;
                     }
 
@@ -293,15 +293,15 @@ namespace LandmarkWeb.Controllers
                     {
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.Both:
                             filter.OrderByClause = "DirectName";
-                            ViewBag.SortColumn = (int)3;
+                            ViewBag.SortColumn = 3;
                             break;
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.DirectName:
                             filter.OrderByClause = "DirectName";
-                            ViewBag.SortColumn = (int)3;
+                            ViewBag.SortColumn = 3;
                             break;
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.ReverseName:
                             filter.OrderByClause = "ReverseName";
-                            ViewBag.SortColumn = (int)4;
+                            ViewBag.SortColumn = 4;
                             break;
                     }
 
@@ -320,7 +320,7 @@ namespace LandmarkWeb.Controllers
                     SetFilterDates(webfilter.beginDate, webfilter.endDate, filter);
 
                     filter.OrderByClause = "ParcelID";
-                    ViewBag.SortColumn = (int)3;
+                    ViewBag.SortColumn = 3;
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.DateRange:
                     // Handle "searchtype" 6....
@@ -335,7 +335,7 @@ namespace LandmarkWeb.Controllers
                     SetFilterDates(webfilter.beginDate, webfilter.endDate, filter);
 
                     filter.OrderByClause = "RecordDate";
-                    ViewBag.SortColumn = (int)5;
+                    ViewBag.SortColumn = 5;
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.Legal:
                     // Handle "searchtype" 2.... Odd... Legal Search
@@ -351,7 +351,7 @@ namespace LandmarkWeb.Controllers
                     SetFilterDates(webfilter.beginDate, webfilter.endDate, filter);
 
                     filter.OrderByClause = "DirectName";
-                    ViewBag.SortColumn = (int)3;
+                    ViewBag.SortColumn = 3;
                     break;
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.AdvancedLegalSingleLine:
 
@@ -521,7 +521,7 @@ namespace LandmarkWeb.Controllers
                     SetFilterDates(webfilter.beginDate, webfilter.endDate, filter);
 
                     filter.OrderByClause = "DirectName";
-                    ViewBag.SortColumn = (int)3;
+                    ViewBag.SortColumn = 3;
                     break;
 
                 case (Byte)Landmark.Domain.MainModule.Entities.SearchTypeEnum.QuickSearch:
@@ -544,15 +544,15 @@ namespace LandmarkWeb.Controllers
                     {
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.Both:
                             filter.OrderByClause = "DirectName";
-                            ViewBag.SortColumn = (int)3;
+                            ViewBag.SortColumn = 3;
                             break;
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.DirectName:
                             filter.OrderByClause = "DirectName";
-                            ViewBag.SortColumn = (int)3;
+                            ViewBag.SortColumn = 3;
                             break;
                         case Landmark.Domain.MainModule.Entities.SearchPartyTypeEnum.ReverseName:
                             filter.OrderByClause = "ReverseName";
-                            ViewBag.SortColumn = (int)4;
+                            ViewBag.SortColumn = 4;
                             break;
                     }
                     break;
@@ -582,7 +582,7 @@ namespace LandmarkWeb.Controllers
                         filter.DocumentLegalToLot = webfilter.legaltolot;
                     }
 
-                    ViewBag.SortColumn = (int)3;
+                    ViewBag.SortColumn = 3;
                     break;
                 default:
                     break;
