@@ -1073,7 +1073,7 @@ namespace LandmarkWeb
 
 			// The rounding rule for fee expressions is read once at startup. Changing the setting
 			// takes effect only after an application restart.
-			ExpressionEngine.RoundingRule = (ExpressionEngine.RoundingTieBreakingRule)Main.Instance().GetSettingValue.FeeCalculationRoundingRule;
+			ExpressionEngine.RoundingRule = Main.Instance().GetSettingValue.FeeCalculationRoundingRule;
 
 			// These become the defaults for every JsonConvert call in the process that does not
 			// pass its own settings.

@@ -2130,7 +2130,7 @@ namespace LandmarkWeb.Controllers
         [CryptoValueProvider]
         public ActionResult ShowReceipt(string orderid)
         {
-            long queryId = MvcApplication.Queries.FirstOrDefault(x => ((string)x.ProgramControl).NullSafeTrimToLower() == "receipt").Id;
+            long queryId = MvcApplication.Queries.FirstOrDefault(x => x.ProgramControl.NullSafeTrimToLower() == "receipt").Id;
             return this.RunReport(queryId, "[\"" + orderid + "\"]");
         }
 
