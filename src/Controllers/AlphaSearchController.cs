@@ -92,7 +92,7 @@ namespace LandmarkWeb.Controllers
             // Without a stored search, there are no criteria to pass on.
             if (tAlphaSearchModel == null) { return Content("Error: Invalid Model"); }
             // The same key is sent to both target searches.
-            string keycala = Main.Instance().GetSettingValue.WebDocumentAndInfoBySectionTownRangeKey();
+            string key = Main.Instance().GetSettingValue.WebDocumentAndInfoBySectionTownRangeKey();
 
             if (tAlphaSearchModel.AlphaSearchType == AlphaSearchModel.eAlphaSearchType.Lands)
             {
@@ -100,14 +100,14 @@ namespace LandmarkWeb.Controllers
                 string ReqTownship = StringExtensions.NullSafeTrim(tAlphaSearchModel.ReqTownship);
                 string ReqRange = StringExtensions.NullSafeTrim(tAlphaSearchModel.ReqRange);
 
-                strRetUrl = string.Format("{0}/search/{1}?Key={2}&Section={3}&Township={4}&Range={5}", HttpContext.Request.ApplicationPath, "DocumentAndInfoBySectionTownRange", keycala, ReqSection, ReqTownship, ReqRange);
+                strRetUrl = string.Format("{0}/search/{1}?Key={2}&Section={3}&Township={4}&Range={5}", HttpContext.Request.ApplicationPath, "DocumentAndInfoBySectionTownRange", key, ReqSection, ReqTownship, ReqRange);
             }
             else
             {
                 // Apostrophes, at signs and ampersands are removed before the value is encoded into
                 // the query string.
                 string ReqAddition = StringExtensions.NullSafeTrimToUpper(tAlphaSearchModel.ReqAddition).Replace("'", "").Replace("@", "").Replace("&", "");
-                strRetUrl = string.Format("{0}/search/{1}?Key={2}&SubDivision={3}", HttpContext.Request.ApplicationPath, "DocumentAndInfoBySubDivision", keycala, HttpUtility.UrlEncode(ReqAddition));
+                strRetUrl = string.Format("{0}/search/{1}?Key={2}&SubDivision={3}", HttpContext.Request.ApplicationPath, "DocumentAndInfoBySubDivision", key, HttpUtility.UrlEncode(ReqAddition));
             }
 
             return Redirect(strRetUrl);
@@ -283,15 +283,15 @@ namespace LandmarkWeb.Controllers
                     {
                         int iFront = 0;
                         int.TryParse(tAlphaSearchModel.GoToPage, out iFront);
-                        foreach (AlpahSearchBackNextModel ademod in tAlphaSearchModel.tAlpahSearchBackNextModel)
+                        foreach (AlpahSearchBackNextModel backNextModel in tAlphaSearchModel.tAlpahSearchBackNextModel)
                         {
                             int iBack = 0;
-                            int.TryParse(ademod.PageNumber, out iBack);
+                            int.TryParse(backNextModel.PageNumber, out iBack);
                             // A negative request such as "-15" is treated as 15.
                             iFront = Math.Abs(iFront);
                             if (iBack <= iFront)
                             {
-                                tFoundModel = ademod;
+                                tFoundModel = backNextModel;
                             }
                         }
                     }
@@ -308,9 +308,9 @@ namespace LandmarkWeb.Controllers
 
                     // The position is found by reference equality, so tFoundModel must be an
                     // element of this same list.
-                    foreach (AlpahSearchBackNextModel ademod in tAlphaSearchModel.tAlpahSearchBackNextModel)
+                    foreach (AlpahSearchBackNextModel backNextModel in tAlphaSearchModel.tAlpahSearchBackNextModel)
                     {
-                        if (ademod == tFoundModel)
+                        if (backNextModel == tFoundModel)
                         {
                             break;
                         }
@@ -470,12 +470,12 @@ namespace LandmarkWeb.Controllers
             long lDocumentId = 0;
             long.TryParse(documentId, out lDocumentId);
             int i = 0;
-            foreach (AlpahSearchBackNextModel weomod in tAlphaSearchModel.tAlpahSearchBackNextModel)
+            foreach (AlpahSearchBackNextModel backNextModel in tAlphaSearchModel.tAlpahSearchBackNextModel)
             {
                 i++;
-                if (weomod.DocumentId == lDocumentId)
+                if (backNextModel.DocumentId == lDocumentId)
                 {
-                    tAlphaSearchModel.BookPage = String.Format("Book:{0}", weomod.BookNumber);
+                    tAlphaSearchModel.BookPage = String.Format("Book:{0}", backNextModel.BookNumber);
                     // i is incremented before the match check, so i - 1 is the zero-based position
                     // of the match.
                     if (i - 1 > -1)
