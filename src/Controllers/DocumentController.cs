@@ -1169,10 +1169,10 @@ namespace LandmarkWeb.Controllers
                     string zzImage = string.Format("Landmark:  CFN={0} DocumentId={1}.  Not Found.", cfn, document.Id);
                     var bZZImage = Tiff.CreateCustomMsgTiff(zzImage);
 
-                    var mclicense = new MemoryStream();
-                    TiffPdfWriter.TiffToPdf(bZZImage, mclicense);
+                    var pdfStream = new MemoryStream();
+                    TiffPdfWriter.TiffToPdf(bZZImage, pdfStream);
 
-                    result = mclicense.ToArray();
+                    result = pdfStream.ToArray();
                 }
 
                 var file = new FileContentResult(result, "application/pdf");
@@ -1231,10 +1231,10 @@ namespace LandmarkWeb.Controllers
             {
                 var pdfcontentz = Tiff.CreateCustomMsgTiff("Invalid parameters used.");
 
-                System.IO.MemoryStream mclicense = new System.IO.MemoryStream();
-                Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation.TiffPdfWriter.TiffToPdf(pdfcontentz, mclicense);
+                System.IO.MemoryStream pdfStream = new System.IO.MemoryStream();
+                Landmark.Infrastructure.CrossCutting.Utility.ImageManipulation.TiffPdfWriter.TiffToPdf(pdfcontentz, pdfStream);
 
-                return new FileContentResult(mclicense.ToArray(), "application/pdf");
+                return new FileContentResult(pdfStream.ToArray(), "application/pdf");
 
             }
 
@@ -1325,10 +1325,10 @@ namespace LandmarkWeb.Controllers
             if (zzMessageForAdmin != string.Empty)
             {
                 var zzMSG = Tiff.CreateCustomMsgTiff(zzMessageForAdmin);
-                var mclicense = new System.IO.MemoryStream();
-                TiffPdfWriter.TiffToPdf(zzMSG, mclicense);
+                var pdfStream = new System.IO.MemoryStream();
+                TiffPdfWriter.TiffToPdf(zzMSG, pdfStream);
 
-                result = mclicense.ToArray();
+                result = pdfStream.ToArray();
             }
 
             return new FileContentResult(result, "application/pdf");
@@ -1403,10 +1403,10 @@ namespace LandmarkWeb.Controllers
             {
                 var zzMSG = Tiff.CreateCustomMsgTiff(zzMessageForAdmin);
 
-                var mclicense = new System.IO.MemoryStream();
-                TiffPdfWriter.TiffToPdf(zzMSG, mclicense);
+                var pdfStream = new System.IO.MemoryStream();
+                TiffPdfWriter.TiffToPdf(zzMSG, pdfStream);
 
-                result = mclicense.ToArray();
+                result = pdfStream.ToArray();
             }
 
             return new FileContentResult(result, "application/pdf");
