@@ -144,14 +144,14 @@ namespace LandmarkWeb.Controllers
                 string attachedParcelNumbersConnector = Main.Instance().GetSettingValue.GetPreference<bool>("RemoveCommaFromNamesOnWeb") ? "" : ",";
                 // The legal summary flag is the negation of the ViewDocValidStamp permission check
                 // for the current user.
-                Dictionary<string, List<string>> rights = doc.GetData(true, MvcApplication.AppraiserLink, Main.Instance().GetSettingValue.GetPreference<int>("NamesToShowOnWeb") == 0, attachedParcelNumbersConnector, DocumentController.GetDynamicDocLinks(doc, this.GetWebUserId, base.GetUserId), Main.Instance().GetSettingValue.GetPreference<int>("WebDocumentLegalSummaryShowOnBottom"), Main.Instance().GetSettingValue.GetPreference<bool>("WebPostfixDocumentTypeToDoclinks"), MvcApplication.HideClerkFileNumber, Main.Instance().GetSettingValue.GetPreference<bool>("WebEnforceBookTypeMatchForDocLinks"), !Main.Instance().RightService.DoesHavePermission(RightConstants.ViewDocValidStamp.ToString(), GetUserId), null, Main.Instance().GetSettingValue.ParcelPropertyAppraiserUrl, Main.Instance().GetSettingValue.ParcelTaxCollectorUrl);
+                Dictionary<string, List<string>> docData = doc.GetData(true, MvcApplication.AppraiserLink, Main.Instance().GetSettingValue.GetPreference<int>("NamesToShowOnWeb") == 0, attachedParcelNumbersConnector, DocumentController.GetDynamicDocLinks(doc, this.GetWebUserId, base.GetUserId), Main.Instance().GetSettingValue.GetPreference<int>("WebDocumentLegalSummaryShowOnBottom"), Main.Instance().GetSettingValue.GetPreference<bool>("WebPostfixDocumentTypeToDoclinks"), MvcApplication.HideClerkFileNumber, Main.Instance().GetSettingValue.GetPreference<bool>("WebEnforceBookTypeMatchForDocLinks"), !Main.Instance().RightService.DoesHavePermission(RightConstants.ViewDocValidStamp.ToString(), GetUserId), null, Main.Instance().GetSettingValue.ParcelPropertyAppraiserUrl, Main.Instance().GetSettingValue.ParcelTaxCollectorUrl);
                 // Columns arrive as a bracketed list, so "[Name,Date]" becomes ["Name","Date"].
                 // Headers must be a JSON string array.
                 var item = new MyListItem()
                 {
                     DocumentId = Int64.Parse(documentId)
                     ,
-                    Data = rights
+                    Data = docData
                     ,
                     Document = doc
                     ,

@@ -167,17 +167,17 @@ namespace LandmarkWeb.Controllers
         
         public EmptyResult UpdateSessionDisplayLength(string displayLength)
         {
-            int ignore = 0;
+            int parsedLength = 0;
             if (displayLength == null)
             {
                 displayLength = "0";
             }
 
-            int.TryParse(displayLength, out ignore);
+            int.TryParse(displayLength, out parsedLength);
 
             // Only a positive whole number is stored. Null, "0", negative or unparsable input
             // leaves the previous session value unchanged.
-            if (ignore > 0)
+            if (parsedLength > 0)
             {
                 Session["displayLengthThisSession"] = displayLength;
             }
