@@ -11,8 +11,7 @@ namespace LandmarkWeb.Common
             // later than the server's local clock fails.
             DateTime adate = Convert.ToDateTime(value);
             DateTime now = DateTime.Now;
-            bool status = (adate <= now);
-            return status;
+            return (adate <= now);
         }
     }
 }

@@ -577,8 +577,7 @@ namespace LandmarkWeb.Controllers
                 break;
             }
 
-            string result = btnToProcess.ToLower();
-            return result;
+            return btnToProcess.ToLower();
         }
 
         /// <summary>

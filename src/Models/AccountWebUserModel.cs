@@ -25,8 +25,7 @@ namespace LandmarkWeb.Models
         {
             // The int agent id is widened to a nullable long, so the agent model always gets a
             // value, never null.
-            AccountInformationModel aModel = new AccountInformationModel(new long?(Convert.ToInt32(agentId)));
-            return aModel;
+            return new AccountInformationModel(new long?(Convert.ToInt32(agentId)));
         }
     }
 }

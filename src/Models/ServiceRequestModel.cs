@@ -94,8 +94,7 @@ namespace LandmarkWeb.Models
                 // A positive order number ignores the date range and looks up that one order only.
                 if (specificOrderToGet > 0)
                 {
-                    var x = Main.Instance().OrderService.GetServiceRequestByOrderId(AgentId, specificOrderToGet);
-                    return x;
+                    return Main.Instance().OrderService.GetServiceRequestByOrderId(AgentId, specificOrderToGet);
                 }
                 else
                 {
