@@ -959,7 +959,9 @@ namespace LandmarkWeb.Controllers
                         newOrder.State = doc.TextField16 = mk.grmState.ToUpper();
                     }
                 }
-                if (!string.IsNullOrEmpty(mk.grmBirthState)) { int grmBirthStateIndex; doc.TextField17 = int.TryParse(mk.grmBirthState.ToUpper().Trim(), out grmBirthStateIndex) ? mk.GetTextFromSelectedIndex(mk.grmBirthState.ToUpper().Trim()) : mk.grmBirthState.ToUpper(); }
+                // A picked state posts its picklist index, which is turned back into its text.
+                Func<string, string> stateText = state => int.TryParse(state.ToUpper().Trim(), out _) ? mk.GetTextFromSelectedIndex(state.ToUpper().Trim()) : state.ToUpper();
+                if (!string.IsNullOrEmpty(mk.grmBirthState)) doc.TextField17 = stateText(mk.grmBirthState);
                 if (!string.IsNullOrEmpty(mk.grmSSN)) doc.TextField7 = mk.grmSSN.ToUpper();
                 // The drop-down Id is mapped to the value stored in the database for that combo
                 // field; it depends on the sorted 1-based numbering from SelectDropDown.
@@ -984,8 +986,8 @@ namespace LandmarkWeb.Controllers
                 if (!string.IsNullOrEmpty(mk.brdMaidenName)) doc.TextField2 = mk.brdMaidenName.ToUpper();
                 if (!string.IsNullOrEmpty(mk.brdCity)) doc.TextField3 = mk.brdCity.ToUpper();
                 if (!string.IsNullOrEmpty(mk.brdCounty)) doc.TextField4 = mk.brdCounty.ToUpper();
-                if (!string.IsNullOrEmpty(mk.brdState)) { int brdStateIndex; doc.TextField5 = int.TryParse(mk.brdState.ToUpper().Trim(), out brdStateIndex) ? mk.GetTextFromSelectedIndex(mk.brdState.ToUpper().Trim()) : mk.brdState.ToUpper(); }
-                if (!string.IsNullOrEmpty(mk.brdBirthState)) { int brdBirthStateIndex; doc.TextField6 = int.TryParse(mk.brdBirthState.ToUpper().Trim(), out brdBirthStateIndex) ? mk.GetTextFromSelectedIndex(mk.brdBirthState.ToUpper().Trim()) : mk.brdBirthState.ToUpper(); }
+                if (!string.IsNullOrEmpty(mk.brdState)) doc.TextField5 = stateText(mk.brdState);
+                if (!string.IsNullOrEmpty(mk.brdBirthState)) doc.TextField6 = stateText(mk.brdBirthState);
                 if (!string.IsNullOrEmpty(mk.brdSSN)) doc.TextField9 = mk.brdSSN.ToUpper();
                 if (mk.brdRace != null) doc.ComboField3 = mk.ComboValueToDbValue(this.webDocType, Convert.ToInt32(mk.brdRace), "ComboField3");
                 if (DateTime.TryParse(mk.brdDOB, out brddob))
