@@ -240,10 +240,9 @@ namespace LandmarkWeb.Controllers
 					CopyInfo cInfo = string.IsNullOrWhiteSpace( doc.CopyInfo ) ? null : doc.GetCopyInfo();
 					if ( cInfo != null )
 					{
-						if ( cInfo != null )
-							cInfo.NumberofDocumentPages = doc.PageCount.GetValueOrDefault();
+						cInfo.NumberofDocumentPages = doc.PageCount.GetValueOrDefault();
 
-						if ( ( cInfo != null ) && ( !string.IsNullOrWhiteSpace( cInfo.PageRange ) ) )
+						if ( !string.IsNullOrWhiteSpace( cInfo.PageRange ) )
 						{
 							details.PageSelection = cInfo.PageRange;
 							details.PageSelectionCount = cInfo.SinglePagesCount();
