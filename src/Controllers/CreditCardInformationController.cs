@@ -530,7 +530,8 @@ namespace LandmarkWeb.Controllers
 				long.TryParse(escrowEmailUSPSModel.OrderID, out formOrderID);
 				Order order = Main.Instance().OrderService.GetOrder(formOrderID, false);
 
-                if (order == null)
+                // Another web user's order is treated as not found.
+                if (order == null || order.WebUserId != webUser.Id)
                 {
                     escrowEmailUSPSModel.nvRangeErrors.Add(string.Empty,
                         string.Format("ERROR: Order Id {0} was not found.", formOrderID));

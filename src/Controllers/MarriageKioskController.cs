@@ -900,7 +900,8 @@ namespace LandmarkWeb.Controllers
         /// <summary>
         /// Files the application as one order holding one document, fills the receipt ViewBag, and
         /// sets up an optional immediate print. Any exception is logged and swallowed, so the
-        /// caller always gets the params, and the Save view may then show without order details.
+        /// caller always gets the params, and the Save view may then show without order details;
+        /// an order that was not stored gets an error as its receipt message.
         /// </summary>
         public ReceiptPostParams PostMarriageKiosk(MarriageKiosk mk)
         {
@@ -925,7 +926,7 @@ namespace LandmarkWeb.Controllers
                 long documentTypeId = 0;
                 string docTypeCode = mk.GetDocumentCodeDeviredFromTitle();
                 // The document type is matched by the code derived from the title. If nothing
-                // matches, dt is null and the next line throws; the catch below then logs it.
+                // matches, dt is null and the next line throws; the catch below then logs and reports it.
                 DocumentType dt = MvcApplication.DocumentTypes.OrderBy(x => x.Description).FirstOrDefault(t => t.Code.NullSafeTrim().ToLower() == docTypeCode.ToLower());
                 documentTypeId = dt.Id;
                 doc.DocumentTypeId = documentTypeId;
@@ -1090,6 +1091,9 @@ namespace LandmarkWeb.Controllers
             catch (Exception e)
             {
                 Main.Instance().GlobalService.LogMessage(_logSource, e.ToString() + "Stack = " + e.StackTrace, "ERROR", "ERROR");
+                // An order that was never stored is reported, not shown as submitted.
+                if (rp.Order == null || rp.Order.Id == 0)
+                    ViewBag.MarriageKioskReceiptMessage = "Error: the application was not filed. " + e.Message;
             }
 
             return rp;

@@ -162,7 +162,8 @@ namespace LandmarkWeb.Controllers
 
             Initialize(".blue");
             SubmitOrderModel model = null;
-            if (bNew)
+            // With no submission in the session (e.g. a direct link), a new one is started.
+            if (bNew || System.Web.HttpContext.Current.Session[cSubmitOrderModel] == null)
             {
                 model = GetModel();
                 model.bNew = true;
@@ -412,7 +413,7 @@ namespace LandmarkWeb.Controllers
         private SelectList GetDocumentTypeFieldSelectList(DocumentTypeField dtf)
         {
             SelectList ret = null;
-            if (!string.IsNullOrWhiteSpace(dtf.ComboList))
+            if (dtf != null && !string.IsNullOrWhiteSpace(dtf.ComboList))
             {
                 List<string> items = null;
                 if (dtf.ComboList.StartsWith("*"))
@@ -1007,7 +1008,7 @@ MvcApplication.LogVerbose("ProcessSubmitOrder: Return View: SubmitComplete");
                         }
                     }
 
-                    if (!dtf.ValidCharacters.IsEmpty())
+                    if (dtf != null && !dtf.ValidCharacters.IsEmpty())
                     {
                         var match = Regex.Match(glf.Value.NullSafeTrimToUpper(), dtf.ValidCharacters);
                         if (match.Success)
@@ -1530,7 +1531,12 @@ MvcApplication.LogVerbose("ProcessSubmitOrder: Return View: SubmitComplete");
                 ViewBag.ShowAlphaIndex = Main.Instance().GetSettingValue.GetShowAlphaIndex();
                 ViewBag.AllowAgentSubmit = CheckForValidActiveAgentCanErecord();
 
+                long agentId = 0;
+                long.TryParse(Convert.ToString(Session["agentId"]), out agentId);
                 Order order = Main.Instance().OrderService.GetOrder(id, false);
+                // Only the session agent's own orders are shown.
+                if (order == null || order.AgentId != agentId)
+                    return RedirectToAction("Index", "eRecordOrderHistory");
                 eRecordSubmissionModel model = new eRecordSubmissionModel(order);
 
                 return View("eRecordSubmission", model);

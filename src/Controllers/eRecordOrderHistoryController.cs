@@ -47,9 +47,12 @@ namespace LandmarkWeb.Controllers
                 if (!string.IsNullOrWhiteSpace(limitToSpecificOrder))
                 {
                     SubmitOrderReportModel.limitToSpecificOrder = limitToSpecificOrder;
-                    // The order number must parse as an Int32; any other non-blank text makes
-                    // Convert.ToInt32 throw a FormatException.
-                    LoadView(SubmitOrderReportModel, Convert.ToInt32(SubmitOrderReportModel.limitToSpecificOrder), 0);
+                    // An order number that is not an Int32 matches no order.
+                    int specificOrder;
+                    if (int.TryParse(SubmitOrderReportModel.limitToSpecificOrder, out specificOrder))
+                        LoadView(SubmitOrderReportModel, specificOrder, 0);
+                    else
+                        ModelState.AddModelError("", string.Format("ERROR: Order Id {0} was not found.", SubmitOrderReportModel.limitToSpecificOrder));
                 }
                 else
                 {
@@ -127,7 +130,12 @@ namespace LandmarkWeb.Controllers
             // it and DaysSearch reports 0.
             if (string.Equals(ButtonPressed, "SubmitForSpecificOrder", StringComparison.CurrentCultureIgnoreCase))
             {
-                LoadView(SubmitOrderReportModel, Convert.ToInt32(SubmitOrderReportModel.limitToSpecificOrder), 0);
+                // A blank order number loads as 0; one that is not an Int32 matches no order.
+                int specificOrder;
+                if (int.TryParse(SubmitOrderReportModel.limitToSpecificOrder, out specificOrder) || SubmitOrderReportModel.limitToSpecificOrder == null)
+                    LoadView(SubmitOrderReportModel, specificOrder, 0);
+                else
+                    ModelState.AddModelError("", string.Format("ERROR: Order Id {0} was not found.", SubmitOrderReportModel.limitToSpecificOrder));
             }
             else
             {

@@ -228,7 +228,7 @@ namespace LandmarkWeb.Models
             }
 
             base.ValidateBride(errorBrideFromController);
-            if (ValidDropListSelection(this.grmGender) == false)
+            if (ValidDropListSelection(this.brdGender) == false)
             {
                 errorBrideFromController.Add("Gender is Required.");
             }

@@ -139,13 +139,13 @@ namespace LandmarkWeb.Models
 
             try
             {
-                // The fetched order is added only if the lookup finds it, so the list holds no
-                // null entry.
+                // The fetched order is added only if the lookup finds it and it is AgentId's own,
+                // so the list holds no null entry and no other agent's order.
                 if (specificOrderToGet > 0)
                 {
                     orderlist = new List<Order>();
                     Landmark.Domain.MainModule.Entities.Order o = Main.Instance().OrderService.GetOrder(specificOrderToGet, a_IncludeSuspenses: false);
-                    if (o != null) orderlist.Add(o);
+                    if (o != null && o.AgentId == AgentId) orderlist.Add(o);
                 }else{
 
                     DateTime dsFrom = this.dateFrom;

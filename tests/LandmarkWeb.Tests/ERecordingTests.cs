@@ -129,6 +129,21 @@ namespace LandmarkWeb.Tests
             Assert.Contains("Status: POSTED", detail);
             Assert.Contains("7 OAK HILLS", detail);
             Assert.Contains("SELLER, ANN; BUYER, BOB", detail);
+
+            // Another party's order (the seed's web cart 900) is neither shown nor found; an order number that is no
+            // number is not found either.
+            Assert.Contains("<h2>eRecording Order History</h2>", GetHtml(client, "SubmitOrder/OrderDetail/900"));
+            Assert.DoesNotContain("OrderDetail/900", GetHtml(client, "eRecordOrderHistory?limitToSpecificOrder=900"));
+            Assert.Contains("ERROR: Order Id abc was not found.", GetHtml(client, "eRecordOrderHistory?limitToSpecificOrder=abc"));
+        }
+
+        [Fact]
+        public void E1_SubmissionPage_WithoutASubmissionInTheSession_StartsANewOne()
+        {
+            HttpClient client = NewSubmission();
+            GetHtml(client, "Account/LogOff");
+            LogOn(client, "records@sample-title.example", "Record#2024");
+            Assert.Contains("<h3>Document 1</h3>", GetHtml(client, "SubmitOrder/Index"));
         }
 
         [Theory]
@@ -161,6 +176,18 @@ namespace LandmarkWeb.Tests
             string saved = Html(PostForm(client, "SubmitOrder/Index", shared.Concat(Hidden(added, "CurrentDocument."))
                 .Concat(new[] { "CurrentDocument.DocumentTypeId", "1", "NextDocIndex", "1", "buttonSubmitSave", "Save document" })));
             Assert.Contains("Parcel ID *", saved);
+        }
+
+        /// <summary>A legal field that the deed's type does not define (a section, from another type) is passed over.</summary>
+        [Fact]
+        public void E1_Submission_WithALegalFieldThatTheTypeLacks_GoesOnToPayment()
+        {
+            HttpClient client = NewSubmission();
+            string file = Upload(client, "SubmitOrder/UploadImportImage");
+            string l = "CurrentDocument.GroupLegals[0].LegalFields[2].";
+            string html = Html(PostForm(client, "SubmitOrder/Index", Doc(0, 1, file)
+                .Concat(new[] { l + "FieldName", "DocumentLegal.Section", l + "DataType", "STRING", l + "Value", "12", "NextDocIndex", "0", "buttonSubmitSubmitOrder", "Submit" })));
+            Assert.Contains("$10.00", html);
         }
 
         [Fact]

@@ -110,6 +110,35 @@ namespace LandmarkWeb.Tests
             Assert.Equal(new[] { "TX", "TX" }, new[] { document.TextField5, document.TextField6 });
         }
 
+        [Fact]
+        public void SavedApplication_WithoutTheKioskDocumentType_IsReportedAsNotFiled()
+        {
+            var model = new MarriageKiosk { kioskTitle = "Marriage License", grmFirstName = "Not", grmLastName = "Filed", grmDOB = "01/02/1990", brdFName = "Ann", brdLName = "Filed", brdDOB = "03/04/1992" };
+            MvcApplication.DocumentTypes.RemoveAll(x => x.Code == "MarriageKiosk");
+            try
+            {
+                using (var run = new SubscriptionTests.InProcess("pat@example.com"))
+                {
+                    var controller = run.Controller<LandmarkWeb.Controllers.MarriageKioskController>();
+                    Assert.Equal(0, controller.PostMarriageKiosk(model).Order.Id);
+                    Assert.StartsWith("Error: the application was not filed.", (string)controller.ViewBag.MarriageKioskReceiptMessage);
+                }
+            }
+            finally
+            {
+                MvcApplication.DocumentTypes = null;
+            }
+        }
+
+        [Fact]
+        public void ColoradoModel_RefusesABrideWithoutHerGender_ThoughTheGroomsIsPicked()
+        {
+            var model = new MarriageKioskColoradoModel { grmGender = "1", brdDOB = "03/04/1992", PreferredLanguage = MarriageKioskLanguage.ePreferredLanguage.eEnglish };
+            var errors = new List<string>();
+            model.ValidateBride(errors);
+            Assert.Contains("Gender is Required.", errors);
+        }
+
         [Theory]
         [InlineData(typeof(MarriageKioskColoradoModel), "Gender is Required.", "Present Marital Status is Required.")]
         [InlineData(typeof(MarriageKioskMelvoTroModel), "State is Required.", "Birth State is Required.")]

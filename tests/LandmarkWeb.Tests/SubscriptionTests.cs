@@ -134,6 +134,27 @@ namespace LandmarkWeb.Tests
             // The master itself cannot be its own sub-account.
             html = Submit(client, page, action, "buttonSubmitcalculateandupdate=Calc" + row(0, "sub1@example.com", "master@example.com", ""));
             Assert.Contains("Master Account cannot be added as it&#39;s own sub-account.", html);
+
+            // The card total is the months' price plus the vendor's fee (none from the stand-in).
+            html = Submit(client, page, action, "buttonSubmitcalculateandupdate=Calc" + row(0, "sub1@example.com", "sub1@example.com", "1"));
+            Assert.Contains("Credit Card Total $10.00", html);
+        }
+
+        /// <summary>A password typed for a sub-account, on either maintenance model, is stored hashed.</summary>
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void U5_SubAccountPassword_IsStoredHashed(bool quantity)
+        {
+            using (var run = new InProcess("master@example.com", quantity))
+            {
+                SubAccountMaintenanceModel model = quantity ? new SubAccountMaintenanceOnQuantityModel() : new SubAccountMaintenanceModel();
+                model.subAccountsExisting = new List<SubAccount> { new SubAccount { EmailOriginal = "sub1@example.com", Email = "sub1@example.com", Password = "Typed#123", Active = true } };
+                model.AddUpdateSubAccounts(run.User);
+                WebUser sub = Main.Instance().GetWebUserByEmail("sub1@example.com");
+                Assert.Equal(1, sub.PasswordSalt);
+                Assert.DoesNotContain("Typed#123", sub.PasswordHash);
+            }
         }
 
         [Fact]

@@ -1071,14 +1071,15 @@ namespace LandmarkWeb.Models.ECommerce
 
 #region //fees indicated on screen when selecting a payment type
         /// <summary>
-        /// Returns the amount plus fees, with the UnlimitedFTP amount added when its checkbox is
-        /// set.
+        /// Returns the amount plus fees (the vendor's quoted card fee where the vendor has a fee
+        /// interface), with the UnlimitedFTP amount added when its checkbox is set.
         /// </summary>
         public decimal AmountPlusFee()
         {
             decimal retVal = 0.00M;
             if (CreditCardVendorSuppportsGetFeeInterface())
             {
+                retVal = Amount + Main.Instance().OrderService.GetCreditCardFeeFromVendorAPI("4111111111111111", Amount);
             }
             else
             {

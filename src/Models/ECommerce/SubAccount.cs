@@ -224,8 +224,7 @@ namespace LandmarkWeb.Models.ECommerce
                         w.UserName = su.Email;  // in case changed
                         if (!string.IsNullOrWhiteSpace(su.Password))
                         {
-                            w.PasswordHash = su.Password;   // in case changed
-                            w.PasswordSalt = 0; // 0 for now
+                            w.ChangePassword(su.Password);   // in case changed
                         }
                         w.FirstName = su.FirstName == null ? string.Empty : su.FirstName;
                         w.LastName = su.LastName == null ? string.Empty : su.LastName;

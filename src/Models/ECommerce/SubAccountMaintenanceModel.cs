@@ -204,8 +204,7 @@ namespace LandmarkWeb.Models.ECommerce
 								subAccountWebUser.UserName = subAccountGridInfo.Email;
 								if (!string.IsNullOrWhiteSpace(subAccountGridInfo.Password))
 								{
-									subAccountWebUser.PasswordHash = subAccountGridInfo.Password;
-									subAccountWebUser.PasswordSalt = 0;
+									subAccountWebUser.ChangePassword(subAccountGridInfo.Password);
 								}
 								subAccountWebUser.FirstName = subAccountGridInfo.FirstName == null ? string.Empty : subAccountGridInfo.FirstName;
 								subAccountWebUser.LastName = subAccountGridInfo.LastName == null ? string.Empty : subAccountGridInfo.LastName;
@@ -271,8 +270,7 @@ namespace LandmarkWeb.Models.ECommerce
 					subAccountWebUser.Email = subAccountGridInfo.Email;
 					if (string.IsNullOrWhiteSpace(subAccountGridInfo.Password))
 						subAccountGridInfo.Password = Guid.NewGuid().ToString("N");
-					subAccountWebUser.PasswordHash = subAccountGridInfo.Password;
-					subAccountWebUser.PasswordSalt = 0;
+					subAccountWebUser.ChangePassword(subAccountGridInfo.Password);
 
 					subAccountGridInfo.EmailOriginal = subAccountGridInfo.Email;
 					subAccountGridInfo.Active = true;
