@@ -47,12 +47,7 @@ namespace LandmarkWeb.Controllers
                 if (!string.IsNullOrWhiteSpace(limitToSpecificOrder))
                 {
                     SubmitOrderReportModel.limitToSpecificOrder = limitToSpecificOrder;
-                    // An order number that is not an Int32 matches no order.
-                    int specificOrder;
-                    if (int.TryParse(SubmitOrderReportModel.limitToSpecificOrder, out specificOrder))
-                        LoadView(SubmitOrderReportModel, specificOrder, 0);
-                    else
-                        ModelState.AddModelError("", string.Format("ERROR: Order Id {0} was not found.", SubmitOrderReportModel.limitToSpecificOrder));
+                    LoadSpecificOrder(SubmitOrderReportModel);
                 }
                 else
                 {
@@ -130,12 +125,7 @@ namespace LandmarkWeb.Controllers
             // it and DaysSearch reports 0.
             if (string.Equals(ButtonPressed, "SubmitForSpecificOrder", StringComparison.CurrentCultureIgnoreCase))
             {
-                // A blank order number loads as 0; one that is not an Int32 matches no order.
-                int specificOrder;
-                if (int.TryParse(SubmitOrderReportModel.limitToSpecificOrder, out specificOrder) || SubmitOrderReportModel.limitToSpecificOrder == null)
-                    LoadView(SubmitOrderReportModel, specificOrder, 0);
-                else
-                    ModelState.AddModelError("", string.Format("ERROR: Order Id {0} was not found.", SubmitOrderReportModel.limitToSpecificOrder));
+                LoadSpecificOrder(SubmitOrderReportModel);
             }
             else
             {
@@ -167,6 +157,19 @@ namespace LandmarkWeb.Controllers
             ReportErrors(SubmitOrderReportModel);
 
             return PartialView("~/Views/SubmitOrder/SubmitOrderHistory.cshtml", SubmitOrderReportModel);
+        }
+
+        /// <summary>
+        /// Loads the order whose number was entered. A blank number loads as 0; one that is not an
+        /// Int32 matches no order and is reported as not found.
+        /// </summary>
+        private void LoadSpecificOrder(SubmitOrderReportModel submitOrderReportModel)
+        {
+            int specificOrder;
+            if (int.TryParse(submitOrderReportModel.limitToSpecificOrder, out specificOrder) || submitOrderReportModel.limitToSpecificOrder == null)
+                LoadView(submitOrderReportModel, specificOrder, 0);
+            else
+                ModelState.AddModelError("", string.Format("ERROR: Order Id {0} was not found.", submitOrderReportModel.limitToSpecificOrder));
         }
 
         private void LoadView(SubmitOrderReportModel submitOrderReportModel, int specificOrderOnly, int daysToSearch)
